@@ -1,0 +1,82 @@
+using System;
+using MEFEditor.ExtensionPoints;
+using Extensions.Globals;
+using Extensions.Globals.Interfaces;
+using Extensions.Globals.Primitives;
+
+namespace Extensions.Globals.CodeInstructions
+{
+	/// <summary>
+	/// Code node for a method call on a value provider; instances come only from GetCall.
+	/// </summary>
+	class CodeCall : ICodeCall
+	{
+		#region ICodeCall Members
+
+		public ICodeValueProvider CalledObject { get; private set; }
+		public ICodeValueProvider[] Arguments { get; private set; }
+
+		public IMethodInfo MethodInfo { get; private set; }
+
+		public IType ReturnedType { get; private set; }
+
+		internal static CodeCall GetCall(ICodeValueProvider obj, IMethodInfo methodInfo, IContext _context, INodeAST node, ICodeValueProvider[] arguments = null)
+		{
+			// The return type is resolved before anything is built, so an unresolvable type raises
+			// NodeException tied to the node.
+			IType returnType = _context.FindType(methodInfo.ReturnType);
+			if (returnType == null)
+				throw new NodeException("cannot resolve call return type: " + methodInfo.ReturnType, node);
+
+			CodeCall call = new CodeCall();
+			call.Arguments = arguments == null ? new ICodeValueProvider[0] : arguments;
+			if (call.Arguments.Length == 0) call.NextArgument = node.EndingToken.Position;
+			else call.NextArgument = arguments[arguments.Length - 1].End;
+			call.CalledObject = obj;
+			call.MethodInfo = methodInfo;
+			// A call on a static type reference is itself static.
+			call.IsStatic = obj.IsStatic;
+			call.ReturnedType = returnType;
+			// The call takes its positions from the called object, not from the call node.
+			call.End = obj.End;
+			call.Start = obj.Start;
+			if (call.End == null || call.Start==null) throw new NullReferenceException("called object position");
+			call.Remove = node.Remove;
+			return call;
+		}
+		#endregion
+
+		#region ICodeValueProvider Members
+
+		public bool IsStatic { get; private set; }
+
+		#endregion
+
+		#region ICodeNode Members
+
+		public NodeKind Kind
+		{
+			get { return NodeKind.fCall; }
+		}
+		public IPosition End
+		{
+			get; private set;
+		}
+
+		public IPosition Start
+		{
+			get; private set;
+		}
+		public RemoveProvider Remove { get; private set; }
+		#endregion
+
+		#region ICodeArgumented Members
+
+		public IPosition NextArgument
+		{
+			get; private set;
+		}
+
+		#endregion
+	}
+}

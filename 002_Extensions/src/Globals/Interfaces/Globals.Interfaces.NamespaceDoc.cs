@@ -1,0 +1,3 @@
+namespace Extensions.Globals.Interfaces {
+    class NamespaceDoc { }
+}

@@ -1,0 +1,10 @@
+namespace Extensions.ParsingCSharp
+{
+    /// <summary>
+    /// Information about the namespace
+    /// </summary>
+    internal class NamespaceDoc
+    {
+        
+    }
+}

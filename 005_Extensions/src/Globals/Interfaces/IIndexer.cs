@@ -1,0 +1,13 @@
+namespace Extensions.Globals.Interfaces
+{
+    /// <summary>
+    /// An interface for an indexer
+    /// </summary>
+    interface IIndexer
+    {
+        /// <summary>
+        /// Gets the indexing argument
+        /// </summary>
+        INodeAST[] Arguments { get; }
+    }
+}

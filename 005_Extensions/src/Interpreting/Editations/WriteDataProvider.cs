@@ -1,0 +1,8 @@
+namespace Extensions.Interpreting.Editations
+{
+    /// <summary>
+    /// A delegate which provides data to write
+    /// </summary>
+    /// <returns>a delegated data to write</returns>
+    delegate object WriteDataProvider();
+}
