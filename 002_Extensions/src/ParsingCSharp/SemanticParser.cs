@@ -14,6 +14,12 @@ namespace Extensions.ParsingCSharp
     [System.ComponentModel.Composition.Export(typeof(IParser))]
     public class SemanticParser : IParser
     {
+        /// <summary>
+        /// Parses the inline invokeInfo.
+        /// </summary>
+        /// <param name="services">The services.</param>
+        /// <param name="invokeInfo">The invoke info.</param>
+        /// <returns></returns>
         public IInvokeInfo ParseInline(IParsingServices services, IInvokeInfo invokeInfo)
         {
             ISynaxTree tree = invokeInfo.Instructions as ISynaxTree;
@@ -45,6 +51,15 @@ namespace Extensions.ParsingCSharp
 
         }
 
+        /// <summary>
+        /// Parses the method invokeInfo.
+        /// </summary>
+        /// <param name="services">The services.</param>
+        /// <param name="invokeInfo">The invoke info.</param>
+        /// <returns></returns>
+        /// <exception cref="MEFEditor.ExtensionPoints.ParsingException">Invalid instructions given to SemanticParser</exception>
+        /// <exception cref="MEFEditor.ExtensionPoints.ParsingException"></exception>
+        /// <exception cref="MEFEditor.ExtensionPoints.ParsingException"></exception>
         public IInvokeInfo ParseMethod(IParsingServices services, IInvokeInfo invokeInfo)
         {
             ISynaxTree tree = invokeInfo.Instructions as ISynaxTree;
@@ -102,6 +117,11 @@ namespace Extensions.ParsingCSharp
                 return instructions[0];
         }
 
+        /// <summary>
+        /// Adds the instruction.
+        /// </summary>
+        /// <param name="instructions">The instructions.</param>
+        /// <param name="nInstruction">The n instruction.</param>
         private void addInstruction(List<CodeInstruction> instructions, CodeInstruction nInstruction)
         {
             if (instructions.Count != 0)
@@ -112,6 +132,11 @@ namespace Extensions.ParsingCSharp
 
 
 
+        /// <summary>
+        /// Gets the semantic state of the node
+        /// </summary>
+        /// <param name="node"></param>
+        /// <returns></returns>
         private ICodeStatement getStatement(INodeAST node)
         {
             ICodeStatement statement = null;
@@ -136,11 +161,22 @@ namespace Extensions.ParsingCSharp
             throw new NodeException("unrecognized statement", node);
         }
 
+        /// <summary>
+        /// Gets the keyword.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeStatement getKeyword(INodeAST node)
         {
             return new CodeKeyword(node);
         }
 
+        /// <summary>
+        /// Gets the block.
+        /// </summary>
+        /// <param name="blockNode">The block node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException"></exception>
         private ICodeStatement getBlock(INodeAST blockNode)
         {
             string blockCommand = blockNode.Value;
@@ -162,6 +198,11 @@ namespace Extensions.ParsingCSharp
             throw new NodeException("Block command: '" + blockCommand + "' is not implemented in SemanticParser", blockNode);
         }
 
+        /// <summary>
+        /// Gets the while block.
+        /// </summary>
+        /// <param name="blockNode">The block node.</param>
+        /// <returns></returns>
         private ICodeStatement getWhileBlock(INodeAST blockNode)
         {
             // The while block is pushed before the condition is parsed, so declarations made
@@ -176,6 +217,11 @@ namespace Extensions.ParsingCSharp
             return block;
         }
 
+        /// <summary>
+        /// Gets the if block.
+        /// </summary>
+        /// <param name="blockNode">The block node.</param>
+        /// <returns></returns>
         private ICodeStatement getIfBlock(INodeAST blockNode)
         {
             ICodeStatement ret;
@@ -210,6 +256,11 @@ namespace Extensions.ParsingCSharp
             return ret;
         }
 
+        /// <summary>
+        /// Gets the for block.
+        /// </summary>
+        /// <param name="blockNode">The block node.</param>
+        /// <returns></returns>
         private ICodeStatement getForBlock(INodeAST blockNode)
         {
             ICodeStatement ret;
@@ -233,6 +284,14 @@ namespace Extensions.ParsingCSharp
             return ret;
         }
 
+        /// <summary>
+        /// Gets the switch block.
+        /// </summary>
+        /// <param name="blockNode">The block node.</param>
+        /// <remarks>
+        /// If it is not determined in any case, default case is added as arg() as last item
+        /// </remarks>
+        /// <returns></returns>
         private ICodeStatement getSwitchBlock(INodeAST blockNode)
         {
             pushBlock(blockNode);
@@ -298,6 +357,10 @@ namespace Extensions.ParsingCSharp
             return switchBlock;
         }
 
+        /// <summary>
+        /// Pops the block.
+        /// </summary>
+        /// <returns></returns>
         private BlockInfo popBlock()
         {
             int lastIndex = _blocks.Count - 1;
@@ -306,17 +369,30 @@ namespace Extensions.ParsingCSharp
             return ret;
         }
 
+        /// <summary>
+        /// Pushes the block.
+        /// </summary>
+        /// <param name="blockNode">The block node.</param>
         private void pushBlock(INodeAST blockNode)
         {
             BlockInfo obtainedInfo = new BlockInfo(blockNode);
             _blocks.Add(obtainedInfo);
         }
 
+        /// <summary>
+        /// Gets the curr block.
+        /// </summary>
+        /// <value>The curr block.</value>
         private BlockInfo currBlock
         {
             get { return _blocks[_blocks.Count - 1]; }
         }
 
+        /// <summary>
+        /// Gets the condition.
+        /// </summary>
+        /// <param name="condNode">The cond node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getCondition(INodeAST condNode)
         {
             ICodeValueProvider condition;
@@ -333,6 +409,11 @@ namespace Extensions.ParsingCSharp
             return condition;
         }
 
+        /// <summary>
+        /// Gets the value provider.
+        /// </summary>
+        /// <param name="baseNode">The base node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getValueProvider(INodeAST baseNode)
         {
             INodeAST nextNode;
@@ -352,6 +433,12 @@ namespace Extensions.ParsingCSharp
 
 
 
+        /// <summary>
+        /// Gets the first value provider.
+        /// </summary>
+        /// <param name="baseNode">The base node.</param>
+        /// <param name="nextNode">The next node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getFirstValueProvider(INodeAST baseNode, out INodeAST nextNode)
         {
             ICodeValueProvider baseProvider;
@@ -430,6 +517,12 @@ namespace Extensions.ParsingCSharp
             return baseProvider;
         }
 
+        /// <summary>
+        /// Gets the base call.
+        /// </summary>
+        /// <param name="baseNode">The base node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException"></exception>
         private ICodeValueProvider getBaseCall(INodeAST baseNode)
         {
             ArgumentNodesContainer args = getCallArguments(baseNode);
@@ -450,6 +543,12 @@ namespace Extensions.ParsingCSharp
             return CodeCall.GetCall(getThis(baseNode), baseCtor, _context, baseNode, args.Arguments);
         }
 
+        /// <summary>
+        /// Gets the conversion.
+        /// </summary>
+        /// <param name="baseNode">The base node.</param>
+        /// <param name="nextNode">The next node.</param>
+        /// <returns></returns>
         private ICodeConversion getConversion(INodeAST baseNode, out INodeAST nextNode)
         {
             IType type = getType(getArg(baseNode, 0));
@@ -464,6 +563,11 @@ namespace Extensions.ParsingCSharp
             return new CodeConversion(type, value, conversionOperator, baseNode);
         }
 
+        /// <summary>
+        /// Sets the remove.
+        /// </summary>
+        /// <param name="parent">The parent.</param>
+        /// <param name="child">The child.</param>
         private void setRemove(INodeAST parent, INodeAST child)
         {
             if (child == null)
@@ -478,6 +582,12 @@ namespace Extensions.ParsingCSharp
             child.Remove = RemoveProvider.GetRemove(parent.Remove, child, false);
         }
 
+        /// <summary>
+        /// Gets the extended.
+        /// </summary>
+        /// <param name="toExtend">The ex.</param>
+        /// <param name="extension">The extension.</param>
+        /// <returns></returns>
         private ICodeValueProvider getExtended(ICodeValueProvider toExtend, INodeAST extension)
         {
             if (extension == null)
@@ -522,6 +632,15 @@ namespace Extensions.ParsingCSharp
             return new CodeValue(@null, node);
         }
 
+        /// <summary>
+        /// Gets the prefix operator.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException">
+        /// expected constructor after new
+        /// or
+        /// </exception>
         private ICodeValueProvider getPrefixOperator(INodeAST node)
         {
             string operation = node.Value;
@@ -557,6 +676,11 @@ namespace Extensions.ParsingCSharp
                 return call;
         }
 
+        /// <summary>
+        /// Checks if the value from operation method is saved in the first operand
+        /// </summary>
+        /// <param name="operation">The operation.</param>
+        /// <returns></returns>
         private bool resultToVariable(string operation)
         {
             return operation == "++" || operation == "--";
@@ -587,6 +711,11 @@ namespace Extensions.ParsingCSharp
             return ret;
         }
 
+        /// <summary>
+        /// Gets the binary operator.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getBinaryOperator(INodeAST node)
         {
             ICodeValueProvider call;
@@ -615,6 +744,16 @@ namespace Extensions.ParsingCSharp
             return call;
         }
 
+        /// <summary>
+        /// Gets the equal operator.
+        /// </summary>
+        /// <param name="equation">The equation node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException">
+        /// Syntax error in equation
+        /// or
+        /// Cannot find Equals method for '==' operator
+        /// </exception>
         private ICodeValueProvider getEquals(INodeAST equation)
         {
             if(equation.Arguments.Length != 2)
@@ -652,6 +791,14 @@ namespace Extensions.ParsingCSharp
             return CodeCall.GetCall(provider, negation, _context, providerNode, null);
         }
 
+        /// <summary>
+        /// Gets the operator call.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException"></exception>
+        /// <exception cref="NodeException"></exception>
+        /// <exception cref="NodeException"></exception>
         private ICodeCall getOperatorCall(INodeAST node)
         {
             string operation = node.Value;
@@ -703,6 +850,13 @@ namespace Extensions.ParsingCSharp
             return call;
         }
 
+        /// <summary>
+        /// Resolves the binary operator method pattern.
+        /// </summary>
+        /// <param name="op1Provider">The op1 provider.</param>
+        /// <param name="op2Node">The op2 node.</param>
+        /// <param name="args">The arguments.</param>
+        /// <returns></returns>
         private ICodeValueProvider resolveBinaryPattern(ICodeValueProvider op1Provider, INodeAST op2Node, ArgumentNodesContainer args)
         {
             ICodeValueProvider op2Provider = getValueProvider(getArg(op2Node, 1));
@@ -731,6 +885,12 @@ namespace Extensions.ParsingCSharp
             return op1Provider;
         }
 
+        /// <summary>
+        /// Gets the assign.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException">syntax error in assign</exception>
         private ICodeValueProvider getAssign(INodeAST node)
         {
             if(node.Arguments.Length != 2)
@@ -758,6 +918,12 @@ namespace Extensions.ParsingCSharp
             return new CodeAssign(lValue, toBeAssigned, node){ Remove = { HasSideEffect = true } };
         }
 
+        /// <summary>
+        /// Tests the l value.
+        /// </summary>
+        /// <param name="assignedValue">The ass8 ned value.</param>
+        /// <param name="lValueNode">The l value node.</param>
+        /// <returns></returns>
         private ICodeLValue testLValue(ICodeValueProvider assignedValue, INodeAST lValueNode)
         {
             if (lValueNode.Indexer != null)
@@ -818,6 +984,13 @@ namespace Extensions.ParsingCSharp
             return ret;
         } 
 
+        /// <summary>
+        /// Gets the variable declaration.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <param name="typeHint"></param>
+        /// <returns></returns>
+        /// <exception cref="NodeException">Wrong declaration</exception>
         private CodeDeclaration getDeclaration(ICodeValueProvider typeHint, INodeAST node)
         {
             if (node.Arguments.Length != 2)
@@ -842,6 +1015,12 @@ namespace Extensions.ParsingCSharp
             return declaration;
         }
 
+        /// <summary>
+        /// Gets the indexer.
+        /// </summary>
+        /// <param name="obj">The obj.</param>
+        /// <param name="indexedNode">The indexed node.</param>
+        /// <returns></returns>
         private ICodeCall getIndexer(ICodeValueProvider obj, INodeAST indexedNode)
         {
             ArgumentNodesContainer container = getIndexerArguments(indexedNode);
@@ -853,6 +1032,13 @@ namespace Extensions.ParsingCSharp
         }
 
 
+        /// <summary>
+        /// Gets the call.
+        /// </summary>
+        /// <param name="obj">The obj.</param>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException">method wasnt found</exception>
         private CodeCall getCall(ICodeValueProvider obj, INodeAST node)
         {
             ArgumentNodesContainer container = getCallArguments(node);
@@ -878,6 +1064,14 @@ namespace Extensions.ParsingCSharp
             return call;
         }
 
+        /// <summary>
+        /// Gets the call for assign operator.
+        /// </summary>
+        /// <param name="obj">The obj.</param>
+        /// <param name="node">The node.</param>
+        /// <param name="argument">The argument.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException"></exception>
         private CodeCall getSetterCall(ICodeValueProvider obj, INodeAST node, ICodeValueProvider argument)
         {
             if(node.Indexer != null)
@@ -890,6 +1084,14 @@ namespace Extensions.ParsingCSharp
             return CodeCall.GetCall(obj, setter, _context, node, new ICodeValueProvider[] { argument });
         }
 
+        /// <summary>
+        /// Gets the index setter call.
+        /// </summary>
+        /// <param name="obj">The obj.</param>
+        /// <param name="node">The node.</param>
+        /// <param name="argument">The argument.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException"></exception>
         private CodeCall getIndexSetterCall(ICodeValueProvider obj, INodeAST node, ICodeValueProvider argument)
         {
             ArgumentNodesContainer container = getIndexerArguments(node, argument);
@@ -900,6 +1102,13 @@ namespace Extensions.ParsingCSharp
             return CodeCall.GetCall(obj, setter, _context, node, container.Arguments);
         }
 
+        /// <summary>
+        /// Gets the setter.
+        /// </summary>
+        /// <param name="calledType">Type of the caller.</param>
+        /// <param name="node">The node.</param>
+        /// <param name="isStatic">if set to <c>true</c> [is static].</param>
+        /// <returns></returns>
         private IMethodInfo getSetter(IType calledType, INodeAST node, bool isStatic)
         {
             MethodSearchingPattern pattern = new MethodSearchingPattern("set_" + node.Value);
@@ -914,6 +1123,13 @@ namespace Extensions.ParsingCSharp
             return setter;
         }
 
+        /// <summary>
+        /// Gets a getter call behind an expression ending with node.
+        /// </summary>
+        /// <param name="obj">The object.</param>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException"></exception>
         private ICodeValueProvider getGetterCall(ICodeValueProvider obj, INodeAST node)
         {
             IMethodInfo getter = testGetter(obj.ReturnedType, node, obj.IsStatic);
@@ -923,6 +1139,13 @@ namespace Extensions.ParsingCSharp
             return CodeCall.GetCall(obj, getter, _context, node, null);
         }
 
+        /// <summary>
+        /// Tests for a getter.
+        /// </summary>
+        /// <param name="calledType">Type of the callable.</param>
+        /// <param name="node">The callable object.</param>
+        /// <param name="isStatic">if set to <c>true</c> [is static].</param>
+        /// <returns></returns>
         private IMethodInfo testGetter(IType calledType, INodeAST node, bool isStatic)
         {
             MethodSearchingPattern callPattern = new MethodSearchingPattern("get_" + node.Value);
@@ -934,17 +1157,33 @@ namespace Extensions.ParsingCSharp
         
 
 
+        /// <summary>
+        /// Gets the call arguments.
+        /// </summary>
+        /// <param name="callNode">The call node.</param>
+        /// <returns></returns>
         private ArgumentNodesContainer getCallArguments(INodeAST callNode)
         {
             return createArgContainer(callNode.Value, callNode.Remove, callNode.Arguments);
         }
 
 
+        /// <summary>
+        /// Gets the indexer arguments.
+        /// </summary>
+        /// <param name="indexedNode">The indexed node.</param>
+        /// <param name="preArgs">The pre arguments.</param>
+        /// <returns></returns>
         private ArgumentNodesContainer getIndexerArguments(INodeAST indexedNode, params ICodeValueProvider[] preArgs)
         {
             return createArgContainer("get_Item", indexedNode.Remove, indexedNode.Indexer.Arguments, preArgs);
         }
 
+        /// <summary>
+        /// Gets the initializer arguments.
+        /// </summary>
+        /// <param name="initNode">The init node.</param>
+        /// <returns></returns>
         private ArgumentNodesContainer getInitializerArguments(INodeAST initNode)
         {
             return createArgContainer("op_Initializer", initNode.Remove, initNode.Subsequence.Lines);
@@ -989,6 +1228,12 @@ namespace Extensions.ParsingCSharp
         }
 
 
+        /// <summary>
+        /// Gets the node indicating to some callable object.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <param name="nextNode">The next node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getCallable(INodeAST node, out INodeAST nextNode)
         {
             nextNode = node.Child;
@@ -1019,6 +1264,11 @@ namespace Extensions.ParsingCSharp
             }
         }
 
+        /// <summary>
+        /// Gets a provider seeing to a base type constructor.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getBaseObj(INodeAST node)
         {
             IType type = null;
@@ -1116,6 +1366,13 @@ namespace Extensions.ParsingCSharp
             return type;
         }
 
+        /// <summary>
+        /// Gets the type of the item.
+        /// </summary>
+        /// <param name="alias">The alias.</param>
+        /// <param name="contextNode">The context node.</param>
+        /// <returns></returns>
+        /// <exception cref="NodeException">Cannot get item type for array</exception>
         private IType getArrayItemType(string alias, INodeAST contextNode)
         {
             IType itemType = _context.FindType(alias);
@@ -1124,6 +1381,11 @@ namespace Extensions.ParsingCSharp
             return itemType;
         }
 
+        /// <summary>
+        /// Gets the value from type of.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getTypeOf(INodeAST node)
         {
             if (node.Arguments.Length != 1)
@@ -1142,6 +1404,11 @@ namespace Extensions.ParsingCSharp
             return new CodeValue(instance, node);
         }
 
+        /// <summary>
+        /// Gets the constructor call.
+        /// </summary>
+        /// <param name="constrNode">The constructor node.</param>
+        /// <returns></returns>
         private ICodeConstructorCall getConstructorCall(INodeAST constrNode)
         {
             INodeAST callNode;
@@ -1209,6 +1476,11 @@ namespace Extensions.ParsingCSharp
             return typeAlias.ToString();
         }
 
+        /// <summary>
+        /// Tests for a local variable.
+        /// </summary>
+        /// <param name="node">The operand.</param>
+        /// <returns></returns>
         private ICodeVariable testLocalVariable(INodeAST node)
         {
             VariableInfo varInfo = testVarInfo(node.Value);
@@ -1218,6 +1490,11 @@ namespace Extensions.ParsingCSharp
             return new CodeVariable(varInfo, node);
         }
 
+        /// <summary>
+        /// Tests the variable information.
+        /// </summary>
+        /// <param name="varName">Name of the variable.</param>
+        /// <returns></returns>
         private VariableInfo testVarInfo(string varName)
         {
             int index = _blocks.Count - 1;
@@ -1248,6 +1525,11 @@ namespace Extensions.ParsingCSharp
         }
 
 
+        /// <summary>
+        /// Tests for a local argument.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeArgument testLocalArgument(INodeAST node)
         {
             ArgInfo argInfo;
@@ -1257,6 +1539,11 @@ namespace Extensions.ParsingCSharp
             return new CodeArgument(argInfo, node);
         }
 
+        /// <summary>
+        /// Tests for a local variable or new value.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeValueProvider testLocalValue(INodeAST node)
         {
             if (node.Value == "this")
@@ -1273,6 +1560,11 @@ namespace Extensions.ParsingCSharp
         }
 
 
+        /// <summary>
+        /// Tests for a value.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeValue testValue(INodeAST node)
         {
             IInstance val = CSharpSyntax.GetValue(node.Value, _services);
@@ -1282,11 +1574,22 @@ namespace Extensions.ParsingCSharp
             return new CodeValue(val, node);
         }
 
+        /// <summary>
+        /// Gets the current type.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns></returns>
         private ICodeValueProvider getThis(INodeAST node)
         {
             return new CodeThis(_context.ContextType, _isStaticMethod, node);
         }
 
+        /// <summary>
+        /// Tests for argument.
+        /// </summary>
+        /// <param name="parent">The parent.</param>
+        /// <param name="index">The index.</param>
+        /// <returns></returns>
         private INodeAST testArg(INodeAST parent, int index)
         {
             if (parent.Arguments.Length <= index)
@@ -1307,6 +1610,15 @@ namespace Extensions.ParsingCSharp
             return arg;
         }
 
+        /// <summary>
+        /// Sets the method.
+        /// </summary>
+        /// <param name="tree">The tree.</param>
+        /// <exception cref="ParsingException">Invalid instructions given to SemanticParser</exception>
+        /// <exception cref="ParsingException">Cannot get executed method for argument parsing</exception>
+        /// <exception cref="ParsingException">Cannot resolve arguments for executed method</exception>
+        /// <exception cref="ParsingException"></exception>
+        /// <exception cref="ParsingException"></exception>
         private void setMethod(ISynaxTree tree)
         {
             CodeFunction2 func = tree.SourceElement as CodeFunction2;
@@ -1338,6 +1650,11 @@ namespace Extensions.ParsingCSharp
             }
         }
 
+        /// <summary>
+        /// Extends the name.
+        /// </summary>
+        /// <param name="builder">The builder.</param>
+        /// <param name="name">The name.</param>
         private void extendName(StringBuilder builder, string name)
         {
             if (builder.Length != 0)
@@ -1345,6 +1662,10 @@ namespace Extensions.ParsingCSharp
             builder.Append(name);
         }
 
+        /// <summary>
+        /// Returns a string array of supported languages
+        /// </summary>
+        /// <value>The languages.</value>
         public string[] Languages
 	    {
 		    get 
@@ -1354,15 +1675,37 @@ namespace Extensions.ParsingCSharp
 		    }
 	    }
 
+        /// <summary>
+        /// The current context
+        /// </summary>
         private IContext _context;
+        /// <summary>
+        /// The services for this parser
+        /// </summary>
         private IParsingServices _services;
 
+        /// <summary>
+        /// A collection of currently known variables with access for extesion
+        /// </summary>
         private Dictionary<string, ArgInfo> _arguments = new Dictionary<string, ArgInfo>();
+        /// <summary>
+        /// Currently known stack of blocks
+        /// </summary>
         private List<BlockInfo> _blocks = new List<BlockInfo>();
+        /// <summary>
+        /// If the executed method has a static modifier
+        /// </summary>
         private bool _isStaticMethod = false;
 
+        /// <summary>
+        /// Used to detect string operands when rewriting "+" as Concat.
+        /// </summary>
         private static string stringFullname = typeof(string).FullName;
 
+        /// <summary>
+        /// Runs the test.
+        /// </summary>
+        /// <returns></returns>
         public static bool RunTest()
         {
             SyntaxParser sparser = new SyntaxParser();
