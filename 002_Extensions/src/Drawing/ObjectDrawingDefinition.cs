@@ -223,6 +223,6 @@ namespace Extensions.Drawing
             return base.MeasureOverride(constraint);
         }
 
-        static System.Windows.Media.Imaging.BitmapSource icon = DrawingRoutines.Convert(FlowChartInterpreter.Tools.Resources.Component_icon);
+        static System.Windows.Media.Imaging.BitmapSource icon = DrawingRoutines.Convert(resources.Component_icon);
     }
 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Collections;
 using EnvDTE;
 using EnvDTE80;
+using CodeVariable = Extensions.Globals.CodeInstructions.CodeVariable;
 
 namespace Extensions.ParsingCSharp
 {

@@ -58,6 +58,38 @@ namespace Extensions.ObjectModel
 
 		}
 
+		static Dictionary<string, IMethodInfo> _iCollectionAdds = new Dictionary<string, IMethodInfo>();
+
+		/// <summary>
+		/// Records the Add method of a loaded collection type under the type's full name. A type
+		/// loaded again replaces its earlier method.
+		/// </summary>
+		internal static void RegisterICollectionAdd(string fullName, IMethodInfo addMethod)
+		{
+			_iCollectionAdds[fullName] = addMethod;
+		}
+
+		/// <summary>
+		/// Returns the Add method registered for the collection type of the given full name, or
+		/// null when none is registered.
+		/// </summary>
+		internal static IMethodInfo GetICollectionAdd(string fullName)
+		{
+			IMethodInfo addMethod;
+			_iCollectionAdds.TryGetValue(fullName, out addMethod);
+			return addMethod;
+		}
+
+		/// <summary>
+		/// Throws an InterpretingException when the argument at the given index is null, either
+		/// missing or the interpreted null.
+		/// </summary>
+		internal static void TestNullArg(int index, string argumentDescription, IExecInfo info)
+		{
+			var argument = info.CallInfo.Arguments[index].Instance;
+			if (argument == null || argument.CreationType.FullName == "System.Null")
+				throw new InterpretingException(string.Format("Argument {0} ({1}) cannot be null", index, argumentDescription), null);
+		}
 		
 		internal static IInstance[] GetParts(IInstance catalog)
 		{

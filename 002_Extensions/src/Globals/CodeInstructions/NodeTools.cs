@@ -9,7 +9,7 @@ namespace Extensions.Globals.CodeInstructions
         /// Returns the position right after the node: the next token's start, or, for the last
         /// token, its start shifted by its length.
         /// </summary>
-        public static IPosition NodeEnding(INodeAST node){
+        public static IPosition NodeEnding(this INodeAST node){
             var ritok = node.EndingToken.Next;
             
             if (ritok == null)
@@ -21,7 +21,7 @@ namespace Extensions.Globals.CodeInstructions
             return ritok.Position;            
         }
 
-        public static IPosition NodeStart(INodeAST node)
+        public static IPosition NodeStart(this INodeAST node)
         {
             
             // Returns the position right after the preceding token, which includes any whitespace
@@ -37,7 +37,7 @@ namespace Extensions.Globals.CodeInstructions
             return ritok.Position.Shift(ritok.Value.Length);
         }
 
-        internal static IPosition NodeBlockEnding(INodeAST node)
+        internal static IPosition NodeBlockEnding(this INodeAST node)
         {
             // Skips one extra token past the node when possible, e.g. to land after a closing
             // token that follows the block; falls back to the node's own last token.

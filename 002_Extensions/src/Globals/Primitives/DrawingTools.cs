@@ -22,7 +22,7 @@ namespace Extensions.Globals.Primitives
         /// Keeps the tail of the text and prefixes "..." so the result is exactly limit characters,
         /// e.g. 20 chars with limit 10 keeps the last 7.
         /// </summary>
-        public static string LimitText(string text, int limit)
+        public static string LimitText(this string text, int limit)
         { 
             if (text.Length > limit)
             { 
