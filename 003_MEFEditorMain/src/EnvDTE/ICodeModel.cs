@@ -10,10 +10,9 @@ namespace EnvDTE
     #region Enumerations
 
     /// <summary>
-    /// Embedded interop types are matched on this scope and type-name pair. A rename or typo here
-    /// makes this enum a different type from the one other assemblies embed.
+    /// The project's own declarations of the library's types (no [TypeIdentifier], so the Visual
+    /// Studio stand-in can implement them). Names, values, Guids and DispIds are the library's.
     /// </summary>
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE.vsBuildState")]
     [Guid("16386F0E-4AD2-41B8-8D6F-7FF230AE1D17")]
     public enum vsBuildState
     {
@@ -26,7 +25,6 @@ namespace EnvDTE
         vsBuildStateDone = 3,
     }
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE.vsCMAccess")]
     public enum vsCMAccess
     {
         vsCMAccessPublic = 1,
@@ -43,7 +41,6 @@ namespace EnvDTE
         vsCMAccessProjectOrProtected = 12,
     }
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE.vsCMElement")]
     public enum vsCMElement
     {
         /// <summary>
@@ -92,7 +89,6 @@ namespace EnvDTE
         vsCMElementModule = 39,
     }
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE.vsCMPart")]
     public enum vsCMPart
     {
         vsCMPartName = 1,
@@ -115,7 +111,6 @@ namespace EnvDTE
         vsCMPartWholeWithAttributes = 10,
     }
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE.vsCMTypeRef")]
     public enum vsCMTypeRef
     {
         vsCMTypeRefOther = 0,
@@ -136,16 +131,58 @@ namespace EnvDTE
         vsCMTypeRefBool = 15,
         vsCMTypeRefVariant = 16,
     }
+
+    /// <summary>
+    /// The kind of a CodeFunction. Values are flags, but the C# code model reports one kind.
+    /// </summary>
+    public enum vsCMFunction
+    {
+        vsCMFunctionOther = 0,
+        vsCMFunctionConstructor = 1,
+        vsCMFunctionPropertyGet = 2,
+        vsCMFunctionPropertyLet = 4,
+        vsCMFunctionPropertySet = 8,
+        vsCMFunctionPutRef = 16,
+        vsCMFunctionPropertyAssign = 32,
+        vsCMFunctionSub = 64,
+        vsCMFunctionFunction = 128,
+        vsCMFunctionTopLevel = 256,
+        vsCMFunctionDestructor = 512,
+        vsCMFunctionOperator = 1024,
+        vsCMFunctionVirtual = 2048,
+        vsCMFunctionPure = 4096,
+        vsCMFunctionConstant = 8192,
+        vsCMFunctionShared = 16384,
+        vsCMFunctionInline = 32768,
+        vsCMFunctionComMethod = 65536,
+    }
+
+    /// <summary>
+    /// Where a code element comes from: the project's sources, or metadata outside it (for
+    /// example a base class from a referenced assembly).
+    /// </summary>
+    public enum vsCMInfoLocation
+    {
+        vsCMInfoLocationProject = 1,
+        vsCMInfoLocationExternal = 2,
+        vsCMInfoLocationNone = 4,
+        vsCMInfoLocationVirtual = 8,
+    }
+
+    [Guid("8901FF7A-E6E8-4154-A505-135EE434817E")]
+    public enum vsSaveStatus
+    {
+        vsSaveSucceeded = 1,
+        vsSaveCancelled = 2,
+    }
     #endregion
 
     #region Interfaces
 
     /// <summary>
-    /// [TypeIdentifier] without arguments takes the type's identity from the Guid, so the Guid must
-    /// stay the library's interface id.
+    /// The Guid is the library's interface id, and the DispIds are the library's.
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("7B988E06-2581-485E-9322-04881E0600D0")]
     [DefaultMember("Value")]
     public interface Property
@@ -164,7 +201,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("4CC8CCF5-A926-4646-B17F-B4940CAED472")]
     [DefaultMember("Item")]
     public interface Properties : IEnumerable
@@ -179,7 +215,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [DefaultMember("Item")]
     [Guid("9043FDA1-345B-4364-900F-BC8598EB8E4F")]
     public interface ConfigurationManager : IEnumerable
@@ -190,7 +225,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("90813589-FE21-4AA4-A2E5-053FD274E980")]
     public interface Configuration
     {
@@ -200,17 +234,29 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("C1FFE800-028B-4475-A907-14F51F19BB7D")]
     public interface EditPoint : TextPoint
     {
+        [DispId(170)]
+        void MoveToPoint([In][MarshalAs(UnmanagedType.Interface)] TextPoint Point);
+        [DispId(172)]
+        void MoveToAbsoluteOffset([In] int Offset);
+        [DispId(132)]
+        void Insert([In][MarshalAs(UnmanagedType.BStr)] string Text);
+        /// <summary>
+        /// PointOrCount is either a TextPoint (the text up to that point) or a character count
+        /// (negative counts go backwards), in GetText, Delete and ReplaceText alike.
+        /// </summary>
         [DispId(134)]
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetText([In][MarshalAs(UnmanagedType.Struct)] object PointOrCount);
+        [DispId(135)]
+        void Delete([In][MarshalAs(UnmanagedType.Struct)] object PointOrCount);
+        [DispId(164)]
+        void ReplaceText([In][MarshalAs(UnmanagedType.Struct)] object PointOrCount, [In][MarshalAs(UnmanagedType.BStr)] string Text, [In] int Flags);
     }
 
     [ComImport]
-    [TypeIdentifier]
     [DefaultMember("Item")]
     [Guid("8E2F1269-185E-43C7-8899-950AD2769CCF")]
     public interface ProjectItems : IEnumerable
@@ -226,7 +272,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("E3EC0ADD-31B3-461F-8303-8A5E6931257A")]
     [DefaultMember("Item")]
     public interface Projects : IEnumerable
@@ -246,7 +291,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [DefaultMember("Name")]
     [Guid("63EB5C39-CA8F-498E-9A66-6DD4A27AC95B")]
     public interface Document
@@ -257,13 +301,22 @@ namespace EnvDTE
         ProjectItem ProjectItem { [DispId(110)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
+        [DispId(121)]
+        void Activate();
+        [DispId(129)]
+        vsSaveStatus Save([In][MarshalAs(UnmanagedType.BStr)] string FileName = "");
+        /// <summary>
+        /// A TextSelection for text documents.
+        /// </summary>
+        object Selection { [DispId(131)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        get; }
         [DispId(132)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
         object Object([In][MarshalAs(UnmanagedType.BStr)] string ModelKind = "");
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("134170F8-93B1-42DD-9F89-A2AC7010BA07")]
     public interface Events
     {
@@ -284,7 +337,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("A3C1C40C-9218-4D4C-9DAA-075F64F6922C")]
     public interface SolutionBuild
     {
@@ -303,7 +355,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("0CFBC2BA-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
     public interface CodeVariable
@@ -334,7 +385,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("0CFBC2BC-0D4E-11D3-8997-00C04F688DDE")]
     public interface CodeTypeRef
     {
@@ -354,7 +404,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("ED1A3F99-4477-11D3-89BF-00C04F688DDE")]
     public interface FileCodeModel
     {
@@ -367,7 +416,6 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [DefaultMember("Name")]
     [Guid("866311E6-C887-4143-9833-645F5B93F6F1")]
     public interface Project
@@ -378,9 +426,22 @@ namespace EnvDTE
         [param: In]
         [param: MarshalAs(UnmanagedType.BStr)]
         set; }
+        string Kind { [DispId(201)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
         ProjectItems ProjectItems { [DispId(202)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
+        /// <summary>
+        /// The project file's path relative to the solution folder; SolutionBuild.StartupProjects
+        /// holds these names.
+        /// </summary>
+        string UniqueName { [DispId(204)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        /// <summary>
+        /// A VSLangProj.VSProject for C# and Visual Basic projects.
+        /// </summary>
         object Object { [DispId(205)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
         get; }
@@ -390,16 +451,24 @@ namespace EnvDTE
         ConfigurationManager ConfigurationManager { [DispId(213)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
+        CodeModel CodeModel { [DispId(217)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("CB218890-1382-472B-9118-782700C88115")]
     public interface TextDocument
     {
         Document Parent { [DispId(151)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
+        TextSelection Selection { [DispId(1)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        [DispId(131)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        EditPoint CreateEditPoint([In][MarshalAs(UnmanagedType.Interface)] TextPoint TextPoint = null);
         TextPoint StartPoint { [DispId(132)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
@@ -409,12 +478,19 @@ namespace EnvDTE
     }
 
     [ComImport]
-    [TypeIdentifier]
     [Guid("7F59E94E-4939-40D2-9F7F-B7651C25905D")]
     public interface TextPoint
     {
         TextDocument Parent { [DispId(2)]
         [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        /// <summary>
+        /// Line and LineCharOffset count from 1, and so does AbsoluteCharOffset, the offset from
+        /// the start of the document.
+        /// </summary>
+        int Line { [DispId(11)]
+        get; }
+        int LineCharOffset { [DispId(12)]
         get; }
         int AbsoluteCharOffset { [DispId(13)]
         get; }
@@ -423,33 +499,518 @@ namespace EnvDTE
         EditPoint CreateEditPoint();
     }
 
+    [ComImport]
+    [Guid("04A72314-32E9-48E2-9B87-A63603454F3E")]
+    [DefaultMember("Name")]
+    public interface DTE
+    {
+        Events Events { [DispId(111)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        Solution Solution { [DispId(209)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    /// <summary>
+    /// Declared with the Guid and members of the library's _Solution interface, which the
+    /// library's Solution interface extends.
+    /// </summary>
+    [ComImport]
+    [Guid("26F6CC4B-7A48-4E4D-8AF5-9E960232E05F")]
+    [DefaultMember("Item")]
+    public interface Solution : IEnumerable
+    {
+        string FullName { [DispId(28)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        bool IsOpen { [DispId(36)]
+        get; }
+        SolutionBuild SolutionBuild { [DispId(38)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        Projects Projects { [DispId(41)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    [ComImport]
+    [Guid("0B48100A-473E-433C-AB8F-66B9739AB620")]
+    [DefaultMember("Name")]
+    public interface ProjectItem
+    {
+        /// <summary>
+        /// The library's indexed property FileNames, written the way C# calls it (index 1 is the
+        /// item's file path).
+        /// </summary>
+        [DispId(11)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string get_FileNames([In] short index);
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        ProjectItems ProjectItems { [DispId(203)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        [DispId(205)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Window Open([In][MarshalAs(UnmanagedType.BStr)] string ViewKind = "{00000000-0000-0000-0000-000000000000}");
+        /// <summary>
+        /// Null for items that are not source files, such as folders.
+        /// </summary>
+        FileCodeModel FileCodeModel { [DispId(117)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        [DispId(118)]
+        void Save([MarshalAs(UnmanagedType.BStr)] string FileName = "");
+        /// <summary>
+        /// Null until the item is opened.
+        /// </summary>
+        Document Document { [DispId(119)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        Project ContainingProject { [DispId(121)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    [ComImport]
+    [Guid("0BEAB46B-4C07-4F94-A8D7-1626020E4E53")]
+    public interface Window
+    {
+    }
+
+    [ComImport]
+    [Guid("1FA0E135-399A-4D2C-A4FE-D21E2480F921")]
+    public interface TextSelection
+    {
+        [DispId(40)]
+        void MoveToAbsoluteOffset([In] int Offset, [In] bool Extend = false);
+    }
+
+    [ComImport]
+    [Guid("0CFBC2B4-0D4E-11D3-8997-00C04F688DDE")]
+    public interface CodeModel
+    {
+        /// <summary>
+        /// A CodeModelLanguageConstants value, such as vsCMLanguageCSharp.
+        /// </summary>
+        string Language { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+    }
+
+    /// <summary>
+    /// Every code model interface below (CodeClass, CodeFunction, CodeAttribute...) is implemented
+    /// by an object that is also a CodeElement, so a cast between them is how the code reaches the
+    /// members of the other.
+    /// </summary>
+    [ComImport]
+    [Guid("0CFBC2B6-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Name")]
+    public interface CodeElement
+    {
+        /// <summary>
+        /// The collection the element is in; its Parent is the enclosing element, or the
+        /// FileCodeModel at the top of a file.
+        /// </summary>
+        CodeElements Collection { [DispId(2)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        ProjectItem ProjectItem { [DispId(4)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        vsCMElement Kind { [DispId(5)]
+        get; }
+        bool IsCodeType { [DispId(6)]
+        get; }
+        vsCMInfoLocation InfoLocation { [DispId(7)]
+        get; }
+        CodeElements Children { [DispId(8)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        /// <summary>
+        /// A CodeModelLanguageConstants value, such as vsCMLanguageCSharp.
+        /// </summary>
+        string Language { [DispId(9)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        TextPoint StartPoint { [DispId(10)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        TextPoint EndPoint { [DispId(11)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        /// <summary>
+        /// The default part, 10, is vsCMPartWholeWithAttributes. A part the element doesn't have
+        /// throws.
+        /// </summary>
+        [DispId(15)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        TextPoint GetStartPoint([In] vsCMPart Part = vsCMPart.vsCMPartWholeWithAttributes);
+        [DispId(16)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        TextPoint GetEndPoint([In] vsCMPart Part = vsCMPart.vsCMPartWholeWithAttributes);
+    }
+
+    [ComImport]
+    [Guid("0CFBC2B5-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Item")]
+    public interface CodeElements : IEnumerable
+    {
+        [DispId(-4)]
+        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
+        new IEnumerator GetEnumerator();
+        object Parent { [DispId(2)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        get; }
+        int Count { [DispId(3)]
+        get; }
+    }
+
+    [ComImport]
+    [Guid("0CFBC2B8-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Name")]
+    public interface CodeNamespace
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Members { [DispId(32)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    /// <summary>
+    /// Bases holds the base class (System.Object when none is written), ImplementedInterfaces the
+    /// interfaces.
+    /// </summary>
+    [ComImport]
+    [Guid("B1F42514-91CD-4D3A-8B25-A317D8032B24")]
+    [DefaultMember("Name")]
+    public interface CodeClass
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Children { [DispId(8)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Bases { [DispId(33)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Members { [DispId(34)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        vsCMAccess Access { [DispId(35)]
+        get; }
+        CodeElements Attributes { [DispId(36)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements ImplementedInterfaces { [DispId(61)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    /// <summary>
+    /// Bases holds the interfaces the interface extends.
+    /// </summary>
+    [ComImport]
+    [Guid("B1F42510-91CD-4D3A-8B25-A317D8032B24")]
+    [DefaultMember("Name")]
+    public interface CodeInterface
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Children { [DispId(8)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Bases { [DispId(33)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Members { [DispId(34)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Attributes { [DispId(36)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    [ComImport]
+    [Guid("B1F42511-91CD-4D3A-8B25-A317D8032B24")]
+    [DefaultMember("Name")]
+    public interface CodeStruct
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Children { [DispId(8)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Bases { [DispId(33)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Members { [DispId(34)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Attributes { [DispId(36)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements ImplementedInterfaces { [DispId(61)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    /// <summary>
+    /// The enum's values are CodeVariable members whose InitExpression is the written value text.
+    /// </summary>
+    [ComImport]
+    [Guid("B1F42512-91CD-4D3A-8B25-A317D8032B24")]
+    [DefaultMember("Name")]
+    public interface CodeEnum
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Members { [DispId(34)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Attributes { [DispId(36)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    /// <summary>
+    /// Constructors, destructors, operators and property accessors are CodeFunctions too; their
+    /// FunctionKind tells them apart.
+    /// </summary>
+    [ComImport]
+    [Guid("0CFBC2B9-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Name")]
+    public interface CodeFunction
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Children { [DispId(8)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        object Parent { [DispId(31)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        get; }
+        vsCMFunction FunctionKind { [DispId(32)]
+        get; }
+        /// <summary>
+        /// The return type; for constructors, the declaring type.
+        /// </summary>
+        CodeTypeRef Type { [DispId(35)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Parameters { [DispId(36)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        vsCMAccess Access { [DispId(38)]
+        get; }
+        bool IsShared { [DispId(40)]
+        get; }
+        /// <summary>
+        /// True for abstract and interface members, which have no body.
+        /// </summary>
+        bool MustImplement { [DispId(41)]
+        get; }
+        CodeElements Attributes { [DispId(43)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        bool CanOverride { [DispId(50)]
+        get; }
+    }
+
+    [ComImport]
+    [Guid("0CFBC2BB-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Name")]
+    public interface CodeProperty
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeClass Parent { [DispId(31)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeTypeRef Type { [DispId(34)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        /// <summary>
+        /// Getter and Setter are null when the property lacks that accessor.
+        /// </summary>
+        CodeFunction Getter { [DispId(35)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeFunction Setter { [DispId(36)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        vsCMAccess Access { [DispId(37)]
+        get; }
+        CodeElements Attributes { [DispId(38)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    [ComImport]
+    [Guid("0CFBC2BD-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Name")]
+    public interface CodeParameter
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElement Parent { [DispId(31)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeTypeRef Type { [DispId(32)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        CodeElements Attributes { [DispId(33)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+    }
+
+    /// <summary>
+    /// Name is the attribute as written (e.g. "Export"), FullName its resolved type name (e.g.
+    /// "System.ComponentModel.Composition.ExportAttribute"), Value the text of its argument list
+    /// without the parentheses. Parent is the element the attribute is applied to.
+    /// </summary>
+    [ComImport]
+    [Guid("0CFBC2BE-0D4E-11D3-8997-00C04F688DDE")]
+    [DefaultMember("Name")]
+    public interface CodeAttribute
+    {
+        string Name { [DispId(0)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        string FullName { [DispId(3)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+        CodeElements Children { [DispId(8)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get; }
+        object Parent { [DispId(31)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        get; }
+        string Value { [DispId(32)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get; }
+    }
+
+    /// <summary>
+    /// Declared with the Guid of the library's _SolutionEvents; the events are those of
+    /// _dispSolutionEvents_Event.
+    /// </summary>
+    [ComImport]
+    [Guid("BF8BBF37-5415-46A9-940D-594CAD9DEC26")]
+    public interface SolutionEvents
+    {
+        event _dispSolutionEvents_OpenedEventHandler Opened;
+        event _dispSolutionEvents_AfterClosingEventHandler AfterClosing;
+        event _dispSolutionEvents_ProjectAddedEventHandler ProjectAdded;
+        event _dispSolutionEvents_ProjectRemovedEventHandler ProjectRemoved;
+    }
+
+    /// <summary>
+    /// Declared with the Guid of the library's _ProjectItemsEvents; the events are those of
+    /// _dispProjectItemsEvents_Event.
+    /// </summary>
+    [ComImport]
+    [Guid("22800963-2811-410D-BF87-A7808EAC977D")]
+    public interface ProjectItemsEvents
+    {
+        event _dispProjectItemsEvents_ItemAddedEventHandler ItemAdded;
+        event _dispProjectItemsEvents_ItemRemovedEventHandler ItemRemoved;
+    }
+
+    /// <summary>
+    /// Declared with the Guid of the library's _TextEditorEvents; the event is that of
+    /// _dispTextEditorEvents_Event.
+    /// </summary>
+    [ComImport]
+    [Guid("23B7A868-6C89-436A-94FA-25D755456A77")]
+    public interface TextEditorEvents
+    {
+        event _dispTextEditorEvents_LineChangedEventHandler LineChanged;
+    }
+
+    #endregion
+
+    #region Constants
+
+    /// <summary>
+    /// String constants of the library; vsViewKindPrimary opens an item in its default view.
+    /// </summary>
+    [Guid("B1AB3125-0744-4B46-AA7A-8902E36D2E15")]
+    public abstract class Constants
+    {
+        public const string vsViewKindPrimary = "{00000000-0000-0000-0000-000000000000}";
+    }
+
+    /// <summary>
+    /// The values of CodeElement.Language and CodeModel.Language.
+    /// </summary>
+    [Guid("D83C7FAD-BC3A-46BB-9BFC-C0091329626D")]
+    public abstract class CodeModelLanguageConstants
+    {
+        public const string vsCMLanguageCSharp = "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}";
+    }
     #endregion
 
     #region Delegates
 
     /// <summary>
-    /// Event delegates are matched to the library's by this identifier string. Their parameter
-    /// lists and marshalling must stay exactly as declared for event sinks to bind.
+    /// Event delegates have the library's names. Their parameter lists and marshalling must stay
+    /// exactly as declared for event sinks to bind.
     /// </summary>
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispProjectItemsEvents_ItemAddedEventHandler")]
     public delegate void _dispProjectItemsEvents_ItemAddedEventHandler(
         [In, MarshalAs(UnmanagedType.Interface)] ProjectItem ProjectItem);
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispProjectItemsEvents_ItemRemovedEventHandler")]
     public delegate void _dispProjectItemsEvents_ItemRemovedEventHandler(
         [In, MarshalAs(UnmanagedType.Interface)] ProjectItem ProjectItem);
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispSolutionEvents_AfterClosingEventHandler")]
     public delegate void _dispSolutionEvents_AfterClosingEventHandler();
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispSolutionEvents_OpenedEventHandler")]
     public delegate void _dispSolutionEvents_OpenedEventHandler();
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispSolutionEvents_ProjectAddedEventHandler")]
     public delegate void _dispSolutionEvents_ProjectAddedEventHandler(
         [In, MarshalAs(UnmanagedType.Interface)] Project Project);
 
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispSolutionEvents_ProjectRemovedEventHandler")]
     public delegate void _dispSolutionEvents_ProjectRemovedEventHandler(
         [In, MarshalAs(UnmanagedType.Interface)] Project Project);
 
@@ -457,7 +1018,6 @@ namespace EnvDTE
     /// StartPoint and EndPoint bound the changed text. Hint arrives as a raw int with no enum
     /// declared here.
     /// </summary>
-    [TypeIdentifier("80cc9f66-e7d8-4ddd-85b6-d9e6cd0e93e2", "EnvDTE._dispTextEditorEvents_LineChangedEventHandler")]
     public delegate void _dispTextEditorEvents_LineChangedEventHandler(
         [In, MarshalAs(UnmanagedType.Interface)] TextPoint StartPoint,
         [MarshalAs(UnmanagedType.Interface)] TextPoint EndPoint, int Hint);

@@ -4,10 +4,10 @@ using System.Runtime.InteropServices;
 namespace EnvDTE80
 {
     /// <summary>
-    /// Embedded interop type: the TypeIdentifier and Guid must match the COM interface exactly, and
+    /// The project's own interop declaration: the Guid must match the COM interface exactly, and
     /// DispIds must stay as declared, or late-bound calls hit the wrong member.
     /// </summary>
-    [ComImport(), DefaultMember("Name"), Guid("80F4779B-835D-4873-8356-2F34A759A514"), TypeIdentifier]
+    [ComImport(), DefaultMember("Name"), Guid("80F4779B-835D-4873-8356-2F34A759A514")]
     public interface CodeAttributeArgument
     {
         string Name { [DispId(0)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(0)] [param: MarshalAs(UnmanagedType.BStr)] set; }
@@ -16,9 +16,33 @@ namespace EnvDTE80
     }
 
     /// <summary>
+    /// Arguments holds one CodeAttributeArgument per argument, positional ones with an empty Name.
+    /// </summary>
+    [ComImport(), Guid("35187E2A-E5F6-4F89-A4CE-DA254640855B"), DefaultMember("Name")]
+    public interface CodeAttribute2 : EnvDTE.CodeAttribute
+    {
+        EnvDTE.CodeElements Arguments { [DispId(202)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+
+    [ComImport(), Guid("33770C02-21B7-4224-A577-6877BDBA60EA"), DefaultMember("Name")]
+    public interface CodeProperty2 : EnvDTE.CodeProperty
+    {
+    }
+
+    /// <summary>
+    /// ProjectItemsEvents covers the items of every project, where Events.SolutionItemsEvents only
+    /// covers the solution's own items.
+    /// </summary>
+    [ComImport(), Guid("BED31E8C-F845-4397-AF13-6B82A6996C0D")]
+    public interface Events2 : EnvDTE.Events
+    {
+        EnvDTE.ProjectItemsEvents ProjectItemsEvents { [DispId(400)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+
+    /// <summary>
     /// Only the members used here are declared; adding one needs the matching DispId.
     /// </summary>
-    [ComImport(), Guid("295ADCD4-B052-49EE-934E-C6B36862A7C6"), TypeIdentifier, DefaultMember("Name")]
+    [ComImport(), Guid("295ADCD4-B052-49EE-934E-C6B36862A7C6"), DefaultMember("Name")]
     public interface CodeClass2 : EnvDTE.CodeClass
     {
         /// <summary>
@@ -31,7 +55,7 @@ namespace EnvDTE80
         bool IsShared { [DispId(210)] get; [DispId(210)] set; }
     }
 
-    [ComImport(), DefaultMember("Name"), Guid("7E20CD35-8689-466D-8EA0-A863B7EA5DB9"), TypeIdentifier]
+    [ComImport(), DefaultMember("Name"), Guid("7E20CD35-8689-466D-8EA0-A863B7EA5DB9")]
     public interface CodeFunction2 : EnvDTE.CodeFunction
     {
         bool MustImplement { [DispId(41)] get; [DispId(41)] set; }
@@ -42,13 +66,13 @@ namespace EnvDTE80
     /// <summary>
     /// Namespace holds the imported namespace text of a using directive.
     /// </summary>
-    [ComImport(), Guid("0C9A256E-0FF9-4D4A-88E6-304ACF78225F"), TypeIdentifier, DefaultMember("Name")]
+    [ComImport(), Guid("0C9A256E-0FF9-4D4A-88E6-304ACF78225F"), DefaultMember("Name")]
     public interface CodeImport : EnvDTE.CodeElement
     {
         string Namespace { [DispId(201)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(201)] [param: MarshalAs(UnmanagedType.BStr)] set; }
     }
 
-    [ComImport(), Guid("35CD9E36-7C96-4429-968F-C0C350CB1A47"), TypeIdentifier, DefaultMember("Name")]
+    [ComImport(), Guid("35CD9E36-7C96-4429-968F-C0C350CB1A47"), DefaultMember("Name")]
     public interface CodeParameter2 : EnvDTE.CodeParameter
     {
         /// <summary>
@@ -63,7 +87,7 @@ namespace EnvDTE80
     /// Values are powers of two so kinds can be combined; keep them unchanged to match the host
     /// enum.
     /// </summary>
-    [TypeIdentifier("1a31287a-4d7d-413e-8e32-3b374931bd89", "EnvDTE80.vsCMClassKind"), Guid("DBDF9319-8FCC-4950-A50D-1E6FB5490869")]
+    [Guid("DBDF9319-8FCC-4950-A50D-1E6FB5490869")]
     public enum vsCMClassKind
     {
         vsCMClassKindMainClass = 1,
@@ -75,7 +99,7 @@ namespace EnvDTE80
     /// <summary>
     /// Override kinds are flags; None is zero, so test bits rather than equality.
     /// </summary>
-    [TypeIdentifier("1a31287a-4d7d-413e-8e32-3b374931bd89", "EnvDTE80.vsCMOverrideKind"), Guid("3E30C32D-9E8D-4919-8CC4-C3D75879BC52")]
+    [Guid("3E30C32D-9E8D-4919-8CC4-C3D75879BC52")]
     public enum vsCMOverrideKind
     {
         vsCMOverrideKindNone = 0,
@@ -86,7 +110,7 @@ namespace EnvDTE80
         vsCMOverrideKindSealed = 16,
     }
 
-    [TypeIdentifier("1a31287a-4d7d-413e-8e32-3b374931bd89", "EnvDTE80.vsCMParameterKind"), Guid("2366AEF3-BA49-4A96-B4A1-B8BF1ACB2600")]
+    [Guid("2366AEF3-BA49-4A96-B4A1-B8BF1ACB2600")]
     public enum vsCMParameterKind
     {
         vsCMParameterKindNone = 0,

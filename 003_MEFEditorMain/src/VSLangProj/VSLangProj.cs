@@ -7,7 +7,7 @@ namespace VSLangProj
     /// <summary>
     /// Project reference as seen by the host; Path is the referenced assembly file.
     /// </summary>
-    [ComImport(), Guid("35D6FB50-35B6-4C81-B91C-3930B0D95386"), TypeIdentifier]
+    [ComImport(), Guid("35D6FB50-35B6-4C81-B91C-3930B0D95386")]
     public interface Reference
     {
         string Name { [DispId(5)] [return: MarshalAs(UnmanagedType.BStr)] get; }
@@ -20,7 +20,7 @@ namespace VSLangProj
         EnvDTE.Project SourceProject { [DispId(0x10)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
-    [ComImport(), Guid("B8758EE4-0553-4BC9-8432-440449D35C14"), DefaultMember("Item"), TypeIdentifier]
+    [ComImport(), Guid("B8758EE4-0553-4BC9-8432-440449D35C14"), DefaultMember("Item")]
     public interface References : IEnumerable
     {
         /// <summary>
@@ -32,12 +32,38 @@ namespace VSLangProj
         new IEnumerator GetEnumerator();
     }
 
+    [ComImport(), Guid("2CFB826F-F6BF-480D-A546-95A0381CC411")]
+    public interface VSProject
+    {
+        References References { [DispId(1)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+        EnvDTE.Project Project { [DispId(4)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+        VSProjectEvents Events { [DispId(12)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+
+    [ComImport(), Guid("F8B92546-F1A2-4066-92F6-FDF2E691A50C")]
+    public interface VSProjectEvents
+    {
+        ReferencesEvents ReferencesEvents { [DispId(1)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+
+    /// <summary>
+    /// Declared with the Guid of the library's _ReferencesEvents; the events are those of
+    /// _dispReferencesEvents_Event.
+    /// </summary>
+    [ComImport(), Guid("1CF40C9E-D548-4B45-AD0F-3D7843F62BBB")]
+    public interface ReferencesEvents
+    {
+        event _dispReferencesEvents_ReferenceAddedEventHandler ReferenceAdded;
+
+        event _dispReferencesEvents_ReferenceRemovedEventHandler ReferenceRemoved;
+    }
+
     /// <summary>
     /// Handler signatures must stay as declared to bind to the host reference events.
     /// </summary>
-    [TypeIdentifier("49a1950e-3e35-4595-8cb9-920c64c44d67", "VSLangProj._dispReferencesEvents_ReferenceAddedEventHandler")]
     public delegate void _dispReferencesEvents_ReferenceAddedEventHandler([MarshalAs(UnmanagedType.Interface), In] Reference pReference);
 
-    [TypeIdentifier("49a1950e-3e35-4595-8cb9-920c64c44d67", "VSLangProj._dispReferencesEvents_ReferenceRemovedEventHandler")]
     public delegate void _dispReferencesEvents_ReferenceRemovedEventHandler([MarshalAs(UnmanagedType.Interface), In] Reference pReference);
 }
