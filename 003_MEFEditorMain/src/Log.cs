@@ -2,8 +2,6 @@ using MEFEditor.ExtensionPoints;
 
 namespace MEFEditor.Main
 { 
-    public delegate void LogEvent(ILogEntry newEntry);
-
     public static class Log
     {
         /// <summary>

@@ -70,8 +70,10 @@ namespace MEFEditor.Main
                         // Each collection stays null if composition did not fill it, hence the
                         // checks.
                         if(connector.languages  != null) addLanguages(connector);
-                        if(connector.typeDefinitions != null) addTypeDefinitions(connector);
+                        // Drawings come before the type definitions, because loading the runtime
+                        // already looks up drawings and caches the types found without one.
                         if(connector.drawingDefinitions != null) addDrawingDefinitions(connector);
+                        if(connector.typeDefinitions != null) addTypeDefinitions(connector);
                     },
                     "Integrating user extensions into editor");
 

@@ -61,8 +61,7 @@ namespace MEFEditor.Main
             get
             {
                 if (_dte == null || _dte.Solution == null) return null;
-                // StartupProjects holds project names; only the first one is used, and it is
-                // compared with the project FullName.
+                // StartupProjects holds project unique names; only the first one is used.
                 Array startUpProjArr = (Array)_dte.Solution.SolutionBuild.StartupProjects;
                 if (startUpProjArr.Length > 0)
                 {
@@ -70,7 +69,7 @@ namespace MEFEditor.Main
                     // Only projects known to CodeModelManager are searched, so a startup project
                     // missing there falls through to the default below.
                     foreach (Project project in ChangesHandling.CodeModelManager.Projects)
-                        if (project.FullName == projName) return project;
+                        if (project.UniqueName == projName) return project;
                 }
 
                 // Automation collections are 1-based, so Item(1) is the first project in the

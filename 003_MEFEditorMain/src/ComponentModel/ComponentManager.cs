@@ -154,7 +154,11 @@ namespace MEFEditor.Main.ComponentModel
 
             List<object> badRequests = new List<object>();
 
-            foreach (var chg in _changesQueue)
+            // The queue is taken out before processing, because pumped events and fired
+            // dependencies add to it while the loop runs; those additions wait for the next flush.
+            var queue = _changesQueue.ToArray();
+            _changesQueue.Clear();
+            foreach (var chg in queue)
             {
                 Action action = () =>
                 {
@@ -185,10 +189,7 @@ namespace MEFEditor.Main.ComponentModel
                 _changed = false;
             }
 
-            ///any unfinished requests are stored
-            _changesQueue.Clear();
-            // Only failed requests remain queued and are retried on the next flush. Anything added
-            // to the queue during this flush is discarded by the Clear.
+            // Failed requests are queued again and retried on the next flush.
             _changesQueue.AddRange(badRequests);
         }
     }

@@ -123,7 +123,7 @@ namespace MEFEditor.Main.ComponentModel
         /// try to find most suitable start instance depends on composition point method
         /// <see cref="IMethodInfo.IsStatic"/>
         /// <see cref="IMethodInfo.IsConstructor"/>
-        /// <see cref="MethodTools.GetParamLessCtor"/>
+        /// <see cref="TypeTools.GetParamLessCtor"/>
         /// </summary>
         IInstance prepareStartInstance(CrossCallData ccData)
         {
@@ -148,7 +148,7 @@ namespace MEFEditor.Main.ComponentModel
                 if (metH.IsConstructor) return startObj;
                 else
                 {
-                    var paramLess = MethodTools.GetParamLessCtor(_component, false);
+                    var paramLess = TypeTools.GetParamLessCtor(_component, false);
                     if (paramLess == null) return startObj;
                     else
                     {

@@ -215,12 +215,18 @@ namespace MEFEditor.Main.DependencyHandling
             switch (type)
             {
                 case DependencyType.AllChanges:
+                case DependencyType.None:
+                case DependencyType.Declaration:
+                case DependencyType.Extension:
+                case DependencyType.File:
                     return _allDeps;
                 case DependencyType.TypeAccessDependency:
+                case DependencyType.RequiredByPosition:
                     return _changeDeps;
                 case DependencyType.BodyChanges:
                     return _bodyChangeDeps;
                 case DependencyType.Remove:
+                case DependencyType.zeroStateTime:
                     return _removeDeps;
             }
 

@@ -1,5 +1,4 @@
 using MEFEditor.ExtensionPoints;
-using MEFEditor.Main.ObjectModel.ModelElements;
 using System.Collections.Generic;
 using System.Linq;
 

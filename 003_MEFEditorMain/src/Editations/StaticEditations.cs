@@ -1,6 +1,5 @@
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.ComponentModel;
-using MEFEditor.Main.ObjectModel.ModelElements;
 using MEFEditor.Main.Tools;
 using System.Collections.Generic;
 using System.Linq;

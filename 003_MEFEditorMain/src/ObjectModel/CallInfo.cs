@@ -11,7 +11,7 @@ namespace MEFEditor.Main.ObjectModel
         /// Builds one ArgumentInfo for each instance, in the same order. A null array throws when
         /// it is enumerated.
         /// </summary>
-        public CallInfo( IInstance[] arguments )
+        public CallInfo( params IInstance[] arguments )
         {
             var infos = new List<IArgumentInfo>();
             foreach( var arg in arguments )

@@ -74,7 +74,7 @@ namespace MEFEditor.Main.ObjectModel
         public static Instance ConstructSharedInstance(InternalType type, CrossCallData ccData)
         {
             Instance instance = new Instance(type, ccData, true);
-            IMethodInfo paramLess = MethodTools.GetParamLessCtor(type, true);
+            IMethodInfo paramLess = Tools.TypeTools.GetParamLessCtor(type, true);
 
             if (paramLess != null)
                 instance.CallMethod(paramLess, new CallInfo());

@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using System.Windows.Threading;
 
 namespace MEFEditor.Main.Tools
@@ -7,13 +6,13 @@ namespace MEFEditor.Main.Tools
     static class CPUTools
     {
         /// <summary>
-        /// Pumps pending WinForms messages, then queues an empty WPF action at idle priority
-        /// without waiting for it. Needs Application.Current to be set.
+        /// Pumps pending WinForms messages, then queues an empty action at idle priority on the
+        /// current thread's dispatcher without waiting for it.
         /// </summary>
         public static void DoEvents()
         {
             System.Windows.Forms.Application.DoEvents();
-            Application.Current.Dispatcher.BeginInvoke( new Action( delegate { } ), DispatcherPriority.SystemIdle );
+            Dispatcher.CurrentDispatcher.BeginInvoke( new Action( delegate { } ), DispatcherPriority.SystemIdle );
         }
     }
 }

@@ -44,7 +44,7 @@ namespace MEFEditor.Main.Tools
         /// A type counts as a component if it, or any of its direct children, carries an import,
         /// export, importing-constructor or composition-point attribute.
         /// </summary>
-        internal static bool IsComponent(CodeElement el)
+        internal static bool IsComponent(this CodeElement el)
         {
             if (!el.IsTypeDefinition())
                 return false;

@@ -16,7 +16,7 @@ namespace MEFEditor.Main.Tools
         /// <param name="action">exception throw code</param>
         /// <param name="actionDescription">action description, EN: displayed after when</param>
         /// <returns>logEntry containing exception description</returns>
-        public static ILogEntry ExecutingExceptions(System.Action action, string actionDescription)
+        public static ILogEntry ExecutingExceptions(this System.Action action, string actionDescription)
         {
             // Every exception from the action is turned into an error log entry and none is
             // rethrown, so callers must check the returned entry instead of catching.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MEFEditor.ExtensionPoints;
 using MEFEditor.ExtensionPoints.ObjectModel;
-using MEFEditor.Main.ObjectModel.ModelElements;
 using MEFEditor.Main.Interpreting;
 
 namespace MEFEditor.Main.ObjectModel.Executing

@@ -137,7 +137,7 @@ namespace MEFEditor.Main.ObjectModel.Executing
             // instance count.
             if (!type.CanLoadFrom(data)) return null;
             var instance = createInstance(type);
-            var info = new ExecInfo(_ccData, instance);
+            var info = new ExecInfo(_ccData, instance, null);
             // The context must be set before DirectLoad, which receives this info.
             info.SetContext(_ccData.Context);
             type.DirectLoad(info, data);

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using MEFEditor.ExtensionPoints;
 using System.Text.RegularExpressions;
+using IMemberDefinition = MEFEditor.ExtensionPoints.IMemberDefinition;
 
 namespace MEFEditor.Main.TypeSystem.MSIL
 {

@@ -1,6 +1,5 @@
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.Editations;
-using MEFEditor.Main.TypeSystem.Runtimes;
 using MEFEditor.Main.TypeSystem.Internals;
 
 namespace MEFEditor.Main.TypeSystem.Primitives
@@ -43,7 +42,7 @@ namespace MEFEditor.Main.TypeSystem.Primitives
         /// </summary>
         public void Log(LogLevels level, string message, string description = null)
         {
-            var entry = new LogEntry(level, message, description);
+            var entry = new LogEntry(level, message, description, null);
             Main.Log.Entry(entry);
         }
     }

@@ -1,7 +1,6 @@
 using EnvDTE;
 using EnvDTE80;
 using MEFEditor.ExtensionPoints;
-using MEFEditor.Main.AdditionalAttributesHandling;
 using MEFEditor.Main.Tools;
 using MEFEditor.Main.TypeSystem.UsrDefinitions;
 using System;

@@ -331,9 +331,9 @@ namespace MEFEditor.Main.TypeSystem.UsrDefinitions
 
         public void DirectLoad(IExecInfo info, object data)
         {
-            // Enum instances keep their numeric value under the "EnumValue" key; CanLoadFrom
-            // limits this to enums with int data.
-            info.SetData("EnumValue", data);
+            // Enum instances keep their numeric value under the key that IInstance.Value reads;
+            // CanLoadFrom limits this to enums with int data.
+            info.SetData(".mefeditor.value-dataField", data);
         }
         public bool CanLoadFrom(object data)
         {

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using MEFEditor.ExtensionPoints;
+using MEFEditor.Main.ObjectModel;
+
+namespace MEFEditor.Main.CacheSystem
+{
+    /// <summary>
+    /// Remembers what the parsers made of given instructions, one entry per parsing stage, so that
+    /// the same instructions are not parsed again while the dependencies of the result stay valid.
+    /// </summary>
+    internal static class InvokeInfoCache
+    {
+        private static Dictionary<Tuple<object, string, IType>, CachedInvokeInfo> _conversions =
+            new Dictionary<Tuple<object, string, IType>, CachedInvokeInfo>();
+
+        /// <summary>
+        /// Returns the cached translation of source, or null on a miss. An entry with an invalid
+        /// dependency is dropped and counts as a miss.
+        /// </summary>
+        public static CachedInvokeInfo ConvertInvokeInfo(IInvokeInfo source)
+        {
+            var key = getKey(source);
+            CachedInvokeInfo cached;
+            if (key == null || !_conversions.TryGetValue(key, out cached))
+                return null;
+
+            if (cached.Dependencies.Any(dep => !dep.IsValid))
+            {
+                _conversions.Remove(key);
+                return null;
+            }
+            return cached;
+        }
+
+        /// <summary>
+        /// Stores the translation. The dependencies are copied at once, because the caller clears
+        /// the set it passes right after this call.
+        /// </summary>
+        public static void SetConversion(IInvokeInfo source, IInvokeInfo parsed, IEnumerable<IDependency> deps)
+        {
+            var key = getKey(source);
+            if (key == null)
+                return;
+
+            _conversions[key] = new CachedInvokeInfo(parsed, deps);
+        }
+
+        /// <summary>
+        /// Forgets every translation, used when the type system is reloaded.
+        /// </summary>
+        public static void Clear()
+        {
+            _conversions.Clear();
+        }
+
+        /// <summary>
+        /// Wrappers such as initialized invoke infos are rebuilt with each definition but keep the
+        /// same instructions, so the key is the instructions with their language. The type the code
+        /// runs in is part of the key too, because one generic body resolves its type names
+        /// differently for each type argument. Dirty or empty instructions are not cached.
+        /// </summary>
+        private static Tuple<object, string, IType> getKey(IInvokeInfo source)
+        {
+            if (source.IsDirty || source.Instructions == null)
+                return null;
+
+            var ccData = ObjectModelManager.ActiveCrossCallData;
+            var context = ccData == null ? null : ccData.Context;
+            var contextType = context == null ? null : context.ContextType;
+            return Tuple.Create(source.Instructions, source.Language, contextType);
+        }
+    }
+}

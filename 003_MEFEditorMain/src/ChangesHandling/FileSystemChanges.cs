@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Threading;
+
+using MEFEditor.ExtensionPoints;
+using MEFEditor.Main.DependencyHandling;
+
+namespace MEFEditor.Main.ChangesHandling
+{
+    /// <summary>
+    /// Watches folders on disk, so that results read from a folder are invalidated when a file in
+    /// it is created, changed, renamed or deleted.
+    /// </summary>
+    internal static class FileSystemChanges
+    {
+        private static Dictionary<string, FileSystemWatcher> _watchers = new Dictionary<string, FileSystemWatcher>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Watcher events come on a pool thread; they are handed to the thread that asked for the
+        /// dependency, where the type system runs.
+        /// </summary>
+        private static Dispatcher _dispatcher;
+
+        /// <summary>
+        /// A dependency that fires on the next change in the folder. All callers asking for one
+        /// folder share the dependency until it fires.
+        /// </summary>
+        public static IDependency GetFolderDependency(string folderPath)
+        {
+            string path = Path.GetFullPath(folderPath);
+            if (!_watchers.ContainsKey(path) && Directory.Exists(path))
+                watch(path);
+
+            return DependencyManager.CreateDependency(path, "Folder dependency", DependencyType.AllChanges, path);
+        }
+
+        private static void watch(string path)
+        {
+            _dispatcher = Dispatcher.CurrentDispatcher;
+            var watcher = new FileSystemWatcher(path);
+            FileSystemEventHandler handler = (sender, e) => onFolderChange(path);
+            watcher.Changed += handler;
+            watcher.Created += handler;
+            watcher.Deleted += handler;
+            watcher.Renamed += (sender, e) => onFolderChange(path);
+            watcher.EnableRaisingEvents = true;
+            _watchers[path] = watcher;
+        }
+
+        private static void onFolderChange(string path)
+        {
+            _dispatcher.BeginInvoke(new Action(() => DependencyManager.OnChange(path)));
+        }
+    }
+}
