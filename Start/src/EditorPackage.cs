@@ -22,6 +22,7 @@ namespace MEFEditor.Start
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
     [ProvideAutoLoad(UIContextGuids80.SolutionExists, PackageAutoLoadFlags.BackgroundLoad)]
     [ProvideToolWindow(typeof(EditorToolWindow))]
+    [ProvideToolWindowVisibility(typeof(EditorToolWindow), UIContextGuids80.SolutionExists)]
     [ProvideBindingPath]
     [Guid("d74a084d-2215-4c13-b1d2-75edde51db1d")]
     public sealed class EditorPackage : AsyncPackage
