@@ -4,7 +4,8 @@ namespace MEFEditor
 {
     /// <summary>
     /// Marks a method as a composition point: the editor interprets its body and shows the
-    /// composition it makes. The arguments are the values passed to the method's parameters.
+    /// composition it makes. The arguments are the values passed to the method's parameters; the
+    /// editor reads them from the code, not from this object.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false)]
     public class CompositionPointAttribute : Attribute
@@ -15,12 +16,6 @@ namespace MEFEditor
         /// <param name="arguments">Arguments of the composition point method.</param>
         public CompositionPointAttribute(params object[] arguments)
         {
-            Arguments = arguments;
         }
-
-        /// <summary>
-        /// Arguments that the composition point method is called with.
-        /// </summary>
-        public object[] Arguments { get; private set; }
     }
 }

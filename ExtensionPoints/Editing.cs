@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace MEFEditor.ExtensionPoints
 {
     /// <summary>
@@ -155,7 +157,7 @@ namespace MEFEditor.ExtensionPoints
         /// <summary>Transformation that the removal made.</summary>
         IEditTransformation RemoveTransformation { get; }
         /// <summary>Every provider that was removed, the cascaded ones included.</summary>
-        System.Collections.Generic.IEnumerable<IRemoveProvider> RemovedProviders { get; }
+        IEnumerable<IRemoveProvider> RemovedProviders { get; }
     }
 
     /// <summary>

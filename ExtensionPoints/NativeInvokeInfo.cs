@@ -11,7 +11,7 @@ namespace MEFEditor.ExtensionPoints
         /// <summary>
         /// Key of the native method interpreter.
         /// </summary>
-        public const string NativeLanguage = "native_method";
+        private const string NativeLanguage = "native_method";
 
         private readonly NativeInstructions _routine;
         private readonly NativeParameter[] _parameters;

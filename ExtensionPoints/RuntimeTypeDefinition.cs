@@ -14,7 +14,7 @@ namespace MEFEditor.ExtensionPoints
         /// <summary>
         /// Data key of the CLR value behind <see cref="IInstance.Value"/>.
         /// </summary>
-        public const string ValueDataField = ".mefeditor.value-dataField";
+        private const string ValueDataField = ".mefeditor.value-dataField";
 
         /// <summary>Full name with generic parameter names.</summary>
         protected string _rawName;
@@ -133,7 +133,7 @@ namespace MEFEditor.ExtensionPoints
         /// </summary>
         /// <param name="value">Tested value.</param>
         /// <param name="connector">Connector of the loaded type.</param>
-        /// <param name="dataField">Data key of the value; null for <see cref="ValueDataField"/>.</param>
+        /// <param name="dataField">Data key of the value; null for <c>.mefeditor.value-dataField</c>.</param>
         protected bool TestValueField<T>(T value, ITypeLoadingConnector connector, string dataField = null)
         {
             IInstance instance = connector.InstanceCreator.CreateInstance(typeof(T).FullName, value);
