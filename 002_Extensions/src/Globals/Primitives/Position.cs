@@ -44,7 +44,7 @@ namespace Extensions.Globals.Primitives
             IPosition temp = Shift(-3);
             if (temp.Offset <= 0)
                 temp = this;
-            IReader reader = Language.Read(temp, 6);
+            object reader = Language.Read(temp, 6);
             return reader.ToString();
         }
     }
