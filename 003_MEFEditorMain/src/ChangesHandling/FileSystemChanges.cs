@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Windows.Threading;
 
 using MEFEditor.ExtensionPoints;
@@ -18,9 +19,9 @@ namespace MEFEditor.Main.ChangesHandling
 
         /// <summary>
         /// Watcher events come on a pool thread; they are handed to the thread that asked for the
-        /// dependency, where the type system runs.
+        /// dependency, where the type system runs, through its UI loop or else its dispatcher.
         /// </summary>
-        private static Dispatcher _dispatcher;
+        private static SynchronizationContext _context;
 
         /// <summary>
         /// A dependency that fires on the next change in the folder. All callers asking for one
@@ -37,7 +38,7 @@ namespace MEFEditor.Main.ChangesHandling
 
         private static void watch(string path)
         {
-            _dispatcher = Dispatcher.CurrentDispatcher;
+            _context = SynchronizationContext.Current ?? new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher);
             var watcher = new FileSystemWatcher(path);
             FileSystemEventHandler handler = (sender, e) => onFolderChange(path);
             watcher.Changed += handler;
@@ -50,7 +51,7 @@ namespace MEFEditor.Main.ChangesHandling
 
         private static void onFolderChange(string path)
         {
-            _dispatcher.BeginInvoke(new Action(() => DependencyManager.OnChange(path)));
+            _context.Post(state => DependencyManager.OnChange(path), null);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace MEFEditor.Main.Tools
         public static void DoEvents()
         {
             System.Windows.Forms.Application.DoEvents();
-            Dispatcher.CurrentDispatcher.BeginInvoke( new Action( delegate { } ), DispatcherPriority.SystemIdle );
+            Dispatcher.CurrentDispatcher.BeginInvoke( DispatcherPriority.SystemIdle, new Action( delegate { } ) );
         }
     }
 }

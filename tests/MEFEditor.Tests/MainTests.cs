@@ -1,0 +1,112 @@
+using System;
+using System.ComponentModel.Composition;
+using System.IO;
+using System.Linq;
+
+using MEFEditor.ExtensionPoints;
+using MEFEditor.Main.DependencyHandling;
+using MEFEditor.Main.TypeSystem;
+using Xunit;
+
+namespace MEFEditor.Tests
+{
+    /// <summary>
+    /// Jobs of the editor core that need no source code.
+    /// </summary>
+    [Collection("Main services")]
+    public class MainTests
+    {
+        private readonly MainServicesFixture _services;
+
+        public MainTests(MainServicesFixture services)
+        {
+            _services = services;
+        }
+
+        [Fact]
+        public void Start_RegistersBuiltInTypesWithoutErrors()
+        {
+            Assert.Empty(_services.StartEntries.Where(entry => entry.Level == LogLevels.Error).Select(entry => entry.Message + ": " + entry.Description));
+            Assert.Null(Main.Services.TerminationError);
+
+            var runtime = AssemblyLoader.Runtime;
+            foreach (var name in new[] { "System.Object", "object", "System.Void", "void", "System.Null", "System.Array<System.Object,1>", "System.Proxy<System.Object>",
+                typeof(ImportAttribute).FullName, typeof(ImportManyAttribute).FullName, typeof(ExportAttribute).FullName,
+                typeof(ExportMetadataAttribute).FullName, typeof(CompositionPointAttribute).FullName })
+                Assert.True(runtime.FindType(name) != null, name);
+
+            Assert.Throws<NotSupportedException>(() => Main.Services.Export(new object()));
+        }
+
+        [Theory]
+        [InlineData(DependencyType.None, "add")]
+        [InlineData(DependencyType.AllChanges, "add")]
+        [InlineData(DependencyType.Declaration, "change")]
+        [InlineData(DependencyType.Extension, "remove")]
+        [InlineData(DependencyType.File, "change")]
+        [InlineData(DependencyType.TypeAccessDependency, "change")]
+        [InlineData(DependencyType.RequiredByPosition, "change")]
+        [InlineData(DependencyType.Remove, "remove")]
+        [InlineData(DependencyType.zeroStateTime, "remove")]
+        public void Dependency_FiresOnTheChangesOfItsType(DependencyType type, string change)
+        {
+            var target = "Target." + type;
+            var dependency = DependencyManager.CreateDependency(null, "test", type, target);
+            bool fired = false;
+            DependencyManager.Add(() => fired = true, dependency);
+
+            if (change == "add")
+                DependencyManager.OnAdd(target);
+            else if (change == "change")
+                DependencyManager.OnChange(target);
+            else
+                DependencyManager.OnRemove(target);
+
+            Assert.True(fired);
+            Assert.False(dependency.IsValid);
+        }
+
+        [Fact]
+        public void LoadAssembly_ModelsCompiledTypesAndComponents()
+        {
+            var path = typeof(ExportedPart).Assembly.Location;
+            var assembly = AssemblyLoader.LoadAssembly(path, true, false);
+
+            Assert.Equal("MEFEditor.Tests", assembly.Name);
+            Assert.Same(assembly, AssemblyLoader.LoadAssembly(path, true, false));
+
+            var part = Assert.Single(assembly.Components);
+            Assert.Equal(typeof(ExportedPart).FullName, part.FullName);
+            Assert.Equal(typeof(ExportedPart).FullName, Assert.Single(part.ComponentInfo.SelfExports).Contract);
+            Assert.Contains(part.Methods, method => method.Signature == "Describe");
+            Assert.Contains(assembly.FindType(typeof(MainTests).FullName).Methods, method => method.Signature == "LoadAssembly_ModelsCompiledTypesAndComponents");
+        }
+
+        [Fact]
+        public void LoadAssembly_OfAFileThatIsNoAssembly_GivesNull()
+        {
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, "not an assembly");
+
+            Assert.Null(AssemblyLoader.LoadAssembly(path, true, false));
+        }
+
+        [Fact]
+        public void DoEvents_RunsWithoutWpfApplication()
+        {
+            Main.Tools.CPUTools.DoEvents();
+        }
+    }
+
+    /// <summary>
+    /// The one component of this assembly, read back by the assembly test.
+    /// </summary>
+    [Export]
+    public class ExportedPart
+    {
+        public string Describe()
+        {
+            return "part";
+        }
+    }
+}
