@@ -26,8 +26,8 @@ namespace Extensions.ObjectModel
 			ComposablePartCatalog = typeof(ComposablePartCatalog).FullName;
 			ComposablePartCatalogCollection = "System.ComponentModel.Composition.Hosting.ComposablePartCatalogCollection";
 			// Example:
-			// "System.Collections.ICollection<System.ComponentModel.Composition.Primitives.ComposablePartCatalog>".
-			Collection_ComposablePartCatalog = string.Format("System.Collections.ICollection<{0}>", ComposablePartCatalog);
+			// "System.Collections.Generic.ICollection<System.ComponentModel.Composition.Primitives.ComposablePartCatalog>".
+			Collection_ComposablePartCatalog = string.Format("System.Collections.Generic.ICollection<{0}>", ComposablePartCatalog);
 		}
 
 		
