@@ -484,6 +484,9 @@ namespace Extensions.ParsingCSharp
                     }
                     break;
 
+                // A postfix "++" or "--" changes its variable as the prefix one does (and so
+                // gives the changed value).
+                case NodeTypes.postOperator:
                 case NodeTypes.prefixOperator:
                     baseProvider = getPrefixOperator(baseNode);
                     nextNode = baseNode.Child;
@@ -732,10 +735,9 @@ namespace Extensions.ParsingCSharp
                     break;
                         
                 default:
-                    // Every binary operator other than "==" and "!=" that contains '=' is treated
-                    // as an assignment. This also catches compound forms such as "+=" and
-                    // comparisons such as "<=" and ">=".
-                    if(node.Value.Contains('=')) 
+                    // Every binary operator other than "==", "!=", "<=" and ">=" that contains '='
+                    // is an assignment, compound forms such as "+=" included.
+                    if(node.Value.Contains('=') && node.Value != "<=" && node.Value != ">=") 
                         call = getAssign(node);
                     else
                         call = getOperatorCall(node);
