@@ -237,14 +237,15 @@ namespace Extensions.ParsingCSharp
                     return;
                 case "break":
                 case "continue":
-                    lines.Add(new CodeNode(NodeTypes.keyword, token.Value, _lexer.Move()));
-                    expect(";");
+                    var keyword = new CodeNode(NodeTypes.keyword, token.Value, _lexer.Move());
+                    keyword.Cover(expect(";"));
+                    lines.Add(keyword);
                     return;
                 case "return":
                     var ret = new CodeNode(NodeTypes.prefixOperator, "return", _lexer.Move());
                     if (!isCurrent(";"))
                         ret.AddArgument(parseExpression());
-                    expect(";");
+                    ret.Cover(expect(";"));
                     lines.Add(ret);
                     return;
             }
@@ -254,8 +255,9 @@ namespace Extensions.ParsingCSharp
             if (tryDeclaration(lines))
                 return;
 
-            lines.Add(parseExpression());
-            expect(";");
+            CodeNode expression = parseExpression();
+            expression.Cover(expect(";"));
+            lines.Add(expression);
         }
 
         /// <summary>
@@ -346,7 +348,7 @@ namespace Extensions.ParsingCSharp
             else if (!tryDeclaration(init))
             {
                 init.Add(parseExpression());
-                expect(";");
+                init[0].Cover(expect(";"));
             }
             if (init.Count != 1)
                 throw error("A for statement with several initializers is not supported", block.SourceToken);
@@ -415,8 +417,8 @@ namespace Extensions.ParsingCSharp
         }
 
         /// <summary>
-        /// A statement ends before its closing token, the ';' or '}' just read, so that the token
-        /// after the statement's end is that closing token.
+        /// A block statement ends before its closing token, the '}' or ';' just read, so that its
+        /// block ends one token further, where the token after the closing one starts.
         /// </summary>
         private CodeNode finishStatement(CodeNode statement)
         {
@@ -458,7 +460,7 @@ namespace Extensions.ParsingCSharp
                 _lexer.Reset(resume);
                 lines.Add(parseDeclarator(type, false));
             }
-            expect(";");
+            lines[lines.Count - 1].Cover(expect(";"));
             return true;
         }
 

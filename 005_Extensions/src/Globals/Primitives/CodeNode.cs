@@ -9,7 +9,8 @@ namespace Extensions.Globals.Primitives
     /// whole token list of the source, so a node's start and end give source positions.
     /// The first node of a member chain (a.b.c()) stands for the whole expression, so its tokens
     /// run to the end of the chain; the other nodes of the chain span their own name, arguments
-    /// and indexer. A statement ends before its closing ';' or '}'.
+    /// and indexer. A statement ends with its ';'; a block statement (braces, if, while, for, do,
+    /// switch) ends before its closing '}' or ';', so that its block ends after that token.
     /// </summary>
     class CodeNode : INodeAST
     {
