@@ -89,7 +89,7 @@ namespace Extensions.ParsingCSharp
             INodeAST assign = loop.Arguments[1].Subsequence.Lines.Single();
             return loop.Value == "while" && loop.Arguments[0].Value == "=="
                 && assign.Value == "=" && assign.Arguments[1].Value == "b"
-                && assign.StartingToken.Position.Offset == 30;
+                && assign.StartingToken.Position.Offset == 31;
         }
 
         #region Sources
@@ -109,7 +109,7 @@ namespace Extensions.ParsingCSharp
                 case vsCMElement.vsCMElementFunction:
                     return parseBody(readText(vsCMPart.vsCMPartBody));
                 case vsCMElement.vsCMElementVariable:
-                    return parseInitializer(readText(vsCMPart.vsCMPartWholeWithAttributes));
+                    return parseInitializer(readText(vsCMPart.vsCMPartWholeWithAttributes), _element.Name);
                 case vsCMElement.vsCMElementAttribute:
                     return parseAttribute(readText(vsCMPart.vsCMPartWholeWithAttributes), _element.FullName);
                 default:
@@ -149,13 +149,14 @@ namespace Extensions.ParsingCSharp
         }
 
         /// <summary>
-        /// The initializer of a field: the expression after the first '=' outside brackets.
+        /// The initializer of a field: the expression after its name and '=' outside brackets
+        /// (the text may declare several fields).
         /// </summary>
-        private CodeNode parseInitializer(string text)
+        private CodeNode parseInitializer(string text, string name)
         {
             _lexer = new Lexer(text, 0, _element, _language);
             int depth = 0;
-            while (!_lexer.End && !(depth == 0 && isCurrent("=")))
+            while (!_lexer.End && !(depth == 0 && nameOf(_lexer.Current) == name && _lexer.Current.Next.Value == "="))
             {
                 string bracket = _lexer.Move().Value;
                 if (bracket == "(" || bracket == "[" || bracket == "{")
@@ -163,6 +164,7 @@ namespace Extensions.ParsingCSharp
                 else if (bracket == ")" || bracket == "]" || bracket == "}")
                     depth--;
             }
+            _lexer.Move();
             expect("=");
             CodeNode value = parseExpression();
             if (!_lexer.End && !isCurrent(";") && !isCurrent(","))
