@@ -24,15 +24,12 @@ namespace MEFEditor.Tests
             Main.LogEvent collect = entries.Add;
             Main.Log.OnLog += collect;
 
-            // The extension folder holds the Extensions assembly that the tests reference.
             // The extension folder holds only Extensions.dll: the other assemblies beside the tests
             // (Interpreting above all) would register their definitions a second time.
             var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.Extensions");
             Directory.CreateDirectory(folder);
             var output = Path.GetDirectoryName(new Uri(typeof(MainServicesFixture).Assembly.CodeBase).LocalPath);
             File.Copy(Path.Combine(output, "Extensions.dll"), Path.Combine(folder, "Extensions.dll"), true);
-            var extensions = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(MainServicesFixture).Assembly.CodeBase).LocalPath), "Extensions.dll");
-            File.Copy(extensions, Path.Combine(folder, "Extensions.dll"), true);
 
             Interpreting.Services.Start();
             Main.Services.Start(folder);
