@@ -91,7 +91,7 @@ namespace MEFEditor.Start
                 if (!editation.IsActive)
                     continue;
                 var item = new MenuItem { Header = editation.MenuEntry };
-                item.Click += (sender, e) => Apply(editation.MenuEntry, editation.MakeTransformation);
+                item.Click += (sender, e) => Apply("applying " + editation.MenuEntry, editation.MakeTransformation);
                 menu.Items.Add(item);
             }
             menu.IsOpen = menu.Items.Count > 0;
