@@ -37,8 +37,10 @@ namespace MEFEditor.Main.TypeSystem.MSIL
         public IDependency[] Dependencies { get; private set; }
 
         /// <summary>
-        /// Adds a definition for every type, nested ones too, and loads the referenced assemblies
-        /// that lie beside the file.
+        /// Adds a definition for every top-level type and loads the referenced assemblies that lie
+        /// beside the file. Nested types are left out: their Cecil names ("Outer/Inner") are not
+        /// the names the editor looks up, and those of generic types would take the signature of
+        /// the type that holds them.
         /// </summary>
         /// <param name="componentTest">If true, the types are checked for component attributes.</param>
         /// <param name="dirty">If true, method bodies are not interpreted.</param>
@@ -76,9 +78,6 @@ namespace MEFEditor.Main.TypeSystem.MSIL
             TypesManager.AddDefinition(definition);
             if (definition.IsComponent && !definition.RawName.Contains('<'))
                 _componentNames.Add(definition.RawName);
-
-            foreach (TypeDefinition nested in type.NestedTypes)
-                addType(nested, componentTest, dirty);
         }
 
         /// <summary>
