@@ -9,7 +9,8 @@ namespace MEFEditor.Tests
 {
     /// <summary>
     /// Starts the editor once for all tests, as a host does: the interpreting definitions are
-    /// exported first, then the main services start over an extension folder with Extensions.
+    /// exported first, then the main services start over an extension folder with Extensions and
+    /// UserExtensions, and get the Visual Studio stand-in.
     /// </summary>
     public class MainServicesFixture
     {
@@ -18,21 +19,28 @@ namespace MEFEditor.Tests
         /// </summary>
         public readonly ILogEntry[] StartEntries;
 
+        /// <summary>
+        /// The Visual Studio stand-in that the editor was given; tests open their folders in it.
+        /// </summary>
+        public readonly VisualStudioStandIn.StandInDTE Dte = new VisualStudioStandIn.StandInDTE();
+
         public MainServicesFixture()
         {
             var entries = new List<ILogEntry>();
             Main.LogEvent collect = entries.Add;
             Main.Log.OnLog += collect;
 
-            // The extension folder holds only Extensions.dll: the other assemblies beside the tests
-            // (Interpreting above all) would register their definitions a second time.
+            // The extension folder holds only the extension assemblies: the other assemblies beside
+            // the tests (Interpreting above all) would register their definitions a second time.
             var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.Extensions");
             Directory.CreateDirectory(folder);
             var output = Path.GetDirectoryName(new Uri(typeof(MainServicesFixture).Assembly.CodeBase).LocalPath);
-            File.Copy(Path.Combine(output, "Extensions.dll"), Path.Combine(folder, "Extensions.dll"), true);
+            foreach (var extension in new[] { "Extensions.dll", "UserExtensions.dll" })
+                File.Copy(Path.Combine(output, extension), Path.Combine(folder, extension), true);
 
             Interpreting.Services.Start();
             Main.Services.Start(folder);
+            Main.Services.SetDTE(Dte);
 
             Main.Log.OnLog -= collect;
             StartEntries = entries.ToArray();

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Extensions.ParsingCSharp;
+using MEFEditor.ExtensionPoints;
+using MEFEditor.Main.ComponentModel;
+using MEFEditor.Main.Tools;
+using Xunit;
+
+namespace MEFEditor.Tests
+{
+    /// <summary>
+    /// Editations that the interpreter offers on C# code, written to the source through the C#
+    /// language definition and its CodeWriter.
+    /// </summary>
+    [Collection("Main services")]
+    public class CodeWriterTests
+    {
+        private const string Source = @"using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using MEFEditor;
+
+namespace Sample
+{
+    [Export]
+    public class PartA
+    {
+    }
+
+    [Export]
+    public class PartB
+    {
+    }
+
+    public class Program
+    {
+        [CompositionPoint]
+        public void Compose()
+        {
+            var a = new PartA();
+            var empty = new CompositionContainer();
+            var b = new PartB();
+            var batch = new CompositionBatch();
+            batch.AddPart(b);
+            var catalog = new TypeCatalog(typeof(PartA), typeof(PartB));
+            var container = new CompositionContainer();
+            container.ComposeParts();
+            var composed = new CompositionContainer();
+            composed.ComposeParts(b);
+            batch.AddPart(a);
+        }
+    }
+}
+";
+
+        private readonly MainServicesFixture _services;
+        private string _file;
+        private IExecutionData _data;
+
+        public CodeWriterTests(MainServicesFixture services)
+        {
+            _services = services;
+            _data = Interpreted.Run(services, Interpreted.WriteProject(Source, out _file), "Sample.Program.Compose()");
+        }
+
+        private IInstance variable(string name)
+        {
+            return Interpreted.Instances(_data).Single(instance => _data.EntryMethod.GetScopes(instance).Any(scope => scope.VariableName == name));
+        }
+
+        /// <summary>
+        /// Makes the edit from the unchanged code, flushes the languages as the editor does and
+        /// reads the file.
+        /// </summary>
+        private string apply(Func<IEditTransformation, IEditTransformation> edit)
+        {
+            Assert.NotNull(edit(new Unchanged()));
+            Main.Services.FlushLanguages();
+            return File.ReadAllText(_file);
+        }
+
+        private string applyEditation(IInstance instance, string menuEntry)
+        {
+            return apply(instance.Editations.GetEditations().Single(editation => editation.MenuEntry == menuEntry).MakeTransformation);
+        }
+
+        [Fact]
+        public void Remove_DeletesTheLinesAndTheCallsOfTheInstance()
+        {
+            var expected = Source.Replace("            var b = new PartB();\n", "")
+                .Replace("            batch.AddPart(b);\n", "")
+                .Replace("            composed.ComposeParts(b);\n", "");
+            Assert.Equal(expected, applyEditation(variable("b"), "Remove"));
+        }
+
+        [Fact]
+        public void ExcludeFromTypeCatalog_RemovesOneArgument()
+        {
+            var part = _data.ExploredInstances.Single(instance => instance.Type.FullName == "Sample.PartA"
+                && instance.Editations.GetEditations().Any(editation => editation.MenuEntry == "Exclude from TypeCatalog"));
+            Assert.Equal(Source.Replace("TypeCatalog(typeof(PartA), typeof(PartB))", "TypeCatalog(typeof(PartB))"),
+                applyEditation(part, "Exclude from TypeCatalog"));
+        }
+
+        [Fact]
+        public void Accept_WritesTheArgumentOfACallWithoutArguments()
+        {
+            Assert.Equal(Source.Replace("container.ComposeParts();", "container.ComposeParts(a);"),
+                apply(t => variable("container").Editations.Accept(variable("a"), t)));
+        }
+
+        [Fact]
+        public void Accept_AppendsAnArgument()
+        {
+            Assert.Equal(Source.Replace("composed.ComposeParts(b);", "composed.ComposeParts(b,a);"),
+                apply(t => variable("composed").Editations.Accept(variable("a"), t)));
+        }
+
+        [Fact]
+        public void Accept_AddsACallAfterTheLaterLine()
+        {
+            Assert.Equal(Source.Replace("var empty = new CompositionContainer();", "var empty = new CompositionContainer();empty.ComposeParts(a);" + Environment.NewLine),
+                apply(t => variable("empty").Editations.Accept(variable("a"), t)));
+        }
+
+        [Fact]
+        public void Read_SeesTheBufferedWrites()
+        {
+            var start = _data.EntryMethod.Start;
+            start.Language.Write("//x", start, 0);
+            Assert.Equal("//x\n  ", start.Language.Read(start, 6));
+            Assert.True(start.Language.Flush());
+            Assert.Equal(Source.Replace("Compose()\n        {", "Compose()\n        {//x"), File.ReadAllText(_file));
+        }
+
+        [Fact]
+        public void Commit_PlacesWritesOfSeveralElementsOfOneDocument()
+        {
+            // The class Program starts before the body of Compose, so its write moves the body.
+            var start = _data.EntryMethod.Start;
+            var program = (EnvDTE.CodeElement)((EnvDTE.CodeFunction)start.Source).Parent;
+            CodeWriter.Write(new DefaultPosition(start.Language, 0, program), 0, "[Serializable]\n    ");
+            CodeWriter.Write(start.Shift(13), 12, "int i = 0;");
+
+            Assert.Null(CodeWriter.Commit());
+            Assert.Equal(Source.Replace("    public class Program", "    [Serializable]\n    public class Program").Replace("var a = new PartA();", "int i = 0;PartA();"),
+                File.ReadAllText(_file));
+        }
+
+        [Fact]
+        public void Commit_ReportsAWriteOutsideCodeAndWritesNothing()
+        {
+            var start = _data.EntryMethod.Start;
+            CodeWriter.Write(start, 0, "//x");
+            CodeWriter.Write(new DefaultPosition(start.Language, 0, "no code element"), 0, "//y");
+
+            Assert.Contains("not in a code element", CodeWriter.Commit());
+            Assert.Null(CodeWriter.Commit());
+            Assert.Equal(Source, File.ReadAllText(_file));
+        }
+
+        /// <summary>
+        /// The transformation that edits start from: nothing is changed yet.
+        /// </summary>
+        private class Unchanged : IEditTransformation
+        {
+            public IPosition Map(IPosition position)
+            {
+                return position;
+            }
+
+            public IInterpretedLine Map(IInterpretedLine line)
+            {
+                return line;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs composition points of C# code opened in the Visual Studio stand-in.
+    /// </summary>
+    internal static class Interpreted
+    {
+        /// <summary>
+        /// Writes the source into a new project folder whose project references the extension
+        /// points (for the CompositionPoint attribute).
+        /// </summary>
+        public static string WriteProject(string source, out string file)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.Code", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var extensionPoints = new Uri(typeof(IInstance).Assembly.CodeBase).LocalPath;
+            File.WriteAllText(Path.Combine(folder, "Sample.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup><TargetFramework>net48</TargetFramework></PropertyGroup>\n" +
+                "  <ItemGroup>\n    <Reference Include=\"System.ComponentModel.Composition\" />\n" +
+                "    <Reference Include=\"MEFEditor.ExtensionPoints\"><HintPath>" + extensionPoints + "</HintPath></Reference>\n  </ItemGroup>\n</Project>\n");
+            file = Path.Combine(folder, "Program.cs");
+            File.WriteAllText(file, source);
+            return folder;
+        }
+
+        /// <summary>
+        /// Opens the folder in the stand-in and runs the composition point of the given name.
+        /// </summary>
+        public static IExecutionData Run(MainServicesFixture services, string folder, string compositionPoint)
+        {
+            services.Dte.OpenFolder(folder);
+            var point = ComponentManager.CompositionPoints.Single(p => p.Name.EndsWith("." + compositionPoint));
+            var data = point.Execute();
+            Assert.Null(data.Error);
+            return data;
+        }
+
+        /// <summary>
+        /// Every instance that a line of the composition point met, in the order of the lines.
+        /// </summary>
+        public static IEnumerable<IInstance> Instances(IExecutionData data)
+        {
+            var start = data.ExploredInstances.Single(instance => instance.IsStartingInstance);
+            var instances = new List<IInstance>();
+            for (var line = data.EntryMethod.GetScopes(start).Single().ScopeStart; line != null; line = line.Next)
+                instances.AddRange(line.Borders.OfType<IInstance>());
+            return instances.Distinct();
+        }
+    }
+}
