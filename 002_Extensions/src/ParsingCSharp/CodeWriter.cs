@@ -80,7 +80,7 @@ namespace Extensions.ParsingCSharp
                 text.Remove(index, edit.Length).Insert(index, edit.Text);
             }
 
-            int start = Math.Max(0, Math.Min(text.Length, offset - documentStart.AbsoluteCharOffset));
+            int start = offset - documentStart.AbsoluteCharOffset;
             return text.ToString(start, Math.Min(length, text.Length - start));
         }
 
