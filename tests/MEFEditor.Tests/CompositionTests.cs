@@ -143,6 +143,39 @@ public class Program
         }
 
         [Fact]
+        public void Compose_AppliesTheBatchToTheContainerParts()
+        {
+            var data = run(@"
+public interface ILogger { }
+[Export(typeof(ILogger))]
+public class Logger : ILogger { }
+[Export(typeof(ILogger))]
+public class Removed : ILogger { }
+public class Program
+{
+    [Import]
+    public ILogger Logger { get; set; }
+    public CompositionContainer Container { get; set; }
+
+    public Program()
+    {
+        Container = new CompositionContainer(new TypeCatalog(typeof(Logger)));
+        var batch = new CompositionBatch();
+        batch.AddPart(this);
+        var removed = new Removed();
+        batch.AddPart(removed);
+        batch.RemovePart(removed);
+        Container.Compose(batch);
+    }
+}");
+            var composition = result(data);
+            Assert.Null(composition.Error);
+            Assert.Equal(new[] { "Program:ILogger -> Logger:ILogger" }, joins(composition));
+            var parts = (System.Collections.Generic.List<IInstance>)property(data, "Container").GetData(CompositionContainerDefinition.ComposePartsProperty);
+            Assert.Equal(new[] { "Program" }, parts.Select(p => p.Type.FullName));
+        }
+
+        [Fact]
         public void ImportMany_FillsArraysEnumerablesAndCollections()
         {
             var data = run(@"

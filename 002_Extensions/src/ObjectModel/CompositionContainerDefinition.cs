@@ -135,8 +135,8 @@ namespace Extensions.ObjectModel
             return info.InstanceCreator.Void;
         }
         /// <summary>
-        /// Applies a batch: its added parts join the stored parts and catalog parts, and its
-        /// removed parts are then taken out.
+        /// Applies a batch: its added parts join the stored parts, its removed parts are then taken
+        /// out, and the stored parts are composed with the catalog parts.
         /// </summary>
         internal IInstance _compose(IExecInfo info)
         {
@@ -153,7 +153,6 @@ namespace Extensions.ObjectModel
             // This changes the stored ComposeParts list itself, so batch additions and removals
             // persist into later composition calls.
             parts.AddRange(addList);
-            parts.AddRange(catalogParts);
             // Removal runs after all additions, so a part both added and removed ends up absent.
             foreach (var tRemove in removeList)
                 parts.Remove(tRemove);
@@ -163,7 +162,10 @@ namespace Extensions.ObjectModel
             foreach (var instance in addList)
                 info.This.Editations.AddChild(instance, null); // changes in runtime
 
-            proceedComposition(info, parts);
+            // The catalog parts join only this composition, as in _composeParts.
+            var unionParts = new List<IInstance>(parts);
+            unionParts.AddRange(catalogParts);
+            proceedComposition(info, unionParts);
             return info.InstanceCreator.Void;
         }
 
