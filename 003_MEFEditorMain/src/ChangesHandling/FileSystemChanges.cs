@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using System.Windows.Threading;
 
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.DependencyHandling;
@@ -19,7 +18,8 @@ namespace MEFEditor.Main.ChangesHandling
 
         /// <summary>
         /// Watcher events come on a pool thread; they are handed to the thread that asked for the
-        /// dependency, where the type system runs, through its UI loop or else its dispatcher.
+        /// dependency, where the type system runs, through its UI loop; a host without one (a console
+        /// program) gets them on a pool thread.
         /// </summary>
         private static SynchronizationContext _context;
 
@@ -38,7 +38,7 @@ namespace MEFEditor.Main.ChangesHandling
 
         private static void watch(string path)
         {
-            _context = SynchronizationContext.Current ?? new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher);
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
             var watcher = new FileSystemWatcher(path);
             FileSystemEventHandler handler = (sender, e) => onFolderChange(path);
             watcher.Changed += handler;

@@ -86,7 +86,7 @@ namespace MEFEditor.Main.ComponentModel
             if (fullname == null)
                 return;
 
-            if (el.IsComponent())
+            if (isComponent(el))
             {
                 // A type already registered keeps its entry. Updates to it come through the
                 // fullname dependency instead.
@@ -109,6 +109,18 @@ namespace MEFEditor.Main.ComponentModel
             }
 
             _changed = true;
+        }
+
+        /// <summary>
+        /// Each part of a partial class is its own code element, so the class is a component when
+        /// any of its parts is.
+        /// </summary>
+        private static bool isComponent(CodeElement el)
+        {
+            var cls = el as EnvDTE80.CodeClass2;
+            if (cls == null || cls.ClassKind != EnvDTE80.vsCMClassKind.vsCMClassKindPartialClass)
+                return el.IsComponent();
+            return cls.Parts.Cast<CodeElement>().Any(part => part.IsComponent());
         }
 
         internal static void OnAdd(CodeElement el)
