@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -101,7 +102,7 @@ namespace MEFEditor.Example
         }
 
         /// <summary>
-        /// Runs the composition point as the tool window does and prints its instances.
+        /// Runs the composition point as the tool window does and prints its instances and error.
         /// </summary>
         private static void run(ICompositionPointHandler point)
         {
@@ -113,7 +114,7 @@ namespace MEFEditor.Example
                 error = data.Error;
             if (data != null)
             {
-                foreach (IInstance instance in data.ExploredInstances)
+                foreach (IInstance instance in instancesOf(data))
                     Console.WriteLine("  {0} : {1}", instance.ID, instance.Type.FullName);
                 Console.WriteLine("  {0} instances, {1} calls", data.InstanceCount, data.CallCount);
             }
@@ -122,6 +123,20 @@ namespace MEFEditor.Example
                 Console.Write("  error: ");
                 printEntry(error);
             }
+        }
+
+        /// <summary>
+        /// The instances that the run explored and those met on the lines of the composition point,
+        /// where instances without a drawing (none loads on this machine) are found.
+        /// </summary>
+        private static IEnumerable<IInstance> instancesOf(IExecutionData data)
+        {
+            var instances = data.ExploredInstances.ToList();
+            var start = instances.FirstOrDefault(instance => instance.IsStartingInstance);
+            var scope = start == null || data.EntryMethod == null ? null : data.EntryMethod.GetScopes(start).FirstOrDefault();
+            for (var line = scope == null ? null : scope.ScopeStart; line != null; line = line.Next)
+                instances.AddRange(line.Borders.OfType<IInstance>());
+            return instances.Distinct();
         }
     }
 }

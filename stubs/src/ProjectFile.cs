@@ -78,7 +78,9 @@ namespace VisualStudioStandIn
 
         /// <summary>
         /// A folder without a project file is one project of all its C# files, built into the folder
-        /// itself.
+        /// itself. It references the framework assemblies (as every project does) and the editor's
+        /// MEFEditor.ExtensionPoints, found where it is loaded from, since code with composition
+        /// points always references it for their attribute.
         /// </summary>
         internal static ProjectFile ForFolder(string folder)
         {
@@ -87,6 +89,7 @@ namespace VisualStudioStandIn
             file.OutputPath = "";
             file.AssemblyName = file.Name;
             file.SourceFiles = SourceFilesUnder(folder).ToList();
+            file.References.Add(typeof(MEFEditor.CompositionPointAttribute).Assembly.Location);
             return file;
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 
 using MEFEditor.ExtensionPoints;
+using MEFEditor.Main.ComponentModel;
 using UserExtensions;
 using Xunit;
 
@@ -23,18 +24,38 @@ namespace MEFEditor.Tests
             _services = services;
         }
 
+        private static string userExtensionsFolder()
+        {
+            var folder = Path.GetDirectoryName(new System.Uri(typeof(UserExtensionsTests).Assembly.CodeBase).LocalPath);
+            while (!Directory.Exists(Path.Combine(folder, "004_UserExtensions")))
+                folder = Path.GetDirectoryName(folder);
+            return Path.Combine(folder, "004_UserExtensions");
+        }
+
         /// <summary>
         /// Runs the composition point of 004_UserExtensions, opened where its project file lies,
         /// and gives the one Diagnostic that it created.
         /// </summary>
         private IInstance runDiagnostic(string compositionPoint)
         {
-            var folder = Path.GetDirectoryName(new System.Uri(typeof(UserExtensionsTests).Assembly.CodeBase).LocalPath);
-            while (!Directory.Exists(Path.Combine(folder, "004_UserExtensions")))
-                folder = Path.GetDirectoryName(folder);
-
-            var data = Interpreted.Run(_services, Path.Combine(folder, "004_UserExtensions"), "UserExtensions.TestingInEditor." + compositionPoint + "()");
+            var data = Interpreted.Run(_services, userExtensionsFolder(), "UserExtensions.TestingInEditor." + compositionPoint + "()");
             return Interpreted.Instances(data).Single(instance => instance.Type.FullName == typeof(Diagnostic).FullName);
+        }
+
+        /// <summary>
+        /// A copy of the sources in a folder without a project file lists both composition points.
+        /// </summary>
+        [Fact]
+        public void FolderWithoutProjectFile_ListsBothCompositionPoints()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.Code", System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(userExtensionsFolder(), "src"), "*.cs"))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+
+            _services.Dte.OpenFolder(folder);
+            var points = ComponentManager.CompositionPoints.Select(point => point.Name).Where(name => name.Contains(".TestingInEditor."));
+            Assert.Equal(new[] { "JoinDisplay()", "MeasureCycle()" }, points.Select(name => name.Substring(name.LastIndexOf('.') + 1)));
         }
 
         [Fact]
