@@ -79,12 +79,17 @@ namespace MEFEditor.Tests
         {
             var data = run(@"
 public interface ILogger { }
+public interface IMissing { }
 [Export(typeof(ILogger))]
 public class Logger : ILogger { }
 public class Program
 {
     [Import]
     public ILogger Logger { get; set; }
+    [Import(typeof(ILogger), AllowDefault = true)]
+    public ILogger Found { get; set; }
+    [Import(AllowDefault = true, RequiredCreationPolicy = CreationPolicy.Any)]
+    public IMissing Optional { get; set; }
     public CompositionContainer Container { get; set; }
 
     public Program()
@@ -96,11 +101,13 @@ public class Program
 }");
             var composition = result(data);
             Assert.Null(composition.Error);
-            Assert.Equal(new[] { "Program:ILogger -> Logger:ILogger" }, joins(composition));
+            Assert.Equal(new[] { "Program:ILogger -> Logger:ILogger", "Program:ILogger -> Logger:ILogger" }, joins(composition));
 
             var logger = instance(data, "Logger");
             Assert.True(logger.IsConstructed);
             Assert.Same(logger, property(data, "Logger"));
+            Assert.Same(logger, property(data, "Found"));
+            Assert.Equal("System.Null", property(data, "Optional").Type.FullName);
         }
 
         [Fact]
@@ -221,9 +228,11 @@ public class Program
         {
             var data = run(@"
 public interface IPlugin { }
-public interface IPluginInfo { string Name { get; } }
+public interface IPluginInfo { string Name { get; } string[] Tag { get; } }
 [Export(typeof(IPlugin))]
 [ExportMetadata(""Name"", ""first"")]
+[ExportMetadata(""Tag"", ""a"", IsMultiple = true)]
+[ExportMetadata(""Tag"", ""b"", IsMultiple = true)]
 public class First : IPlugin { }
 [Export(typeof(IPlugin))]
 public class Second : IPlugin { }
@@ -234,6 +243,7 @@ public class Program
     [ImportMany]
     public Lazy<IPlugin>[] All { get; set; }
     public string Name { get; set; }
+    public string[] Tags { get; set; }
     public IPlugin Value { get; set; }
     public CompositionContainer Container { get; set; }
 
@@ -242,6 +252,7 @@ public class Program
         Container = new CompositionContainer(new TypeCatalog(typeof(First), typeof(Second)));
         Container.ComposeParts(this);
         Name = Named.Metadata.Name;
+        Tags = Named.Metadata.Tag;
         Value = Named.Value;
     }
 }");
@@ -249,6 +260,8 @@ public class Program
             Assert.Null(composition.Error);
             Assert.Equal(new[] { "Program:IPlugin -> First:IPlugin", "Program:IPlugin -> First:IPlugin", "Program:IPlugin -> Second:IPlugin" }, joins(composition));
             Assert.Equal("first", property(data, "Name").Value);
+            var tags = (IArrayDefinition)property(data, "Tags").GetData(".mefeditor.wrappedValue-dataField");
+            Assert.Equal(new object[] { "a", "b" }, new[] { tags.GetItem(new[] { 0 }).Value, tags.GetItem(new[] { 1 }).Value });
             Assert.Same(instance(data, "First"), property(data, "Value"));
             Assert.True(instance(data, "First").IsConstructed);
             Assert.False(instance(data, "Second").IsConstructed);

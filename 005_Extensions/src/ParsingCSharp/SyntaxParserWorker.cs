@@ -174,8 +174,11 @@ namespace Extensions.ParsingCSharp
 
         /// <summary>
         /// An attribute (Name or Name(arguments)) as the construction of its type. Named
-        /// arguments set properties after the construction, which a constructor call can't carry,
-        /// so they are left out.
+        /// arguments set properties after the construction, so an attribute with them is the block
+        /// { var attribute = new Type(positional); attribute.Name = value; ... return attribute; },
+        /// whose variable is named " attribute", which no C# name can hide.
+        /// Only literal values are set: others, such as an enum member (CreationPolicy.Shared),
+        /// have no type in the interpreter and are left out.
         /// </summary>
         private CodeNode parseAttribute(string text, string fullName)
         {
@@ -192,15 +195,49 @@ namespace Extensions.ParsingCSharp
 
             var constructor = new CodeNode(NodeTypes.call, fullName, attribute.StartingToken);
             constructor.Cover(attribute);
+            var lines = new List<CodeNode>();
             foreach (CodeNode argument in last.Arguments)
             {
                 if (argument.NodeType != NodeTypes.binaryOperator || argument.Value != "=")
                     constructor.AddArgument(argument);
+                else if (isLiteral(argument.Arguments[1]))
+                    lines.Add(assignTo(" attribute", argument.Arguments[0], argument.Arguments[1]));
             }
 
             var creation = new CodeNode(NodeTypes.prefixOperator, "new", attribute.StartingToken);
             creation.AddArgument(constructor);
-            return creation;
+            if (lines.Count == 0)
+                return creation;
+
+            var declaration = new CodeNode(NodeTypes.declaration, " attribute", attribute.StartingToken);
+            declaration.AddArgument(new CodeNode(NodeTypes.hierarchy, "var", attribute.StartingToken));
+            declaration.AddArgument(new CodeNode(NodeTypes.hierarchy, " attribute", attribute.StartingToken));
+            lines.Insert(0, assignTo(null, declaration, creation));
+            var result = new CodeNode(NodeTypes.prefixOperator, "return", attribute.StartingToken);
+            result.AddArgument(new CodeNode(NodeTypes.hierarchy, " attribute", attribute.StartingToken));
+            lines.Add(result);
+
+            var block = new CodeNode(NodeTypes.block, "", attribute.StartingToken);
+            block.SetSubsequence(lines);
+            block.Cover(attribute);
+            return block;
+        }
+
+        /// <summary>
+        /// The assignment target = value; a target with an owner is the owner's member.
+        /// </summary>
+        private static CodeNode assignTo(string owner, INodeAST target, INodeAST value)
+        {
+            var assign = new CodeNode(NodeTypes.binaryOperator, "=", value.StartingToken);
+            if (owner != null)
+            {
+                var ownerNode = new CodeNode(NodeTypes.hierarchy, owner, target.StartingToken);
+                ownerNode.SetChild((CodeNode)target);
+                target = ownerNode;
+            }
+            assign.AddArgument((CodeNode)target);
+            assign.AddArgument((CodeNode)value);
+            return assign;
         }
 
         #endregion
@@ -997,6 +1034,14 @@ namespace Extensions.ParsingCSharp
         private static string nameOf(IToken token)
         {
             return token.Value.StartsWith("@") ? token.Value.Substring(1) : token.Value;
+        }
+
+        /// <summary>
+        /// A node that is a single literal token.
+        /// </summary>
+        private static bool isLiteral(INodeAST node)
+        {
+            return node.StartingToken == node.EndingToken && isLiteral(node.StartingToken);
         }
 
         private static bool adjacent(IToken first, IToken second)
