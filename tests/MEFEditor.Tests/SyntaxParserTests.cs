@@ -67,8 +67,9 @@ namespace SyntaxParserBodies
             int c = -(1 + 2) * b;            // -12
             int i = 0;
             i++; ++i; i--;                   // 1
+            int d = i++ * 10 + i--;          // 12, i is 1
             if (a <= 2 && b >= 4 && !(c > 0) && c != 0 || false)
-                return c + i;
+                return c + i + d;
             return 0;
         }
 
@@ -243,7 +244,7 @@ namespace SyntaxParserBodies
         }
 
         [Theory]
-        [InlineData("Operators", -11)]
+        [InlineData("Operators", 1)]
         [InlineData("ControlFlow", 103)]
         [InlineData("Literals", "a\tb\"cd16True")]
         [InlineData("Objects", "System.String8")]

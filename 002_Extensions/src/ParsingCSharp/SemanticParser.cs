@@ -484,11 +484,16 @@ namespace Extensions.ParsingCSharp
                     }
                     break;
 
-                // A postfix "++" or "--" changes its variable as the prefix one does (and so
-                // gives the changed value).
+                // A postfix "++" or "--" changes its variable as the prefix one does, and gives
+                // the value from before: the opposite operator (if the type has it) applied to the
+                // changed value.
                 case NodeTypes.postOperator:
                 case NodeTypes.prefixOperator:
                     baseProvider = getPrefixOperator(baseNode);
+                    IMethodInfo undo = baseNode.NodeType != NodeTypes.postOperator ? null : _context.GetMethod(baseProvider.ReturnedType,
+                        new MethodSearchingPattern(OperatorTools.GetUnaryOperatorMethod(baseNode.Value == "++" ? "--" : "++")));
+                    if (undo != null)
+                        baseProvider = CodeCall.GetCall(baseProvider, undo, _context, baseNode);
                     nextNode = baseNode.Child;
                     setRemove(baseNode, nextNode);
                     break;
