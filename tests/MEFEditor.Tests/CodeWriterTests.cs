@@ -50,6 +50,7 @@ namespace Sample
             var composed = new CompositionContainer();
             composed.ComposeParts(b);
             batch.AddPart(a);
+            var last = new PartB();
         }
     }
 }
@@ -118,11 +119,16 @@ namespace Sample
                 apply(t => variable("composed").Editations.Accept(variable("a"), t)));
         }
 
-        [Fact]
-        public void Accept_AddsACallAfterTheLaterLine()
+        /// <summary>
+        /// The call goes behind the later line, inside the body also when that line is the last.
+        /// </summary>
+        [Theory]
+        [InlineData("a", "var empty = new CompositionContainer();")]
+        [InlineData("last", "var last = new PartB();\n        ")]
+        public void Accept_AddsACallAfterTheLaterLine(string accepted, string laterLine)
         {
-            Assert.Equal(Source.Replace("var empty = new CompositionContainer();", "var empty = new CompositionContainer();empty.ComposeParts(a);" + Environment.NewLine),
-                apply(t => variable("empty").Editations.Accept(variable("a"), t)));
+            Assert.Equal(Source.Replace(laterLine, laterLine + "empty.ComposeParts(" + accepted + ");" + Environment.NewLine),
+                apply(t => variable("empty").Editations.Accept(variable(accepted), t)));
         }
 
         [Fact]

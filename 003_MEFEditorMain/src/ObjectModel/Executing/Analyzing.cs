@@ -136,9 +136,10 @@ namespace MEFEditor.Main.ObjectModel.Executing
         {
             if (_currLine != null)
             {
-                // Adds a closing line one position past the last line, so scopes ending at method
-                // close have a line to end on.
-                IPosition end = _currLine.LineEnd.Shift(1);
+                // Adds a closing line where the last line ends (still in the body, as a line ends
+                // where the next token starts), so scopes ending at method close have a line to
+                // end on.
+                IPosition end = _currLine.LineEnd;
                 _currLine = new InterpretedLine(_intMethod, end, end, _currLine, null, _execInfo.NextIndex());
             }
 
