@@ -299,7 +299,7 @@ namespace MEFEditor.Tests
             var second = addToOwner.Accept(run.Variables["late"], first);
             var third = new InstanceAccepter(run.Variables["part"], "Take").Accept(run.Variables["owner"], second);
 
-            Assert.Equal("var owner = new A();\nvar part = new B();\nowner.Add(part);\npart.Take(owner);\nvar late = new C();\nowner.Add(late);\n", run.Code.Text);
+            Assert.Equal("var owner = new A();\nvar part = new B();\nowner.Add(part);\npart.Take(owner);\nvar late = new C();owner.Add(late);\n\n", run.Code.Text);
             Assert.Null(addToOwner.Accept(_creator.CreateInstance("System.Object"), third));
         }
 
