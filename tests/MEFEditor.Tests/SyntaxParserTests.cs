@@ -96,6 +96,7 @@ namespace SyntaxParserBodies
                     sum = -1;
                     break;
             }
+            do { k += 2; } while (k < 0);
             for (;;) { return sum + k; }
         }
 
@@ -245,7 +246,7 @@ namespace SyntaxParserBodies
 
         [Theory]
         [InlineData("Operators", 1)]
-        [InlineData("ControlFlow", 103)]
+        [InlineData("ControlFlow", 105)]
         [InlineData("Literals", "a\tb\"cd16True")]
         [InlineData("Objects", "System.String8")]
         public void Body_RunsThroughTheThreeStages(string method, object expected)

@@ -185,6 +185,7 @@ namespace Extensions.ParsingCSharp
             switch (blockCommand)
             {
                 case "while":
+                case "do":
                     return getWhileBlock(blockNode);
 
                 case "if":
