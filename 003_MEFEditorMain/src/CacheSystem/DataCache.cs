@@ -6,8 +6,8 @@ using MEFEditor.ExtensionPoints;
 namespace MEFEditor.Main.CacheSystem
 {
     /// <summary>
-    /// Keeps loaded data, such as assemblies, under an id (a path or a project) for as long as the
-    /// dependencies given with it stay valid.
+    /// Keeps loaded data, such as assemblies or parsed instructions, under an id (a path, a project
+    /// or the key of the instructions) for as long as the dependencies given with it stay valid.
     /// </summary>
     internal static class DataCache
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.ObjectModel;
@@ -10,12 +9,10 @@ namespace MEFEditor.Main.CacheSystem
     /// <summary>
     /// Remembers what the parsers made of given instructions, one entry per parsing stage, so that
     /// the same instructions are not parsed again while the dependencies of the result stay valid.
+    /// The entries are kept in the <see cref="DataCache"/>.
     /// </summary>
     internal static class InvokeInfoCache
     {
-        private static Dictionary<Tuple<object, string, IType>, CachedInvokeInfo> _conversions =
-            new Dictionary<Tuple<object, string, IType>, CachedInvokeInfo>();
-
         /// <summary>
         /// Returns the cached translation of source, or null on a miss. An entry with an invalid
         /// dependency is dropped and counts as a miss.
@@ -23,16 +20,10 @@ namespace MEFEditor.Main.CacheSystem
         public static CachedInvokeInfo ConvertInvokeInfo(IInvokeInfo source)
         {
             var key = getKey(source);
-            CachedInvokeInfo cached;
-            if (key == null || !_conversions.TryGetValue(key, out cached))
+            if (key == null)
                 return null;
 
-            if (cached.Dependencies.Any(dep => !dep.IsValid))
-            {
-                _conversions.Remove(key);
-                return null;
-            }
-            return cached;
+            return DataCache.GetCached(key) as CachedInvokeInfo;
         }
 
         /// <summary>
@@ -45,15 +36,8 @@ namespace MEFEditor.Main.CacheSystem
             if (key == null)
                 return;
 
-            _conversions[key] = new CachedInvokeInfo(parsed, deps);
-        }
-
-        /// <summary>
-        /// Forgets every translation, used when the type system is reloaded.
-        /// </summary>
-        public static void Clear()
-        {
-            _conversions.Clear();
+            var cached = new CachedInvokeInfo(parsed, deps);
+            DataCache.Cache(key, cached, cached.Dependencies);
         }
 
         /// <summary>

@@ -172,7 +172,6 @@ namespace MEFEditor.Main.ChangesHandling
             CodeModelManager.Clear();
             DependencyManager.Clear();
             DataCache.Clear();
-            InvokeInfoCache.Clear();
             ComponentManager.Clear();
         }
 
