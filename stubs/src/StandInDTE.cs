@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio (not Visual Studio itself): the DTE root object and its events. It
-// opens a folder as the solution and raises the solution, project item and text editor events
-// as Visual Studio raises them.
+// opens a folder as the solution and raises the solution and text editor events as Visual Studio
+// raises them.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using EnvDTE;
@@ -46,32 +46,11 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>
-        /// The solution with the stand-in's own operations (open, close, add and remove projects).
-        /// </summary>
-        public StandInSolution StandInSolution
-        {
-            get { return _solution; }
-        }
-
-        /// <summary>
-        /// The document last activated, or null.
-        /// </summary>
-        public Document ActiveDocument { get; internal set; }
-
-        /// <summary>
         /// Opens the folder as the solution; see <see cref="StandInSolution.Open"/>.
         /// </summary>
         public void OpenFolder(string folder)
         {
             _solution.Open(folder);
-        }
-
-        /// <summary>
-        /// Closes the open solution.
-        /// </summary>
-        public void CloseSolution()
-        {
-            _solution.Close();
         }
 
         internal StandInEvents StandInEvents
@@ -145,11 +124,6 @@ namespace VisualStudioStandIn
             get { return _solutionEvents; }
         }
 
-        internal StandInProjectItemsEvents ProjectItems
-        {
-            get { return _projectItemsEvents; }
-        }
-
         internal void RaiseLineChanged(TextDocument document, TextPoint start, TextPoint end, int hint)
         {
             StandInTextEditorEvents filtered;
@@ -175,32 +149,12 @@ namespace VisualStudioStandIn
         {
             AfterClosing?.Invoke();
         }
-
-        internal void RaiseProjectAdded(Project project)
-        {
-            ProjectAdded?.Invoke(project);
-        }
-
-        internal void RaiseProjectRemoved(Project project)
-        {
-            ProjectRemoved?.Invoke(project);
-        }
     }
 
     internal class StandInProjectItemsEvents : ProjectItemsEvents
     {
         public event _dispProjectItemsEvents_ItemAddedEventHandler ItemAdded;
         public event _dispProjectItemsEvents_ItemRemovedEventHandler ItemRemoved;
-
-        internal void RaiseItemAdded(ProjectItem item)
-        {
-            ItemAdded?.Invoke(item);
-        }
-
-        internal void RaiseItemRemoved(ProjectItem item)
-        {
-            ItemRemoved?.Invoke(item);
-        }
     }
 
     internal class StandInTextEditorEvents : TextEditorEvents

@@ -92,55 +92,6 @@ namespace VisualStudioStandIn
             get { return _codeModel; }
         }
 
-        /// <summary>
-        /// Adds the C# file to the project, in the folder items that match its path, and raises
-        /// ProjectItemsEvents.ItemAdded.
-        /// </summary>
-        public ProjectItem AddFile(string path)
-        {
-            var item = addFile(Path.GetFullPath(path));
-            _solution.Changes++;
-            _solution.Dte.StandInEvents.ProjectItems.RaiseItemAdded(item);
-            return item;
-        }
-
-        /// <summary>
-        /// Removes the item from the project (the file stays on disk) and raises
-        /// ProjectItemsEvents.ItemRemoved.
-        /// </summary>
-        public void RemoveItem(ProjectItem item)
-        {
-            var standIn = item as StandInProjectItem;
-            if (standIn == null || standIn.ContainingProject != this || !standIn.Collection.Remove(standIn))
-                throw new ArgumentException("The item is not in the project");
-            standIn.Detach();
-            _solution.Changes++;
-            _solution.Dte.StandInEvents.ProjectItems.RaiseItemRemoved(standIn);
-        }
-
-        /// <summary>
-        /// Adds a reference to the assembly file and raises ReferencesEvents.ReferenceAdded.
-        /// </summary>
-        public Reference AddReference(string assemblyPath)
-        {
-            var reference = _vsProject.StandInReferences.Add(new StandInReference(this, Path.GetFullPath(assemblyPath), null));
-            _solution.Changes++;
-            _vsProject.StandInEvents.References.RaiseAdded(reference);
-            return reference;
-        }
-
-        /// <summary>
-        /// Removes the reference and raises ReferencesEvents.ReferenceRemoved.
-        /// </summary>
-        public void RemoveReference(Reference reference)
-        {
-            var standIn = reference as StandInReference;
-            if (standIn == null || !_vsProject.StandInReferences.Remove(standIn))
-                throw new ArgumentException("The reference is not in the project");
-            _solution.Changes++;
-            _vsProject.StandInEvents.References.RaiseRemoved(standIn);
-        }
-
         internal ProjectFile File { get; private set; }
 
         internal StandInSolution Solution
@@ -214,10 +165,10 @@ namespace VisualStudioStandIn
                 folderPath = Path.Combine(folderPath, folder);
                 var folderItem = items.Items.FirstOrDefault(item => item.IsFolder && item.Name == folder);
                 if (folderItem == null)
-                    items.Add(folderItem = new StandInProjectItem(this, items, folderPath, true));
+                    items.Add(folderItem = new StandInProjectItem(this, folderPath, true));
                 items = folderItem.Children;
             }
-            var file = new StandInProjectItem(this, items, path, false);
+            var file = new StandInProjectItem(this, path, false);
             items.Add(file);
             return file;
         }
@@ -246,11 +197,6 @@ namespace VisualStudioStandIn
         internal void Add(StandInProjectItem item)
         {
             Items.Add(item);
-        }
-
-        internal bool Remove(StandInProjectItem item)
-        {
-            return Items.Remove(item);
         }
 
         /// <summary>
@@ -283,21 +229,15 @@ namespace VisualStudioStandIn
         private TextBuffer _buffer;
         private StandInFileCodeModel _codeModel;
 
-        internal StandInProjectItem(StandInProject project, StandInProjectItems collection, string path, bool isFolder)
+        internal StandInProjectItem(StandInProject project, string path, bool isFolder)
         {
             _project = project;
             _path = path;
-            Collection = collection;
             IsFolder = isFolder;
             Children = new StandInProjectItems(project);
         }
 
         internal bool IsFolder { get; private set; }
-
-        /// <summary>
-        /// The collection holding this item.
-        /// </summary>
-        internal StandInProjectItems Collection { get; private set; }
 
         /// <summary>
         /// The items of a folder; empty for a file.
@@ -346,7 +286,7 @@ namespace VisualStudioStandIn
             if (IsFolder)
                 throw new InvalidOperationException("A folder cannot be opened");
             Buffer.IsOpen = true;
-            return new StandInWindow(Buffer.Document);
+            return new StandInWindow();
         }
 
         public FileCodeModel FileCodeModel
@@ -492,7 +432,6 @@ namespace VisualStudioStandIn
         {
             _project = project;
             StandInReferences = new StandInReferences();
-            StandInEvents = new StandInVSProjectEvents();
             foreach (var path in project.File.References)
                 StandInReferences.Add(new StandInReference(project, path, null));
             foreach (var projectFile in project.File.ProjectReferences)
@@ -500,8 +439,6 @@ namespace VisualStudioStandIn
         }
 
         internal StandInReferences StandInReferences { get; private set; }
-
-        internal StandInVSProjectEvents StandInEvents { get; private set; }
 
         public References References
         {
@@ -513,10 +450,7 @@ namespace VisualStudioStandIn
             get { return _project; }
         }
 
-        public VSProjectEvents Events
-        {
-            get { return StandInEvents; }
-        }
+        public VSProjectEvents Events { get; } = new StandInVSProjectEvents();
     }
 
     internal class StandInReferences : References
@@ -528,15 +462,9 @@ namespace VisualStudioStandIn
             return _references.ToList().GetEnumerator();
         }
 
-        internal StandInReference Add(StandInReference reference)
+        internal void Add(StandInReference reference)
         {
             _references.Add(reference);
-            return reference;
-        }
-
-        internal bool Remove(StandInReference reference)
-        {
-            return _references.Remove(reference);
         }
 
         /// <summary>
@@ -612,32 +540,12 @@ namespace VisualStudioStandIn
 
     internal class StandInVSProjectEvents : VSProjectEvents
     {
-        internal StandInVSProjectEvents()
-        {
-            References = new StandInReferencesEvents();
-        }
-
-        internal StandInReferencesEvents References { get; private set; }
-
-        public ReferencesEvents ReferencesEvents
-        {
-            get { return References; }
-        }
+        public ReferencesEvents ReferencesEvents { get; } = new StandInReferencesEvents();
     }
 
     internal class StandInReferencesEvents : ReferencesEvents
     {
         public event _dispReferencesEvents_ReferenceAddedEventHandler ReferenceAdded;
         public event _dispReferencesEvents_ReferenceRemovedEventHandler ReferenceRemoved;
-
-        internal void RaiseAdded(Reference reference)
-        {
-            ReferenceAdded?.Invoke(reference);
-        }
-
-        internal void RaiseRemoved(Reference reference)
-        {
-            ReferenceRemoved?.Invoke(reference);
-        }
     }
 }

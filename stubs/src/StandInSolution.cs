@@ -54,15 +54,10 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>
-        /// Grows with every change of a file, item or reference, so the compilations know when to
-        /// be made again.
+        /// Grows with every edit and with every opening and closing of the folder, so the
+        /// compilations know when to be made again.
         /// </summary>
         internal int Changes { get; set; }
-
-        internal StandInDTE Dte
-        {
-            get { return _dte; }
-        }
 
         internal IEnumerable<StandInProject> StandInProjects
         {
@@ -80,7 +75,7 @@ namespace VisualStudioStandIn
             if (!Directory.Exists(folder))
                 throw new DirectoryNotFoundException("Folder not found: " + folder);
             if (IsOpen)
-                Close();
+                close();
 
             FullName = folder;
             var projectFiles = findProjectFiles(folder).ToList();
@@ -96,7 +91,7 @@ namespace VisualStudioStandIn
         /// <summary>
         /// Closes the solution and raises SolutionEvents.AfterClosing.
         /// </summary>
-        public void Close()
+        private void close()
         {
             if (!IsOpen)
                 return;
@@ -107,35 +102,7 @@ namespace VisualStudioStandIn
             IsOpen = false;
             FullName = "";
             Changes++;
-            _dte.ActiveDocument = null;
             _dte.StandInEvents.Solution.RaiseAfterClosing();
-        }
-
-        /// <summary>
-        /// Adds the project file to the open solution and raises SolutionEvents.ProjectAdded.
-        /// </summary>
-        public Project AddProject(string projectFile)
-        {
-            checkOpen();
-            var project = new StandInProject(this, ProjectFile.Read(projectFile));
-            _projects.Add(project);
-            Changes++;
-            _dte.StandInEvents.Solution.RaiseProjectAdded(project);
-            return project;
-        }
-
-        /// <summary>
-        /// Removes the project from the solution and raises SolutionEvents.ProjectRemoved.
-        /// </summary>
-        public void RemoveProject(Project project)
-        {
-            checkOpen();
-            var standIn = project as StandInProject;
-            if (standIn == null || !_projects.Remove(standIn))
-                throw new ArgumentException("The project is not in the solution");
-            standIn.Detach();
-            Changes++;
-            _dte.StandInEvents.Solution.RaiseProjectRemoved(standIn);
         }
 
         /// <summary>
@@ -164,12 +131,6 @@ namespace VisualStudioStandIn
             var name = fullName.StartsWith(root, StringComparison.Ordinal) ? fullName.Substring(root.Length) : fullName;
             name = name.TrimEnd(Path.DirectorySeparatorChar);
             return name == "" ? Path.GetFileName(FullName.TrimEnd(Path.DirectorySeparatorChar)) : name;
-        }
-
-        private void checkOpen()
-        {
-            if (!IsOpen)
-                throw new InvalidOperationException("No solution is open");
         }
 
         private static IEnumerable<string> findProjectFiles(string folder)
