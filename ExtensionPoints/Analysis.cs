@@ -13,18 +13,12 @@ namespace MEFEditor.ExtensionPoints
         IPosition LineStart { get; }
         /// <summary>End of the line in the code.</summary>
         IPosition LineEnd { get; }
-        /// <summary>The line before, or null.</summary>
-        IInterpretedLine Previous { get; }
         /// <summary>The line after, or null.</summary>
         IInterpretedLine Next { get; }
-        /// <summary>The block containing the line, or null.</summary>
-        IInterpretedLine OuterBlock { get; }
         /// <summary>Start of the line after the transformation.</summary>
         IPosition GetStart(IEditTransformation transformation);
         /// <summary>End of the line after the transformation.</summary>
         IPosition GetEnd(IEditTransformation transformation);
-        /// <summary>The line before, after the transformation.</summary>
-        IInterpretedLine GetPrevious(IEditTransformation transformation);
         /// <summary>The line after, after the transformation.</summary>
         IInterpretedLine GetNext(IEditTransformation transformation);
         /// <summary>Borders recorded for the line.</summary>
@@ -42,12 +36,6 @@ namespace MEFEditor.ExtensionPoints
         IContext Context { get; }
         /// <summary>Language of the method.</summary>
         ILanguageDefinition Language { get; }
-        /// <summary>Index of the line that closed the method.</summary>
-        int CloseIndex { get; }
-        /// <summary>Index of the line that opened the method.</summary>
-        int OpenIndex { get; }
-        /// <summary>Depth of the call stack when the method ran.</summary>
-        int StackDepth { get; }
         /// <summary>Scopes of variables that held the instance in this method.</summary>
         IInstanceScope[] GetScopes(IInstance instance);
     }

@@ -103,8 +103,6 @@ namespace MEFEditor.ExtensionPoints
         IInterpretedLine GetLastModification(IEditTransformation origTransformation);
         /// <summary>Where the instance was created.</summary>
         IPosition CreationPosition { get; }
-        /// <summary>Forbids removing the instance.</summary>
-        void DisallowRemove();
         /// <summary>Removes a child from the instance.</summary>
         IEditTransformation ExcludeChild(IInstance excludedChild, IEditTransformation origTransformation);
         /// <summary>Accepts a dropped instance; null when refused.</summary>
@@ -133,8 +131,6 @@ namespace MEFEditor.ExtensionPoints
         IPosition RemEnd { get; }
         /// <summary>Start of the code that is read.</summary>
         IPosition ReadStart { get; }
-        /// <summary>End of the code that is read.</summary>
-        IPosition ReadEnd { get; }
         /// <summary>Whether the code can be removed without removing its parent.</summary>
         bool IsOptional { get; set; }
         /// <summary>Runs after the removal, or null.</summary>
@@ -171,8 +167,6 @@ namespace MEFEditor.ExtensionPoints
         IWriter ArgumentWriter(int index);
         /// <summary>Accepter that adds the instance as an argument.</summary>
         IInstanceAccepter ArgumentAccepter();
-        /// <summary>Remover of the whole call.</summary>
-        IRemoveProvider CallRemover { get; }
     }
 
     /// <summary>

@@ -149,10 +149,6 @@ namespace MEFEditor.ExtensionPoints
         string[] DeclaredVariables { get; }
         /// <summary>Implementation of the called method.</summary>
         IMethod CalledMethodImplementation { get; }
-        /// <summary>Declaration of the called method.</summary>
-        IMethodInfo CalledMethodDeclaration { get; }
-        /// <summary>Instructions that are interpreted.</summary>
-        IInvokeInfo InterpretedInstructions { get; }
     }
 
     /// <summary>
@@ -168,14 +164,10 @@ namespace MEFEditor.ExtensionPoints
         IInterpretedLine CurrentLine { get; }
         /// <summary>Sets the line that runs.</summary>
         void SetLine(IPosition start, IPosition end);
-        /// <summary>Records a jump.</summary>
-        void SetJump();
         /// <summary>Opens a block.</summary>
         void PushBlock(IPosition start, IPosition end);
         /// <summary>Closes the innermost block.</summary>
         void PopBlock();
-        /// <summary>The innermost block.</summary>
-        IInterpretedLine PeekBlock { get; }
         /// <summary>Closes the running method.</summary>
         void CloseMethod();
         /// <summary>Starts the scope of a variable holding the instance.</summary>

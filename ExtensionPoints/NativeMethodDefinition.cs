@@ -44,12 +44,6 @@ namespace MEFEditor.ExtensionPoints
         /// <summary>Whether the method is virtual.</summary>
         public bool IsVirtual { get; private set; }
 
-        /// <summary>Native definitions don't declare overrides.</summary>
-        public bool IsOverride
-        {
-            get { return false; }
-        }
-
         /// <summary>Whether the method is a constructor.</summary>
         public bool IsConstructor
         {

@@ -177,8 +177,6 @@ namespace MEFEditor.ExtensionPoints
         bool IsStatic { get; }
         /// <summary>Whether the method is virtual.</summary>
         bool IsVirtual { get; }
-        /// <summary>Whether the method overrides another.</summary>
-        bool IsOverride { get; }
         /// <summary>Whether the method is a constructor.</summary>
         bool IsConstructor { get; }
         /// <summary>Parameters of the method, or null for none.</summary>
