@@ -183,62 +183,28 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>
-        /// 0-based start and end of a part of the element of the node. Throws the code model's
-        /// COMException for a part the element does not have.
+        /// 0-based start and end of a part of the element of the node: the parts the editor asks
+        /// for (whole, whole with attributes, body). Throws the code model's COMException for a
+        /// body the element does not have.
         /// </summary>
         internal static void Part(SyntaxNode node, vsCMPart part, out int start, out int end)
         {
             var whole = wholeNode(node);
-            var lists = AttributeLists(node);
             switch (part)
             {
-                case vsCMPart.vsCMPartName:
-                    nameSpan(node, out start, out end);
-                    return;
-                case vsCMPart.vsCMPartAttributes:
-                case vsCMPart.vsCMPartAttributesWithDelimiter:
-                    if (lists.Count == 0)
-                        throw CodeModelError.Create("The element has no attributes");
-                    bool delimited = part == vsCMPart.vsCMPartAttributesWithDelimiter;
-                    start = delimited ? lists.First().SpanStart : lists.First().OpenBracketToken.Span.End;
-                    end = delimited ? lists.Last().Span.End : lists.Last().CloseBracketToken.SpanStart;
-                    return;
-                case vsCMPart.vsCMPartHeader:
-                    start = wholeStart(whole);
-                    end = headerEnd(node, whole);
-                    return;
-                case vsCMPart.vsCMPartHeaderWithAttributes:
-                    start = whole.SpanStart;
-                    end = headerEnd(node, whole);
-                    return;
                 case vsCMPart.vsCMPartWhole:
                     start = wholeStart(whole);
                     end = whole.Span.End;
                     return;
-                case vsCMPart.vsCMPartBody:
-                case vsCMPart.vsCMPartBodyWithDelimiter:
-                    body(node, part == vsCMPart.vsCMPartBodyWithDelimiter, out start, out end);
-                    return;
-                case vsCMPart.vsCMPartNavigate:
-                    if (node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax)
-                    {
-                        try
-                        {
-                            body(node, false, out start, out end);
-                            end = start;
-                            return;
-                        }
-                        catch (System.Runtime.InteropServices.COMException)
-                        {
-                        }
-                    }
-                    nameSpan(node, out start, out end);
-                    end = start;
-                    return;
-                default:
+                case vsCMPart.vsCMPartWholeWithAttributes:
                     start = whole.SpanStart;
                     end = whole.Span.End;
                     return;
+                case vsCMPart.vsCMPartBody:
+                    body(node, out start, out end);
+                    return;
+                default:
+                    throw new System.NotImplementedException();
             }
         }
 
@@ -365,45 +331,10 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>
-        /// Where the declaration ends before its body.
+        /// The text inside the braces of a type, namespace, function, accessor or property. A
+        /// file-scoped namespace's body runs from its ';' to its end.
         /// </summary>
-        private static int headerEnd(SyntaxNode node, SyntaxNode whole)
-        {
-            SyntaxNode body = null;
-            var token = default(SyntaxToken);
-            if (node is BaseTypeDeclarationSyntax)
-                token = ((BaseTypeDeclarationSyntax)node).OpenBraceToken;
-            else if (node is BaseNamespaceDeclarationSyntax)
-                return ((BaseNamespaceDeclarationSyntax)node).Name.Span.End;
-            else if (node is BaseMethodDeclarationSyntax)
-            {
-                var method = (BaseMethodDeclarationSyntax)node;
-                body = (SyntaxNode)method.Body ?? method.ExpressionBody;
-                token = method.SemicolonToken;
-            }
-            else if (node is BasePropertyDeclarationSyntax)
-                body = (SyntaxNode)((BasePropertyDeclarationSyntax)node).AccessorList ?? (node as PropertyDeclarationSyntax)?.ExpressionBody ?? (node as IndexerDeclarationSyntax)?.ExpressionBody;
-            else if (node is AccessorDeclarationSyntax)
-            {
-                var accessor = (AccessorDeclarationSyntax)node;
-                body = (SyntaxNode)accessor.Body ?? accessor.ExpressionBody;
-                token = accessor.SemicolonToken;
-            }
-            else if (node is DelegateDeclarationSyntax)
-                token = ((DelegateDeclarationSyntax)node).SemicolonToken;
-
-            if (body != null)
-                return body.GetFirstToken().GetPreviousToken().Span.End;
-            if (token.RawKind != 0 && !token.IsMissing)
-                return token.GetPreviousToken().Span.End;
-            return whole.Span.End;
-        }
-
-        /// <summary>
-        /// The text inside the braces of a type, namespace, function, accessor or property, with
-        /// the braces when delimited. A file-scoped namespace's body runs from its ';' to its end.
-        /// </summary>
-        private static void body(SyntaxNode node, bool delimited, out int start, out int end)
+        private static void body(SyntaxNode node, out int start, out int end)
         {
             SyntaxToken open = default(SyntaxToken), close = default(SyntaxToken);
             if (node is BaseTypeDeclarationSyntax)
@@ -440,52 +371,8 @@ namespace VisualStudioStandIn
 
             if (open.RawKind == 0 || open.IsMissing || close.IsMissing)
                 throw CodeModelError.Create("The element has no body");
-            start = delimited ? open.SpanStart : open.Span.End;
-            end = delimited ? close.Span.End : close.SpanStart;
-        }
-
-        /// <summary>
-        /// The name as written in the declaration.
-        /// </summary>
-        private static void nameSpan(SyntaxNode node, out int start, out int end)
-        {
-            var span = node.Span;
-            if (node is BaseTypeDeclarationSyntax)
-                span = ((BaseTypeDeclarationSyntax)node).Identifier.Span;
-            else if (node is DelegateDeclarationSyntax)
-                span = ((DelegateDeclarationSyntax)node).Identifier.Span;
-            else if (node is BaseNamespaceDeclarationSyntax)
-                span = ((BaseNamespaceDeclarationSyntax)node).Name.Span;
-            else if (node is MethodDeclarationSyntax)
-                span = ((MethodDeclarationSyntax)node).Identifier.Span;
-            else if (node is ConstructorDeclarationSyntax)
-                span = ((ConstructorDeclarationSyntax)node).Identifier.Span;
-            else if (node is DestructorDeclarationSyntax)
-                span = Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(((DestructorDeclarationSyntax)node).TildeToken.SpanStart, ((DestructorDeclarationSyntax)node).Identifier.Span.End);
-            else if (node is OperatorDeclarationSyntax)
-                span = Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(((OperatorDeclarationSyntax)node).OperatorKeyword.SpanStart, ((OperatorDeclarationSyntax)node).OperatorToken.Span.End);
-            else if (node is ConversionOperatorDeclarationSyntax)
-                span = Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(((ConversionOperatorDeclarationSyntax)node).ImplicitOrExplicitKeyword.SpanStart, ((ConversionOperatorDeclarationSyntax)node).Type.Span.End);
-            else if (node is EventDeclarationSyntax)
-                span = ((EventDeclarationSyntax)node).Identifier.Span;
-            else if (node is PropertyDeclarationSyntax)
-                span = ((PropertyDeclarationSyntax)node).Identifier.Span;
-            else if (node is IndexerDeclarationSyntax)
-                span = ((IndexerDeclarationSyntax)node).ThisKeyword.Span;
-            else if (node is VariableDeclaratorSyntax)
-                span = ((VariableDeclaratorSyntax)node).Identifier.Span;
-            else if (node is EnumMemberDeclarationSyntax)
-                span = ((EnumMemberDeclarationSyntax)node).Identifier.Span;
-            else if (node is ParameterSyntax)
-                span = ((ParameterSyntax)node).Identifier.Span;
-            else if (node is AttributeSyntax)
-                span = ((AttributeSyntax)node).Name.Span;
-            else if (node is UsingDirectiveSyntax && ((UsingDirectiveSyntax)node).Name != null)
-                span = ((UsingDirectiveSyntax)node).Name.Span;
-            else if (node is AccessorDeclarationSyntax)
-                span = ((AccessorDeclarationSyntax)node).Keyword.Span;
-            start = span.Start;
-            end = span.End;
+            start = open.Span.End;
+            end = close.SpanStart;
         }
 
         /// <summary>
