@@ -237,21 +237,17 @@ namespace EnvDTE
     [Guid("C1FFE800-028B-4475-A907-14F51F19BB7D")]
     public interface EditPoint : TextPoint
     {
-        [DispId(170)]
-        void MoveToPoint([In][MarshalAs(UnmanagedType.Interface)] TextPoint Point);
         [DispId(172)]
         void MoveToAbsoluteOffset([In] int Offset);
         [DispId(132)]
         void Insert([In][MarshalAs(UnmanagedType.BStr)] string Text);
         /// <summary>
         /// PointOrCount is either a TextPoint (the text up to that point) or a character count
-        /// (negative counts go backwards), in GetText, Delete and ReplaceText alike.
+        /// (negative counts go backwards), in GetText and ReplaceText alike.
         /// </summary>
         [DispId(134)]
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetText([In][MarshalAs(UnmanagedType.Struct)] object PointOrCount);
-        [DispId(135)]
-        void Delete([In][MarshalAs(UnmanagedType.Struct)] object PointOrCount);
         [DispId(164)]
         void ReplaceText([In][MarshalAs(UnmanagedType.Struct)] object PointOrCount, [In][MarshalAs(UnmanagedType.BStr)] string Text, [In] int Flags);
     }
@@ -303,8 +299,6 @@ namespace EnvDTE
         get; }
         [DispId(121)]
         void Activate();
-        [DispId(129)]
-        vsSaveStatus Save([In][MarshalAs(UnmanagedType.BStr)] string FileName = "");
         /// <summary>
         /// A TextSelection for text documents.
         /// </summary>
@@ -426,9 +420,6 @@ namespace EnvDTE
         [param: In]
         [param: MarshalAs(UnmanagedType.BStr)]
         set; }
-        string Kind { [DispId(201)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
         ProjectItems ProjectItems { [DispId(202)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
@@ -451,9 +442,6 @@ namespace EnvDTE
         ConfigurationManager ConfigurationManager { [DispId(213)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
-        CodeModel CodeModel { [DispId(217)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
     }
 
     [ComImport]
@@ -461,9 +449,6 @@ namespace EnvDTE
     public interface TextDocument
     {
         Document Parent { [DispId(151)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        TextSelection Selection { [DispId(1)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
         [DispId(131)]
@@ -485,13 +470,8 @@ namespace EnvDTE
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
         /// <summary>
-        /// Line and LineCharOffset count from 1, and so does AbsoluteCharOffset, the offset from
-        /// the start of the document.
+        /// AbsoluteCharOffset counts from 1, from the start of the document.
         /// </summary>
-        int Line { [DispId(11)]
-        get; }
-        int LineCharOffset { [DispId(12)]
-        get; }
         int AbsoluteCharOffset { [DispId(13)]
         get; }
         [DispId(34)]
@@ -521,9 +501,6 @@ namespace EnvDTE
     [DefaultMember("Item")]
     public interface Solution : IEnumerable
     {
-        string FullName { [DispId(28)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
         bool IsOpen { [DispId(36)]
         get; }
         SolutionBuild SolutionBuild { [DispId(38)]
@@ -539,13 +516,6 @@ namespace EnvDTE
     [DefaultMember("Name")]
     public interface ProjectItem
     {
-        /// <summary>
-        /// The library's indexed property FileNames, written the way C# calls it (index 1 is the
-        /// item's file path).
-        /// </summary>
-        [DispId(11)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        string get_FileNames([In] short index);
         string Name { [DispId(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
         get; }
@@ -561,8 +531,6 @@ namespace EnvDTE
         FileCodeModel FileCodeModel { [DispId(117)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
-        [DispId(118)]
-        void Save([MarshalAs(UnmanagedType.BStr)] string FileName = "");
         /// <summary>
         /// Null until the item is opened.
         /// </summary>
@@ -592,12 +560,6 @@ namespace EnvDTE
     [Guid("0CFBC2B4-0D4E-11D3-8997-00C04F688DDE")]
     public interface CodeModel
     {
-        /// <summary>
-        /// A CodeModelLanguageConstants value, such as vsCMLanguageCSharp.
-        /// </summary>
-        string Language { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
     }
 
     /// <summary>
@@ -610,13 +572,6 @@ namespace EnvDTE
     [DefaultMember("Name")]
     public interface CodeElement
     {
-        /// <summary>
-        /// The collection the element is in; its Parent is the enclosing element, or the
-        /// FileCodeModel at the top of a file.
-        /// </summary>
-        CodeElements Collection { [DispId(2)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         string Name { [DispId(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
         get; }
@@ -627,10 +582,6 @@ namespace EnvDTE
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
         vsCMElement Kind { [DispId(5)]
-        get; }
-        bool IsCodeType { [DispId(6)]
-        get; }
-        vsCMInfoLocation InfoLocation { [DispId(7)]
         get; }
         CodeElements Children { [DispId(8)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -667,9 +618,6 @@ namespace EnvDTE
         [DispId(-4)]
         [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
         new IEnumerator GetEnumerator();
-        object Parent { [DispId(2)]
-        [return: MarshalAs(UnmanagedType.IDispatch)]
-        get; }
         int Count { [DispId(3)]
         get; }
     }
@@ -679,15 +627,6 @@ namespace EnvDTE
     [DefaultMember("Name")]
     public interface CodeNamespace
     {
-        string Name { [DispId(0)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        CodeElements Members { [DispId(32)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
     }
 
     /// <summary>
@@ -699,22 +638,11 @@ namespace EnvDTE
     [DefaultMember("Name")]
     public interface CodeClass
     {
-        string Name { [DispId(0)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
         CodeElements Children { [DispId(8)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
         CodeElements Bases { [DispId(33)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        CodeElements Members { [DispId(34)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        vsCMAccess Access { [DispId(35)]
         get; }
         CodeElements Attributes { [DispId(36)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -732,19 +660,7 @@ namespace EnvDTE
     [DefaultMember("Name")]
     public interface CodeInterface
     {
-        string Name { [DispId(0)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        CodeElements Children { [DispId(8)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         CodeElements Bases { [DispId(33)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        CodeElements Members { [DispId(34)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
         CodeElements Attributes { [DispId(36)]
@@ -757,21 +673,6 @@ namespace EnvDTE
     [DefaultMember("Name")]
     public interface CodeStruct
     {
-        string Name { [DispId(0)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        CodeElements Children { [DispId(8)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        CodeElements Bases { [DispId(33)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        CodeElements Members { [DispId(34)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         CodeElements Attributes { [DispId(36)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
@@ -781,22 +682,13 @@ namespace EnvDTE
     }
 
     /// <summary>
-    /// The enum's values are CodeVariable members whose InitExpression is the written value text.
+    /// The enum's values are CodeVariable children whose InitExpression is the written value text.
     /// </summary>
     [ComImport]
     [Guid("B1F42512-91CD-4D3A-8B25-A317D8032B24")]
     [DefaultMember("Name")]
     public interface CodeEnum
     {
-        string Name { [DispId(0)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        CodeElements Members { [DispId(34)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         CodeElements Attributes { [DispId(36)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
@@ -858,12 +750,6 @@ namespace EnvDTE
         string Name { [DispId(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
         get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        CodeClass Parent { [DispId(31)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         CodeTypeRef Type { [DispId(34)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
@@ -875,8 +761,6 @@ namespace EnvDTE
         get; }
         CodeFunction Setter { [DispId(36)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
-        vsCMAccess Access { [DispId(37)]
         get; }
         CodeElements Attributes { [DispId(38)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -891,12 +775,6 @@ namespace EnvDTE
         string Name { [DispId(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
         get; }
-        string FullName { [DispId(3)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
-        CodeElement Parent { [DispId(31)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         CodeTypeRef Type { [DispId(32)]
         [return: MarshalAs(UnmanagedType.Interface)]
         get; }
@@ -906,29 +784,20 @@ namespace EnvDTE
     }
 
     /// <summary>
-    /// Name is the attribute as written (e.g. "Export"), FullName its resolved type name (e.g.
-    /// "System.ComponentModel.Composition.ExportAttribute"), Value the text of its argument list
-    /// without the parentheses. Parent is the element the attribute is applied to.
+    /// FullName is the attribute's resolved type name (e.g.
+    /// "System.ComponentModel.Composition.ExportAttribute"). Parent is the element the attribute
+    /// is applied to.
     /// </summary>
     [ComImport]
     [Guid("0CFBC2BE-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
     public interface CodeAttribute
     {
-        string Name { [DispId(0)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        get; }
         string FullName { [DispId(3)]
         [return: MarshalAs(UnmanagedType.BStr)]
         get; }
-        CodeElements Children { [DispId(8)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        get; }
         object Parent { [DispId(31)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
-        get; }
-        string Value { [DispId(32)]
-        [return: MarshalAs(UnmanagedType.BStr)]
         get; }
     }
 
@@ -983,7 +852,7 @@ namespace EnvDTE
     }
 
     /// <summary>
-    /// The values of CodeElement.Language and CodeModel.Language.
+    /// The values of CodeElement.Language.
     /// </summary>
     [Guid("D83C7FAD-BC3A-46BB-9BFC-C0091329626D")]
     public abstract class CodeModelLanguageConstants

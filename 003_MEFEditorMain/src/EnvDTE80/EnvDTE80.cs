@@ -15,13 +15,9 @@ namespace EnvDTE80
         string Value { [DispId(200)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(200)] [param: MarshalAs(UnmanagedType.BStr)] set; }
     }
 
-    /// <summary>
-    /// Arguments holds one CodeAttributeArgument per argument, positional ones with an empty Name.
-    /// </summary>
     [ComImport(), Guid("35187E2A-E5F6-4F89-A4CE-DA254640855B"), DefaultMember("Name")]
     public interface CodeAttribute2 : EnvDTE.CodeAttribute
     {
-        EnvDTE.CodeElements Arguments { [DispId(202)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
     [ComImport(), Guid("33770C02-21B7-4224-A577-6877BDBA60EA"), DefaultMember("Name")]

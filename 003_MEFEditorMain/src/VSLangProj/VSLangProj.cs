@@ -37,8 +37,6 @@ namespace VSLangProj
     {
         References References { [DispId(1)] [return: MarshalAs(UnmanagedType.Interface)] get; }
 
-        EnvDTE.Project Project { [DispId(4)] [return: MarshalAs(UnmanagedType.Interface)] get; }
-
         VSProjectEvents Events { [DispId(12)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
