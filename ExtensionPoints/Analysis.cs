@@ -34,8 +34,6 @@ namespace MEFEditor.ExtensionPoints
         IPosition Start { get; }
         /// <summary>Static context of the method.</summary>
         IContext Context { get; }
-        /// <summary>Language of the method.</summary>
-        ILanguageDefinition Language { get; }
         /// <summary>Scopes of variables that held the instance in this method.</summary>
         IInstanceScope[] GetScopes(IInstance instance);
     }
@@ -56,12 +54,8 @@ namespace MEFEditor.ExtensionPoints
     {
         /// <summary>Name of the variable.</summary>
         string VariableName { get; }
-        /// <summary>The held instance.</summary>
-        IInstance Instance { get; }
         /// <summary>First line of the scope.</summary>
         IInterpretedLine ScopeStart { get; }
-        /// <summary>Last line of the scope, or null if the scope never ended.</summary>
-        IInterpretedLine ScopeEnd { get; }
         /// <summary>First line of the scope after the transformation.</summary>
         IInterpretedLine GetStart(IEditTransformation transformation);
         /// <summary>Last line of the scope after the transformation.</summary>

@@ -49,8 +49,6 @@ namespace MEFEditor.ExtensionPoints
         string Contract { get; }
         /// <summary>Getter of the exported value, or null.</summary>
         IMethodInfo Getter { get; }
-        /// <summary>Type of the exported value.</summary>
-        IType ExportType { get; }
         /// <summary>Metadata of the export.</summary>
         IMetaExport Meta { get; }
     }

@@ -48,8 +48,6 @@ namespace MEFEditor.ExtensionPoints
         object AddArgument(object data, ArgumentKind kind);
         /// <summary>Code of a call.</summary>
         object Call(object calledObject, string functionName, params object[] arguments);
-        /// <summary>Code reading a property.</summary>
-        object Property(object calledObject, string propertyName);
         /// <summary>Code of a statement line made of the data.</summary>
         object Line(object data);
     }
@@ -137,8 +135,6 @@ namespace MEFEditor.ExtensionPoints
         AfterRemove AfterRemove { get; }
         /// <summary>Position before the line of the code, after the transformation.</summary>
         IPosition BeforeLinePosition(IEditTransformation transformation);
-        /// <summary>Whether the code does more than creating the value.</summary>
-        bool HasSideEffect { get; set; }
         /// <summary>Code containing this code, or null.</summary>
         IRemoveProvider Parent { get; set; }
         /// <summary>Code inside this code.</summary>

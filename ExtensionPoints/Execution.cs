@@ -13,8 +13,6 @@ namespace MEFEditor.ExtensionPoints
         IType CreationType { get; }
         /// <summary>Current (possibly cast) type of the instance.</summary>
         IType Type { get; }
-        /// <summary>A view of this instance as the given type, sharing data and editations.</summary>
-        IInstance Cast(IType type);
         /// <summary>Editing hooks of the instance.</summary>
         IEditations Editations { get; }
         /// <summary>Data stored under the given name, or null.</summary>
@@ -37,8 +35,6 @@ namespace MEFEditor.ExtensionPoints
         IInterpretingInfo InterpretingInfo { get; }
         /// <summary>Whether a constructor has run on the instance.</summary>
         bool IsConstructed { get; }
-        /// <summary>Whether the instance is a shared (static) receiver.</summary>
-        bool IsShared { get; }
     }
 
     /// <summary>
@@ -48,8 +44,6 @@ namespace MEFEditor.ExtensionPoints
     {
         /// <summary>Static context of the parsed method.</summary>
         IContext Context { get; }
-        /// <summary>Recorder of the analysis, or null.</summary>
-        IAnalyzing Analyzing { get; }
         /// <summary>Creator of instances.</summary>
         IInstanceCreator InstanceCreator { get; }
         /// <summary>A dependency on the given object.</summary>
@@ -168,8 +162,6 @@ namespace MEFEditor.ExtensionPoints
         void PushBlock(IPosition start, IPosition end);
         /// <summary>Closes the innermost block.</summary>
         void PopBlock();
-        /// <summary>Closes the running method.</summary>
-        void CloseMethod();
         /// <summary>Starts the scope of a variable holding the instance.</summary>
         void BeginScope(IInstance instance, string variableName);
         /// <summary>Ends the scope of a variable.</summary>

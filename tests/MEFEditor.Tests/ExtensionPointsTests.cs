@@ -63,7 +63,6 @@ namespace MEFEditor.Tests
             public object StringLiteral(string str) => throw new NotSupportedException();
             public object TypeOf(IType type, IContext context) => throw new NotSupportedException();
             public object AddArgument(object data, ArgumentKind kind) => throw new NotSupportedException();
-            public object Property(object calledObject, string propertyName) => throw new NotSupportedException();
         }
 
         /// <summary>
