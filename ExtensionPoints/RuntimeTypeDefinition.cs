@@ -48,12 +48,6 @@ namespace MEFEditor.ExtensionPoints
             get { return _alias; }
         }
 
-        /// <summary>Whether the type is static.</summary>
-        public bool IsStatic
-        {
-            get { return _isStatic; }
-        }
-
         /// <summary>
         /// <see cref="_methodDefinitions"/> followed by the methods added with <see cref="AddMethod"/>.
         /// </summary>
