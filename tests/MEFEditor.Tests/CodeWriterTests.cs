@@ -77,7 +77,7 @@ namespace Sample
         /// </summary>
         private string apply(Func<IEditTransformation, IEditTransformation> edit)
         {
-            Assert.NotNull(edit(new Unchanged()));
+            Assert.NotNull(edit(new Interpreted.Unchanged()));
             Main.Services.FlushLanguages();
             return File.ReadAllText(_file);
         }
@@ -166,22 +166,6 @@ namespace Sample
             Assert.Null(CodeWriter.Commit());
             Assert.Equal(Source, File.ReadAllText(_file));
         }
-
-        /// <summary>
-        /// The transformation that edits start from: nothing is changed yet.
-        /// </summary>
-        private class Unchanged : IEditTransformation
-        {
-            public IPosition Map(IPosition position)
-            {
-                return position;
-            }
-
-            public IInterpretedLine Map(IInterpretedLine line)
-            {
-                return line;
-            }
-        }
     }
 
     /// <summary>
@@ -212,9 +196,16 @@ namespace Sample
         public static IExecutionData Run(MainServicesFixture services, string folder, string compositionPoint)
         {
             services.Dte.OpenFolder(folder);
-            var point = ComponentManager.CompositionPoints.Single(p => p.Name.EndsWith("." + compositionPoint));
+            return Execute(ComponentManager.CompositionPoints.Single(p => p.Name.EndsWith("." + compositionPoint)));
+        }
+
+        /// <summary>
+        /// Runs the composition point, which must end without an error.
+        /// </summary>
+        public static IExecutionData Execute(ICompositionPointHandler point)
+        {
             var data = point.Execute();
-            Assert.Null(data.Error);
+            Assert.True(data.Error == null, data.Error == null ? null : data.Error.Message + ": " + data.Error.Description);
             return data;
         }
 
@@ -228,6 +219,22 @@ namespace Sample
             for (var line = data.EntryMethod.GetScopes(start).Single().ScopeStart; line != null; line = line.Next)
                 instances.AddRange(line.Borders.OfType<IInstance>());
             return instances.Distinct();
+        }
+
+        /// <summary>
+        /// The transformation that edits start from: nothing is changed yet.
+        /// </summary>
+        public class Unchanged : IEditTransformation
+        {
+            public IPosition Map(IPosition position)
+            {
+                return position;
+            }
+
+            public IInterpretedLine Map(IInterpretedLine line)
+            {
+                return line;
+            }
         }
     }
 }

@@ -37,10 +37,7 @@ namespace MEFEditor.Tests
             File.WriteAllText(Path.Combine(folder, "Program.cs"), Usings + source);
             _services.Dte.OpenFolder(folder);
 
-            var point = ComponentManager.CompositionPoints.Single(p => p.Name.Contains(".Program."));
-            var data = point.Execute();
-            Assert.True(data.Error == null, data.Error == null ? null : data.Error.Message + ": " + data.Error.Description);
-            return data;
+            return Interpreted.Execute(ComponentManager.CompositionPoints.Single(p => p.Name.Contains(".Program.")));
         }
 
         private static IInstance instance(IExecutionData data, string typeName)

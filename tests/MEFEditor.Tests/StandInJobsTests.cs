@@ -171,13 +171,6 @@ namespace App
             return ComponentManager.CompositionPoints.Single(point => point.Name.EndsWith(".App.Program.Compose()"));
         }
 
-        private static IExecutionData execute(ICompositionPointHandler point)
-        {
-            var data = point.Execute();
-            Assert.True(data.Error == null, data.Error == null ? null : data.Error.Message + ": " + data.Error.Description);
-            return data;
-        }
-
         private static string[] instanceTypes(IExecutionData data)
         {
             return data.ExploredInstances.Select(instance => instance.Type.FullName).OrderBy(name => name).ToArray();
@@ -229,7 +222,7 @@ namespace App
         {
             openSolution();
 
-            var data = execute(composePoint());
+            var data = Interpreted.Execute(composePoint());
 
             Assert.Equal(new[] { "App.Greeter", "App.Program", "Lib.FileLogger" }, instanceTypes(data));
             Assert.True(data.ExploredInstances.Single(instance => instance.Type.FullName == "App.Program").IsStartingInstance);
@@ -242,7 +235,7 @@ namespace App
         {
             var file = Path.Combine(openSolution(), "App", "Program.cs");
             var point = composePoint();
-            var data = execute(point);
+            var data = Interpreted.Execute(point);
             bool changed = false;
             point.Change += () => changed = true;
 
@@ -255,7 +248,7 @@ namespace App
 
             Assert.True(changed);
             Assert.True(data.Invalidated);
-            var types = instanceTypes(execute(composePoint()));
+            var types = instanceTypes(Interpreted.Execute(composePoint()));
             Assert.Equal(2, types.Count(type => type == "App.Greeter"));
         }
     }

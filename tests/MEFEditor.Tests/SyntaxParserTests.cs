@@ -137,44 +137,13 @@ namespace SyntaxParserBodies
         /// <summary>
         /// The code model of the bodies, apart from the editor's solution.
         /// </summary>
-        private static readonly Lazy<StandInDTE> _bodies = new Lazy<StandInDTE>(() => new StandInDTE(writeProject("Bodies", BodiesSource)));
+        private static readonly Lazy<StandInDTE> _bodies = new Lazy<StandInDTE>(() => new StandInDTE(Interpreted.WriteProject(BodiesSource, out _)));
 
         private readonly MainServicesFixture _services;
 
         public SyntaxParserTests(MainServicesFixture services)
         {
             _services = services;
-        }
-
-        /// <summary>
-        /// An identity edit, which the edits of the editor start from.
-        /// </summary>
-        private class NoTransformation : IEditTransformation
-        {
-            public IPosition Map(IPosition position)
-            {
-                return position;
-            }
-
-            public IInterpretedLine Map(IInterpretedLine line)
-            {
-                return line;
-            }
-        }
-
-        /// <summary>
-        /// Writes a project folder with the source. The project references the assembly of
-        /// CompositionPointAttribute, so that the code model resolves the attribute.
-        /// </summary>
-        private static string writeProject(string name, string source)
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.SyntaxParser", name);
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, name + ".cs"), source);
-            File.WriteAllText(Path.Combine(folder, name + ".csproj"), string.Format(
-                "<Project Sdk=\"Microsoft.NET.Sdk\"><ItemGroup><Reference Include=\"System.ComponentModel.Composition\" />" +
-                "<Reference Include=\"{0}\" /></ItemGroup></Project>", typeof(CompositionPointAttribute).Assembly.Location));
-            return folder;
         }
 
         private static CodeElement find(CodeElements elements, string name)
@@ -230,18 +199,15 @@ namespace SyntaxParserBodies
         [Fact]
         public void CompositionPoint_BodyRunsAndItsLinesAreEdited()
         {
-            var folder = writeProject("Job", CompositionSource);
-            _services.Dte.OpenFolder(folder);
-
-            var result = ComponentManager.CompositionPoints.Single(point => point.Name.Contains("SyntaxParserJob.Host.Compose")).Execute();
-            Assert.True(result.Error == null, result.Error == null ? null : result.Error.Message + ": " + result.Error.Description);
+            string file;
+            var result = Interpreted.Run(_services, Interpreted.WriteProject(CompositionSource, out file), "SyntaxParserJob.Host.Compose()");
             var parts = result.ExploredInstances.Where(instance => instance.Type.FullName == "SyntaxParserJob.Part").ToArray();
             Assert.Equal(2, parts.Length);
 
-            parts[1].Editations.GetEditations().Single(editation => editation.MenuEntry == "Remove").MakeTransformation(new NoTransformation());
+            parts[1].Editations.GetEditations().Single(editation => editation.MenuEntry == "Remove").MakeTransformation(new Interpreted.Unchanged());
             Main.Services.FlushLanguages();
             Assert.Equal(CompositionSource.Replace("            var second = new Part();\r\n", "").Replace("            var second = new Part();\n", ""),
-                File.ReadAllText(Path.Combine(folder, "Job.cs")));
+                File.ReadAllText(file));
         }
 
         [Theory]
