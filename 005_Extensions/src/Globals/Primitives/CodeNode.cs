@@ -87,14 +87,6 @@ namespace Extensions.Globals.Primitives
             Cover(argument);
         }
 
-        /// <summary>
-        /// Drops the argument at the index; the node keeps its span.
-        /// </summary>
-        internal void RemoveArgumentAt(int index)
-        {
-            _arguments.RemoveAt(index);
-        }
-
         internal void SetChild(CodeNode child)
         {
             Child = child;
