@@ -28,7 +28,6 @@ namespace Extensions.ParsingCSharp
         };
 
         private readonly string _text;
-        private readonly int _offset;
         private readonly CodeElement _element;
         private readonly ILanguageDefinition _language;
         private Token _last;
@@ -36,26 +35,24 @@ namespace Extensions.ParsingCSharp
         /// <summary>
         /// Reads all tokens of the text.
         /// </summary>
-        /// <param name="text">The source text.</param>
-        /// <param name="offset">Offset of the text's first character from the start of the element.</param>
+        /// <param name="text">The source text; the offsets count from its first character.</param>
         /// <param name="element">The code element the positions are relative to, or null.</param>
         /// <param name="language">The language the positions read and write through.</param>
-        public Lexer(string text, int offset, CodeElement element, ILanguageDefinition language)
+        public Lexer(string text, CodeElement element, ILanguageDefinition language)
         {
             _text = text;
-            _offset = offset;
             _element = element;
             _language = language;
 
-            First = _last = new Token(element, "", offset, null, language);
+            First = _last = new Token(element, "", 0, null, language);
             int i = 0;
             while (skipBlank(ref i))
             {
                 int length = readToken(i);
-                _last = new Token(element, text.Substring(i, length), offset + i, _last, language);
+                _last = new Token(element, text.Substring(i, length), i, _last, language);
                 i += length;
             }
-            _last = new Token(element, "", offset + text.Length, _last, language);
+            _last = new Token(element, "", text.Length, _last, language);
             Current = First.Next;
         }
 
@@ -260,7 +257,7 @@ namespace Extensions.ParsingCSharp
 
         private ParsingException error(string message, int i)
         {
-            return new ParsingException(message, new Position(_element, _offset + i, _language));
+            return new ParsingException(message, new Position(_element, i, _language));
         }
     }
 }

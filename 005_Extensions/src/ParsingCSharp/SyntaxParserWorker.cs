@@ -133,7 +133,7 @@ namespace Extensions.ParsingCSharp
         /// </summary>
         private CodeNode parseBody(string text)
         {
-            _lexer = new Lexer(text, 0, _element, _language);
+            _lexer = new Lexer(text, _element, _language);
             var lines = new List<CodeNode>();
             while (!_lexer.End)
                 parseStatement(lines);
@@ -154,7 +154,7 @@ namespace Extensions.ParsingCSharp
         /// </summary>
         private CodeNode parseInitializer(string text, string name)
         {
-            _lexer = new Lexer(text, 0, _element, _language);
+            _lexer = new Lexer(text, _element, _language);
             int depth = 0;
             while (!_lexer.End && !(depth == 0 && nameOf(_lexer.Current) == name && _lexer.Current.Next.Value == "="))
             {
@@ -182,7 +182,7 @@ namespace Extensions.ParsingCSharp
         /// </summary>
         private CodeNode parseAttribute(string text, string fullName)
         {
-            _lexer = new Lexer(text, 0, _element, _language);
+            _lexer = new Lexer(text, _element, _language);
             if (!isName(_lexer.Current))
                 throw error("Expected an attribute", _lexer.Current);
             CodeNode attribute = parsePrimary();
