@@ -17,13 +17,6 @@ namespace MEFEditor.Main.ChangesHandling
         private static Dictionary<string, FileSystemWatcher> _watchers = new Dictionary<string, FileSystemWatcher>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
-        /// Watcher events come on a pool thread; they are handed to the thread that asked for the
-        /// dependency, where the type system runs, through its UI loop; a host without one (a console
-        /// program) gets them on a pool thread.
-        /// </summary>
-        private static SynchronizationContext _context;
-
-        /// <summary>
         /// A dependency that fires on the next change in the folder. All callers asking for one
         /// folder share the dependency until it fires.
         /// </summary>
@@ -36,22 +29,22 @@ namespace MEFEditor.Main.ChangesHandling
             return DependencyManager.CreateDependency(path, "Folder dependency", DependencyType.AllChanges, path);
         }
 
+        /// <summary>
+        /// Watcher events come on a pool thread; they are handed to the thread that asked for the
+        /// dependency, where the type system runs, through its UI loop; a host without one (a console
+        /// program) gets them on a pool thread.
+        /// </summary>
         private static void watch(string path)
         {
-            _context = SynchronizationContext.Current ?? new SynchronizationContext();
+            var context = SynchronizationContext.Current ?? new SynchronizationContext();
             var watcher = new FileSystemWatcher(path);
-            FileSystemEventHandler handler = (sender, e) => onFolderChange(path);
+            FileSystemEventHandler handler = (sender, e) => context.Post(state => DependencyManager.OnChange(path), null);
             watcher.Changed += handler;
             watcher.Created += handler;
             watcher.Deleted += handler;
-            watcher.Renamed += (sender, e) => onFolderChange(path);
+            watcher.Renamed += (sender, e) => handler(sender, e);
             watcher.EnableRaisingEvents = true;
             _watchers[path] = watcher;
-        }
-
-        private static void onFolderChange(string path)
-        {
-            _context.Post(state => DependencyManager.OnChange(path), null);
         }
     }
 }
