@@ -19,11 +19,6 @@ namespace VisualStudioStandIn
     public class StandInProject : Project
     {
         /// <summary>
-        /// The kind Visual Studio gives C# projects.
-        /// </summary>
-        internal const string CSharpProjectKind = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
-
-        /// <summary>
         /// Assemblies every compilation references, so framework and MEF names resolve whatever
         /// the project file lists.
         /// </summary>
@@ -33,7 +28,6 @@ namespace VisualStudioStandIn
         private readonly StandInProjectItems _items;
         private readonly StandInVSProject _vsProject;
         private readonly StandInConfigurationManager _configurations;
-        private readonly StandInCodeModel _codeModel = new StandInCodeModel();
         private CSharpCompilation _compilation;
         private int _compilationStamp = -1;
 
@@ -52,11 +46,6 @@ namespace VisualStudioStandIn
         {
             get { return File.Name; }
             set { throw new NotImplementedException(); }
-        }
-
-        public string Kind
-        {
-            get { return CSharpProjectKind; }
         }
 
         public ProjectItems ProjectItems
@@ -85,11 +74,6 @@ namespace VisualStudioStandIn
         public ConfigurationManager ConfigurationManager
         {
             get { return _configurations; }
-        }
-
-        public CodeModel CodeModel
-        {
-            get { return _codeModel; }
         }
 
         internal ProjectFile File { get; private set; }
@@ -263,11 +247,6 @@ namespace VisualStudioStandIn
             get { return _project; }
         }
 
-        public string get_FileNames(short index)
-        {
-            return _path;
-        }
-
         public string Name
         {
             get { return Path.GetFileName(_path); }
@@ -301,12 +280,6 @@ namespace VisualStudioStandIn
             }
         }
 
-        public void Save(string FileName = "")
-        {
-            if (!IsFolder)
-                Buffer.Save(FileName);
-        }
-
         /// <summary>
         /// Null until the file is opened.
         /// </summary>
@@ -325,17 +298,6 @@ namespace VisualStudioStandIn
             IsDetached = true;
             foreach (var file in Children.AllFiles())
                 file.Detach();
-        }
-    }
-
-    /// <summary>
-    /// The language of a project's code model.
-    /// </summary>
-    internal class StandInCodeModel : CodeModel
-    {
-        public string Language
-        {
-            get { return CodeModelLanguageConstants.vsCMLanguageCSharp; }
         }
     }
 
@@ -426,11 +388,8 @@ namespace VisualStudioStandIn
     /// </summary>
     internal class StandInVSProject : VSProject
     {
-        private readonly StandInProject _project;
-
         internal StandInVSProject(StandInProject project)
         {
-            _project = project;
             StandInReferences = new StandInReferences();
             foreach (var path in project.File.References)
                 StandInReferences.Add(new StandInReference(project, path, null));
@@ -443,11 +402,6 @@ namespace VisualStudioStandIn
         public References References
         {
             get { return StandInReferences; }
-        }
-
-        public Project Project
-        {
-            get { return _project; }
         }
 
         public VSProjectEvents Events { get; } = new StandInVSProjectEvents();

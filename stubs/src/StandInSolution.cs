@@ -34,7 +34,7 @@ namespace VisualStudioStandIn
         /// <summary>
         /// The open folder, or "" when none is open.
         /// </summary>
-        public string FullName { get; private set; } = "";
+        internal string FullName { get; private set; } = "";
 
         public bool IsOpen { get; private set; }
 

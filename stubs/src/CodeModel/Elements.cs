@@ -74,11 +74,6 @@ namespace VisualStudioStandIn
             }
         }
 
-        public CodeElements Collection
-        {
-            get { return Model.List(ParentElement, _identity.List); }
-        }
-
         public string Name
         {
             get
@@ -104,22 +99,12 @@ namespace VisualStudioStandIn
 
         public abstract vsCMElement Kind { get; }
 
-        public virtual bool IsCodeType
-        {
-            get { return false; }
-        }
-
-        public vsCMInfoLocation InfoLocation
-        {
-            get { return vsCMInfoLocation.vsCMInfoLocationProject; }
-        }
-
         public virtual CodeElements Children
         {
             get
             {
                 checkAlive();
-                return new StandInCodeElements(this, new ArrayList());
+                return new StandInCodeElements(new ArrayList());
             }
         }
 
@@ -262,14 +247,6 @@ namespace VisualStudioStandIn
         {
             get { return Model.List(this, ListKind.Members); }
         }
-
-        /// <summary>
-        /// Namespaces and types.
-        /// </summary>
-        public CodeElements Members
-        {
-            get { return Model.List(this, ListKind.Members, "NCSIED"); }
-        }
     }
 
     /// <summary>
@@ -282,11 +259,6 @@ namespace VisualStudioStandIn
         {
         }
 
-        public override bool IsCodeType
-        {
-            get { return true; }
-        }
-
         public override string FullName
         {
             get { return Syntax.TypeFullName(Node); }
@@ -297,11 +269,6 @@ namespace VisualStudioStandIn
             get { return Model.List(this, ListKind.Members); }
         }
 
-        public CodeElements Members
-        {
-            get { return Children; }
-        }
-
         protected INamedTypeSymbol Symbol
         {
             get { return (INamedTypeSymbol)DeclaredSymbol; }
@@ -309,7 +276,7 @@ namespace VisualStudioStandIn
 
         protected CodeElements TypeList(params ITypeSymbol[] types)
         {
-            return new StandInCodeElements(this, new ArrayList(types.Where(type => type != null).Select(type => new StandInTypeReference(type, Model.Item)).ToArray()));
+            return new StandInCodeElements(new ArrayList(types.Where(type => type != null).Select(type => new StandInTypeReference(type, Model.Item)).ToArray()));
         }
     }
 
@@ -353,12 +320,12 @@ namespace VisualStudioStandIn
             get
             {
                 if (ClassKind != vsCMClassKind.vsCMClassKindPartialClass)
-                    return new StandInCodeElements(this, new ArrayList { this });
+                    return new StandInCodeElements(new ArrayList { this });
                 var fullName = FullName;
                 var parts = new ArrayList();
                 foreach (var item in Model.Item.Project.StandInItems.AllFiles())
                     collectParts(((StandInFileCodeModel)item.FileCodeModel).List(null, ListKind.Members, "NC"), fullName, parts);
-                return new StandInCodeElements(this, parts);
+                return new StandInCodeElements(parts);
             }
         }
 
@@ -372,11 +339,9 @@ namespace VisualStudioStandIn
         {
             foreach (StandInCodeElement element in elements)
             {
-                if (element is StandInCodeNamespace)
-                    collectParts(((StandInCodeNamespace)element).Members, fullName, parts);
-                else if (element is StandInCodeClass && element.FullName == fullName)
+                if (element is StandInCodeClass && element.FullName == fullName)
                     parts.Add(element);
-                else if (element is StandInCodeClass && fullName.StartsWith(element.FullName + "."))
+                else if (element is StandInCodeNamespace || (element is StandInCodeClass && fullName.StartsWith(element.FullName + ".")))
                     collectParts(element.Children, fullName, parts);
             }
         }
@@ -392,14 +357,6 @@ namespace VisualStudioStandIn
         public override vsCMElement Kind
         {
             get { return vsCMElement.vsCMElementStruct; }
-        }
-
-        /// <summary>
-        /// System.ValueType.
-        /// </summary>
-        public CodeElements Bases
-        {
-            get { return TypeList(Symbol.BaseType); }
         }
 
         public CodeElements ImplementedInterfaces
@@ -610,11 +567,6 @@ namespace VisualStudioStandIn
             get { return vsCMElement.vsCMElementProperty; }
         }
 
-        public CodeClass Parent
-        {
-            get { return ParentElement as CodeClass; }
-        }
-
         public CodeTypeRef Type
         {
             get
@@ -756,11 +708,6 @@ namespace VisualStudioStandIn
             get { return Name; }
         }
 
-        public CodeElement Parent
-        {
-            get { return ParentElement; }
-        }
-
         public CodeTypeRef Type
         {
             get
@@ -838,59 +785,6 @@ namespace VisualStudioStandIn
         public object Parent
         {
             get { return ParentElement; }
-        }
-
-        /// <summary>
-        /// The text of the arguments without the parentheses; "" without arguments.
-        /// </summary>
-        public string Value
-        {
-            get
-            {
-                var arguments = ((AttributeSyntax)Node).ArgumentList;
-                if (arguments == null || arguments.OpenParenToken.IsMissing || arguments.CloseParenToken.IsMissing)
-                    return "";
-                var text = Model.Buffer.Text;
-                return text.Substring(arguments.OpenParenToken.Span.End, arguments.CloseParenToken.SpanStart - arguments.OpenParenToken.Span.End).Trim();
-            }
-        }
-
-        public CodeElements Arguments
-        {
-            get
-            {
-                var arguments = ((AttributeSyntax)Node).ArgumentList;
-                var list = new ArrayList();
-                if (arguments != null)
-                    foreach (var argument in arguments.Arguments)
-                        list.Add(new StandInCodeAttributeArgument(argument));
-                return new StandInCodeElements(this, list);
-            }
-        }
-    }
-
-    /// <summary>
-    /// An argument of an attribute as read when the attribute's arguments were asked for.
-    /// </summary>
-    internal class StandInCodeAttributeArgument : CodeAttributeArgument
-    {
-        internal StandInCodeAttributeArgument(AttributeArgumentSyntax argument)
-        {
-            var name = argument.NameEquals != null ? argument.NameEquals.Name : argument.NameColon != null ? argument.NameColon.Name : null;
-            Name = name == null ? "" : name.Identifier.Text;
-            Value = argument.Expression.ToString();
-        }
-
-        public string Name
-        {
-            get;
-            set;
-        }
-
-        public string Value
-        {
-            get;
-            set;
         }
     }
 

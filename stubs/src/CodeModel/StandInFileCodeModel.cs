@@ -88,7 +88,7 @@ namespace VisualStudioStandIn
                 if (categories == null || categories.Contains(child.Category))
                     elements.Add(element(parent, list, child, ordinal));
             }
-            return new StandInCodeElements(parent ?? (object)this, elements);
+            return new StandInCodeElements(elements);
         }
 
         private StandInCodeElement element(StandInCodeElement parent, ListKind list, SyntaxChild child, int ordinal)
@@ -155,9 +155,8 @@ namespace VisualStudioStandIn
     {
         private readonly ArrayList _elements;
 
-        internal StandInCodeElements(object parent, ArrayList elements)
+        internal StandInCodeElements(ArrayList elements)
         {
-            Parent = parent;
             _elements = elements;
         }
 
@@ -165,8 +164,6 @@ namespace VisualStudioStandIn
         {
             return _elements.GetEnumerator();
         }
-
-        public object Parent { get; private set; }
 
         public int Count
         {

@@ -167,11 +167,6 @@ namespace VisualStudioStandIn
             _item = item;
         }
 
-        public CodeElements Collection
-        {
-            get { return null; }
-        }
-
         public string Name
         {
             get { return _type.Name; }
@@ -202,22 +197,9 @@ namespace VisualStudioStandIn
             }
         }
 
-        public bool IsCodeType
-        {
-            get { return true; }
-        }
-
-        /// <summary>
-        /// Project for a type declared in the solution's sources, External otherwise.
-        /// </summary>
-        public vsCMInfoLocation InfoLocation
-        {
-            get { return _type.Locations.Any(location => location.IsInSource) ? vsCMInfoLocation.vsCMInfoLocationProject : vsCMInfoLocation.vsCMInfoLocationExternal; }
-        }
-
         public CodeElements Children
         {
-            get { return new StandInCodeElements(this, new ArrayList()); }
+            get { return new StandInCodeElements(new ArrayList()); }
         }
 
         public string Language
