@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
 using Extensions.ParsingCSharp;
 using MEFEditor.ExtensionPoints;
-using MEFEditor.Main.ComponentModel;
 using MEFEditor.Main.Tools;
 using Xunit;
 
@@ -165,76 +163,6 @@ namespace Sample
             Assert.Contains("not in a code element", CodeWriter.Commit());
             Assert.Null(CodeWriter.Commit());
             Assert.Equal(Source, File.ReadAllText(_file));
-        }
-    }
-
-    /// <summary>
-    /// Runs composition points of C# code opened in the Visual Studio stand-in.
-    /// </summary>
-    internal static class Interpreted
-    {
-        /// <summary>
-        /// Writes the source into a new project folder whose project references the extension
-        /// points (for the CompositionPoint attribute).
-        /// </summary>
-        public static string WriteProject(string source, out string file)
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.Code", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var extensionPoints = new Uri(typeof(IInstance).Assembly.CodeBase).LocalPath;
-            File.WriteAllText(Path.Combine(folder, "Sample.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup><TargetFramework>net48</TargetFramework></PropertyGroup>\n" +
-                "  <ItemGroup>\n    <Reference Include=\"System.ComponentModel.Composition\" />\n" +
-                "    <Reference Include=\"MEFEditor.ExtensionPoints\"><HintPath>" + extensionPoints + "</HintPath></Reference>\n  </ItemGroup>\n</Project>\n");
-            file = Path.Combine(folder, "Program.cs");
-            File.WriteAllText(file, source);
-            return folder;
-        }
-
-        /// <summary>
-        /// Opens the folder in the stand-in and runs the composition point of the given name.
-        /// </summary>
-        public static IExecutionData Run(MainServicesFixture services, string folder, string compositionPoint)
-        {
-            services.Dte.OpenFolder(folder);
-            return Execute(ComponentManager.CompositionPoints.Single(p => p.Name.EndsWith("." + compositionPoint)));
-        }
-
-        /// <summary>
-        /// Runs the composition point, which must end without an error.
-        /// </summary>
-        public static IExecutionData Execute(ICompositionPointHandler point)
-        {
-            var data = point.Execute();
-            Assert.True(data.Error == null, data.Error == null ? null : data.Error.Message + ": " + data.Error.Description);
-            return data;
-        }
-
-        /// <summary>
-        /// Every instance that a line of the composition point met, in the order of the lines.
-        /// </summary>
-        public static IEnumerable<IInstance> Instances(IExecutionData data)
-        {
-            var start = data.ExploredInstances.Single(instance => instance.IsStartingInstance);
-            var instances = new List<IInstance>();
-            for (var line = data.EntryMethod.GetScopes(start).Single().ScopeStart; line != null; line = line.Next)
-                instances.AddRange(line.Borders.OfType<IInstance>());
-            return instances.Distinct();
-        }
-
-        /// <summary>
-        /// The transformation that edits start from: nothing is changed yet.
-        /// </summary>
-        public class Unchanged : IEditTransformation
-        {
-            public IPosition Map(IPosition position)
-            {
-                return position;
-            }
-
-            public IInterpretedLine Map(IInterpretedLine line)
-            {
-                return line;
-            }
         }
     }
 }
