@@ -68,12 +68,28 @@ namespace MEFEditor.Tests
             var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.Code", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var extensionPoints = new Uri(typeof(IInstance).Assembly.CodeBase).LocalPath;
-            File.WriteAllText(Path.Combine(folder, "Sample.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup><TargetFramework>net48</TargetFramework></PropertyGroup>\n" +
-                "  <ItemGroup>\n    <Reference Include=\"System.ComponentModel.Composition\" />\n" +
-                "    <Reference Include=\"MEFEditor.ExtensionPoints\"><HintPath>" + extensionPoints + "</HintPath></Reference>\n  </ItemGroup>\n</Project>\n");
+            File.WriteAllText(Path.Combine(folder, "Sample.csproj"), Project(Reference("MEFEditor.ExtensionPoints", extensionPoints)));
             file = Path.Combine(folder, "Program.cs");
             File.WriteAllText(file, source);
             return folder;
+        }
+
+        /// <summary>
+        /// A net48 project file that references System.ComponentModel.Composition and the given
+        /// references.
+        /// </summary>
+        public static string Project(string references)
+        {
+            return "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup><TargetFramework>net48</TargetFramework></PropertyGroup>\n" +
+                "  <ItemGroup>\n    <Reference Include=\"System.ComponentModel.Composition\" />\n" + references + "  </ItemGroup>\n</Project>\n";
+        }
+
+        /// <summary>
+        /// A reference of a project file to the assembly at the path.
+        /// </summary>
+        public static string Reference(string name, string path)
+        {
+            return "    <Reference Include=\"" + name + "\"><HintPath>" + path + "</HintPath></Reference>\n";
         }
 
         /// <summary>

@@ -117,9 +117,9 @@ namespace App
                 File.WriteAllBytes(Path.Combine(output, "Lib.dll"), _libAssembly.Value);
             }
             File.WriteAllText(Path.Combine(folder, "Lib", "ILogger.cs"), LibSource);
-            File.WriteAllText(Path.Combine(folder, "Lib", "Lib.csproj"), project(""));
-            File.WriteAllText(Path.Combine(folder, "App", "App.csproj"), project(
-                reference("MEFEditor.ExtensionPoints", new Uri(typeof(IInstance).Assembly.CodeBase).LocalPath) + reference("Lib", lib)));
+            File.WriteAllText(Path.Combine(folder, "Lib", "Lib.csproj"), Interpreted.Project(""));
+            File.WriteAllText(Path.Combine(folder, "App", "App.csproj"), Interpreted.Project(
+                Interpreted.Reference("MEFEditor.ExtensionPoints", new Uri(typeof(IInstance).Assembly.CodeBase).LocalPath) + Interpreted.Reference("Lib", lib)));
             foreach (var source in AppSources)
                 File.WriteAllText(Path.Combine(folder, "App", source[0]), source[1]);
 
@@ -135,17 +135,6 @@ namespace App
                 SynchronizationContext.SetSynchronizationContext(context);
             }
             return folder;
-        }
-
-        private static string project(string references)
-        {
-            return "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup><TargetFramework>net48</TargetFramework></PropertyGroup>\n" +
-                "  <ItemGroup>\n    <Reference Include=\"System.ComponentModel.Composition\" />\n" + references + "  </ItemGroup>\n</Project>\n";
-        }
-
-        private static string reference(string name, string path)
-        {
-            return "    <Reference Include=\"" + name + "\"><HintPath>" + path + "</HintPath></Reference>\n";
         }
 
         private static byte[] compileLib()
