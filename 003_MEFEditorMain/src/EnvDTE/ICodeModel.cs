@@ -12,6 +12,9 @@ namespace EnvDTE
     /// <summary>
     /// The project's own declarations of the library's types (no [TypeIdentifier], so the Visual
     /// Studio stand-in can implement them). Names, values, Guids and DispIds are the library's.
+    /// Only the members the editor uses are declared, so every interface is called through
+    /// IDispatch by DispId ([InterfaceType]), never by vtable slot, and each event interface
+    /// subscribes through its [ComEventInterface] provider (ComEventProvider).
     /// </summary>
     [Guid("16386F0E-4AD2-41B8-8D6F-7FF230AE1D17")]
     public enum vsBuildState
@@ -185,6 +188,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("7B988E06-2581-485E-9322-04881E0600D0")]
     [DefaultMember("Value")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Property
     {
         /// <summary>
@@ -203,6 +207,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("4CC8CCF5-A926-4646-B17F-B4940CAED472")]
     [DefaultMember("Item")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Properties : IEnumerable
     {
         /// <summary>
@@ -217,6 +222,7 @@ namespace EnvDTE
     [ComImport]
     [DefaultMember("Item")]
     [Guid("9043FDA1-345B-4364-900F-BC8598EB8E4F")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ConfigurationManager : IEnumerable
     {
         Configuration ActiveConfiguration { [DispId(13)]
@@ -226,6 +232,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("90813589-FE21-4AA4-A2E5-053FD274E980")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Configuration
     {
         Properties Properties { [DispId(7)]
@@ -235,6 +242,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("C1FFE800-028B-4475-A907-14F51F19BB7D")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface EditPoint : TextPoint
     {
         [DispId(172)]
@@ -255,6 +263,7 @@ namespace EnvDTE
     [ComImport]
     [DefaultMember("Item")]
     [Guid("8E2F1269-185E-43C7-8899-950AD2769CCF")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ProjectItems : IEnumerable
     {
         /// <summary>
@@ -270,6 +279,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("E3EC0ADD-31B3-461F-8303-8A5E6931257A")]
     [DefaultMember("Item")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Projects : IEnumerable
     {
         /// <summary>
@@ -289,6 +299,7 @@ namespace EnvDTE
     [ComImport]
     [DefaultMember("Name")]
     [Guid("63EB5C39-CA8F-498E-9A66-6DD4A27AC95B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Document
     {
         string FullName { [DispId(103)]
@@ -312,6 +323,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("134170F8-93B1-42DD-9F89-A2AC7010BA07")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Events
     {
         SolutionEvents SolutionEvents { [DispId(302)]
@@ -332,6 +344,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("A3C1C40C-9218-4D4C-9DAA-075F64F6922C")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface SolutionBuild
     {
         vsBuildState BuildState { [DispId(5)]
@@ -351,6 +364,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2BA-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeVariable
     {
         string Name { [DispId(0)]
@@ -380,6 +394,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("0CFBC2BC-0D4E-11D3-8997-00C04F688DDE")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeTypeRef
     {
         vsCMTypeRef TypeKind { [DispId(3)]
@@ -399,6 +414,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("ED1A3F99-4477-11D3-89BF-00C04F688DDE")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FileCodeModel
     {
         ProjectItem Parent { [DispId(2)]
@@ -412,6 +428,7 @@ namespace EnvDTE
     [ComImport]
     [DefaultMember("Name")]
     [Guid("866311E6-C887-4143-9833-645F5B93F6F1")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Project
     {
         string Name { [DispId(0)]
@@ -446,6 +463,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("CB218890-1382-472B-9118-782700C88115")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface TextDocument
     {
         Document Parent { [DispId(151)]
@@ -464,6 +482,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("7F59E94E-4939-40D2-9F7F-B7651C25905D")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface TextPoint
     {
         TextDocument Parent { [DispId(2)]
@@ -482,6 +501,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("04A72314-32E9-48E2-9B87-A63603454F3E")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface DTE
     {
         Events Events { [DispId(111)]
@@ -499,6 +519,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("26F6CC4B-7A48-4E4D-8AF5-9E960232E05F")]
     [DefaultMember("Item")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Solution : IEnumerable
     {
         bool IsOpen { [DispId(36)]
@@ -514,6 +535,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0B48100A-473E-433C-AB8F-66B9739AB620")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ProjectItem
     {
         string Name { [DispId(0)]
@@ -544,12 +566,14 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("0BEAB46B-4C07-4F94-A8D7-1626020E4E53")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Window
     {
     }
 
     [ComImport]
     [Guid("1FA0E135-399A-4D2C-A4FE-D21E2480F921")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface TextSelection
     {
         [DispId(40)]
@@ -558,6 +582,7 @@ namespace EnvDTE
 
     [ComImport]
     [Guid("0CFBC2B4-0D4E-11D3-8997-00C04F688DDE")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeModel
     {
     }
@@ -570,6 +595,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2B6-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeElement
     {
         string Name { [DispId(0)]
@@ -613,6 +639,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2B5-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Item")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeElements : IEnumerable
     {
         [DispId(-4)]
@@ -625,6 +652,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2B8-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeNamespace
     {
     }
@@ -636,6 +664,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("B1F42514-91CD-4D3A-8B25-A317D8032B24")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeClass
     {
         CodeElements Children { [DispId(8)]
@@ -658,6 +687,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("B1F42510-91CD-4D3A-8B25-A317D8032B24")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeInterface
     {
         CodeElements Bases { [DispId(33)]
@@ -671,6 +701,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("B1F42511-91CD-4D3A-8B25-A317D8032B24")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeStruct
     {
         CodeElements Attributes { [DispId(36)]
@@ -687,6 +718,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("B1F42512-91CD-4D3A-8B25-A317D8032B24")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeEnum
     {
         CodeElements Attributes { [DispId(36)]
@@ -701,6 +733,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2B9-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeFunction
     {
         string Name { [DispId(0)]
@@ -745,6 +778,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2BB-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeProperty
     {
         string Name { [DispId(0)]
@@ -770,6 +804,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2BD-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeParameter
     {
         string Name { [DispId(0)]
@@ -791,6 +826,7 @@ namespace EnvDTE
     [ComImport]
     [Guid("0CFBC2BE-0D4E-11D3-8997-00C04F688DDE")]
     [DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeAttribute
     {
         string FullName { [DispId(3)]
@@ -803,10 +839,13 @@ namespace EnvDTE
 
     /// <summary>
     /// Declared with the Guid of the library's _SolutionEvents; the events are those of
-    /// _dispSolutionEvents_Event.
+    /// _dispSolutionEvents_Event. On Visual Studio's object, a subscription goes through
+    /// SolutionEvents_EventProvider to the object's _dispSolutionEvents connection point.
     /// </summary>
     [ComImport]
     [Guid("BF8BBF37-5415-46A9-940D-594CAD9DEC26")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComEventInterface(typeof(_dispSolutionEvents), typeof(SolutionEvents_EventProvider))]
     public interface SolutionEvents
     {
         event _dispSolutionEvents_OpenedEventHandler Opened;
@@ -816,26 +855,136 @@ namespace EnvDTE
     }
 
     /// <summary>
+    /// The source dispinterface of the solution events, with the methods that SolutionEvents
+    /// subscribes to.
+    /// </summary>
+    [ComImport]
+    [Guid("FBCFF1C2-261C-11D1-AE5E-00A0C90F26F4")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface _dispSolutionEvents
+    {
+        [DispId(1)]
+        void Opened();
+        [DispId(3)]
+        void AfterClosing();
+        [DispId(6)]
+        void ProjectAdded([In][MarshalAs(UnmanagedType.Interface)] Project Project);
+        [DispId(7)]
+        void ProjectRemoved([In][MarshalAs(UnmanagedType.Interface)] Project Project);
+    }
+
+    internal sealed class SolutionEvents_EventProvider : ComEventProvider<_dispSolutionEvents>, SolutionEvents
+    {
+        public SolutionEvents_EventProvider(object source)
+            : base(source)
+        {
+        }
+
+        public event _dispSolutionEvents_OpenedEventHandler Opened
+        {
+            add { Combine("Opened", value); }
+            remove { Remove("Opened", value); }
+        }
+
+        public event _dispSolutionEvents_AfterClosingEventHandler AfterClosing
+        {
+            add { Combine("AfterClosing", value); }
+            remove { Remove("AfterClosing", value); }
+        }
+
+        public event _dispSolutionEvents_ProjectAddedEventHandler ProjectAdded
+        {
+            add { Combine("ProjectAdded", value); }
+            remove { Remove("ProjectAdded", value); }
+        }
+
+        public event _dispSolutionEvents_ProjectRemovedEventHandler ProjectRemoved
+        {
+            add { Combine("ProjectRemoved", value); }
+            remove { Remove("ProjectRemoved", value); }
+        }
+    }
+
+    /// <summary>
     /// Declared with the Guid of the library's _ProjectItemsEvents; the events are those of
-    /// _dispProjectItemsEvents_Event.
+    /// _dispProjectItemsEvents_Event, subscribed through ProjectItemsEvents_EventProvider.
     /// </summary>
     [ComImport]
     [Guid("22800963-2811-410D-BF87-A7808EAC977D")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComEventInterface(typeof(_dispProjectItemsEvents), typeof(ProjectItemsEvents_EventProvider))]
     public interface ProjectItemsEvents
     {
         event _dispProjectItemsEvents_ItemAddedEventHandler ItemAdded;
         event _dispProjectItemsEvents_ItemRemovedEventHandler ItemRemoved;
     }
 
+    [ComImport]
+    [Guid("6962753F-EFD5-41C5-B083-D70687166AEB")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface _dispProjectItemsEvents
+    {
+        [DispId(1)]
+        void ItemAdded([In][MarshalAs(UnmanagedType.Interface)] ProjectItem ProjectItem);
+        [DispId(2)]
+        void ItemRemoved([In][MarshalAs(UnmanagedType.Interface)] ProjectItem ProjectItem);
+    }
+
+    internal sealed class ProjectItemsEvents_EventProvider : ComEventProvider<_dispProjectItemsEvents>, ProjectItemsEvents
+    {
+        public ProjectItemsEvents_EventProvider(object source)
+            : base(source)
+        {
+        }
+
+        public event _dispProjectItemsEvents_ItemAddedEventHandler ItemAdded
+        {
+            add { Combine("ItemAdded", value); }
+            remove { Remove("ItemAdded", value); }
+        }
+
+        public event _dispProjectItemsEvents_ItemRemovedEventHandler ItemRemoved
+        {
+            add { Combine("ItemRemoved", value); }
+            remove { Remove("ItemRemoved", value); }
+        }
+    }
+
     /// <summary>
     /// Declared with the Guid of the library's _TextEditorEvents; the event is that of
-    /// _dispTextEditorEvents_Event.
+    /// _dispTextEditorEvents_Event, subscribed through TextEditorEvents_EventProvider.
     /// </summary>
     [ComImport]
     [Guid("23B7A868-6C89-436A-94FA-25D755456A77")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComEventInterface(typeof(_dispTextEditorEvents), typeof(TextEditorEvents_EventProvider))]
     public interface TextEditorEvents
     {
         event _dispTextEditorEvents_LineChangedEventHandler LineChanged;
+    }
+
+    [ComImport]
+    [Guid("2699DD44-C507-4DA3-AA34-314A6C21DFE2")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface _dispTextEditorEvents
+    {
+        [DispId(1)]
+        void LineChanged([In][MarshalAs(UnmanagedType.Interface)] TextPoint StartPoint,
+            [In][MarshalAs(UnmanagedType.Interface)] TextPoint EndPoint, [In] int Hint);
+    }
+
+    internal sealed class TextEditorEvents_EventProvider : ComEventProvider<_dispTextEditorEvents>, TextEditorEvents
+    {
+        public TextEditorEvents_EventProvider(object source)
+            : base(source)
+        {
+        }
+
+        public event _dispTextEditorEvents_LineChangedEventHandler LineChanged
+        {
+            add { Combine("LineChanged", value); }
+            remove { Remove("LineChanged", value); }
+        }
     }
 
     #endregion

@@ -8,6 +8,7 @@ namespace EnvDTE80
     /// DispIds must stay as declared, or late-bound calls hit the wrong member.
     /// </summary>
     [ComImport(), DefaultMember("Name"), Guid("80F4779B-835D-4873-8356-2F34A759A514")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeAttributeArgument
     {
         string Name { [DispId(0)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(0)] [param: MarshalAs(UnmanagedType.BStr)] set; }
@@ -16,11 +17,13 @@ namespace EnvDTE80
     }
 
     [ComImport(), Guid("35187E2A-E5F6-4F89-A4CE-DA254640855B"), DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeAttribute2 : EnvDTE.CodeAttribute
     {
     }
 
     [ComImport(), Guid("33770C02-21B7-4224-A577-6877BDBA60EA"), DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeProperty2 : EnvDTE.CodeProperty
     {
     }
@@ -30,6 +33,7 @@ namespace EnvDTE80
     /// covers the solution's own items.
     /// </summary>
     [ComImport(), Guid("BED31E8C-F845-4397-AF13-6B82A6996C0D")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Events2 : EnvDTE.Events
     {
         EnvDTE.ProjectItemsEvents ProjectItemsEvents { [DispId(400)] [return: MarshalAs(UnmanagedType.Interface)] get; }
@@ -39,6 +43,7 @@ namespace EnvDTE80
     /// Only the members used here are declared; adding one needs the matching DispId.
     /// </summary>
     [ComImport(), Guid("295ADCD4-B052-49EE-934E-C6B36862A7C6"), DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeClass2 : EnvDTE.CodeClass
     {
         /// <summary>
@@ -52,6 +57,7 @@ namespace EnvDTE80
     }
 
     [ComImport(), DefaultMember("Name"), Guid("7E20CD35-8689-466D-8EA0-A863B7EA5DB9")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeFunction2 : EnvDTE.CodeFunction
     {
         bool MustImplement { [DispId(41)] get; [DispId(41)] set; }
@@ -63,12 +69,14 @@ namespace EnvDTE80
     /// Namespace holds the imported namespace text of a using directive.
     /// </summary>
     [ComImport(), Guid("0C9A256E-0FF9-4D4A-88E6-304ACF78225F"), DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeImport : EnvDTE.CodeElement
     {
         string Namespace { [DispId(201)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(201)] [param: MarshalAs(UnmanagedType.BStr)] set; }
     }
 
     [ComImport(), Guid("35CD9E36-7C96-4429-968F-C0C350CB1A47"), DefaultMember("Name")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface CodeParameter2 : EnvDTE.CodeParameter
     {
         /// <summary>

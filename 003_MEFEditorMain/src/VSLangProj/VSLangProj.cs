@@ -8,6 +8,7 @@ namespace VSLangProj
     /// Project reference as seen by the host; Path is the referenced assembly file.
     /// </summary>
     [ComImport(), Guid("35D6FB50-35B6-4C81-B91C-3930B0D95386")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Reference
     {
         string Name { [DispId(5)] [return: MarshalAs(UnmanagedType.BStr)] get; }
@@ -21,6 +22,7 @@ namespace VSLangProj
     }
 
     [ComImport(), Guid("B8758EE4-0553-4BC9-8432-440449D35C14"), DefaultMember("Item")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface References : IEnumerable
     {
         /// <summary>
@@ -33,6 +35,7 @@ namespace VSLangProj
     }
 
     [ComImport(), Guid("2CFB826F-F6BF-480D-A546-95A0381CC411")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface VSProject
     {
         References References { [DispId(1)] [return: MarshalAs(UnmanagedType.Interface)] get; }
@@ -41,6 +44,7 @@ namespace VSLangProj
     }
 
     [ComImport(), Guid("F8B92546-F1A2-4066-92F6-FDF2E691A50C")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface VSProjectEvents
     {
         ReferencesEvents ReferencesEvents { [DispId(1)] [return: MarshalAs(UnmanagedType.Interface)] get; }
@@ -48,14 +52,48 @@ namespace VSLangProj
 
     /// <summary>
     /// Declared with the Guid of the library's _ReferencesEvents; the events are those of
-    /// _dispReferencesEvents_Event.
+    /// _dispReferencesEvents_Event, subscribed through ReferencesEvents_EventProvider to the
+    /// object's _dispReferencesEvents connection point.
     /// </summary>
     [ComImport(), Guid("1CF40C9E-D548-4B45-AD0F-3D7843F62BBB")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComEventInterface(typeof(_dispReferencesEvents), typeof(ReferencesEvents_EventProvider))]
     public interface ReferencesEvents
     {
         event _dispReferencesEvents_ReferenceAddedEventHandler ReferenceAdded;
 
         event _dispReferencesEvents_ReferenceRemovedEventHandler ReferenceRemoved;
+    }
+
+    [ComImport(), Guid("287EB27C-0F8B-4D2D-8E82-A9CA50B6766E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface _dispReferencesEvents
+    {
+        [DispId(1)]
+        void ReferenceAdded([MarshalAs(UnmanagedType.Interface), In] Reference pReference);
+
+        [DispId(2)]
+        void ReferenceRemoved([MarshalAs(UnmanagedType.Interface), In] Reference pReference);
+    }
+
+    internal sealed class ReferencesEvents_EventProvider : EnvDTE.ComEventProvider<_dispReferencesEvents>, ReferencesEvents
+    {
+        public ReferencesEvents_EventProvider(object source)
+            : base(source)
+        {
+        }
+
+        public event _dispReferencesEvents_ReferenceAddedEventHandler ReferenceAdded
+        {
+            add { Combine("ReferenceAdded", value); }
+            remove { Remove("ReferenceAdded", value); }
+        }
+
+        public event _dispReferencesEvents_ReferenceRemovedEventHandler ReferenceRemoved
+        {
+            add { Combine("ReferenceRemoved", value); }
+            remove { Remove("ReferenceRemoved", value); }
+        }
     }
 
     /// <summary>
