@@ -17,7 +17,16 @@ namespace MEFEditor.Example
     /// </summary>
     public static class Program
     {
-        public static int Main(string[] args)
+        /// <summary>
+        /// Ends the process with the start's exit code: the folder watchers that the editor starts
+        /// for referenced assemblies would keep Mono's shutdown waiting after a plain return.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            Environment.Exit(start(args));
+        }
+
+        private static int start(string[] args)
         {
             if (args.Length < 1 || args.Length > 2)
             {
@@ -25,7 +34,7 @@ namespace MEFEditor.Example
                 return 2;
             }
 
-            var extensions = args.Length > 1 ? args[1] : findExtensionFolder();
+            var extensions = args.Length > 1 ? Path.GetFullPath(args[1]) : findExtensionFolder();
             var dte = new StandInDTE(args[0]);
             MEFEditor.Main.Log.OnLog += printEntry;
 
