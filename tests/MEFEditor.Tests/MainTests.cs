@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.DependencyHandling;
@@ -95,6 +96,35 @@ namespace MEFEditor.Tests
         public void DoEvents_RunsWithoutWpfApplication()
         {
             Main.Tools.CPUTools.DoEvents();
+        }
+
+        /// <summary>
+        /// In Visual Studio the interop declarations are called on COM objects, and they leave
+        /// members out: each must bind through IDispatch with a DispId on every member, and each
+        /// event interface must subscribe through a provider at its source dispinterface's events.
+        /// </summary>
+        [Fact]
+        public void InteropDeclarations_BindByDispIdAndSubscribeThroughTheirSources()
+        {
+            var interfaces = typeof(EnvDTE.DTE).Assembly.GetTypes().Where(type => type.IsInterface && type.IsImport).ToList();
+            Assert.Contains(typeof(VSLangProj.ReferencesEvents), interfaces);
+            foreach (var type in interfaces)
+            {
+                var binding = (InterfaceTypeAttribute)Attribute.GetCustomAttribute(type, typeof(InterfaceTypeAttribute));
+                Assert.True(binding != null && binding.Value == ComInterfaceType.InterfaceIsIDispatch, type.FullName);
+                var events = type.GetEvents();
+                foreach (var method in type.GetMethods().Where(method => !events.Any(e => e.AddMethod == method || e.RemoveMethod == method)))
+                    Assert.True(Attribute.IsDefined(method, typeof(DispIdAttribute)), type.FullName + "." + method.Name);
+
+                var source = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(type, typeof(ComEventInterfaceAttribute));
+                Assert.True(events.Length == 0 || (source != null && type.IsAssignableFrom(source.EventProvider) && source.EventProvider.GetConstructor(new[] { typeof(object) }) != null), type.FullName);
+                foreach (var e in events)
+                {
+                    var sourceMethod = source.SourceInterface.GetMethod(e.Name);
+                    Assert.True(Attribute.IsDefined(sourceMethod, typeof(DispIdAttribute)), e.Name);
+                    Assert.Equal(e.EventHandlerType.GetMethod("Invoke").GetParameters().Select(p => p.ParameterType), sourceMethod.GetParameters().Select(p => p.ParameterType));
+                }
+            }
         }
     }
 
