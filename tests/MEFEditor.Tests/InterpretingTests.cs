@@ -49,6 +49,16 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void Object_GetHashCodeIsFoundByItsName()
+        {
+            var instance = construct("System.Object");
+
+            var hash = call(instance, "GetHashCode").Value;
+            Assert.IsType<int>(hash);
+            Assert.Equal(hash, call(instance, "GetHashCode").Value);
+        }
+
+        [Fact]
         public void Array_InitializerStoresItemsInOrder()
         {
             var items = new[] { construct("System.Object"), construct("System.Object") };

@@ -238,14 +238,13 @@ namespace MEFEditor.Interpreting.ObjectModel
             NativeInvokeInfo getType = new NativeInvokeInfo(_getType, typeof(Type).FullName);
             NativeInvokeInfo ctor = new NativeInvokeInfo(_construct, this._rawName);
             ctor.IsConstructor = true;
-            // These names are used for method lookup. Note the entry "HashCode", not
-            // "GetHashCode".
+            // These names are used for method lookup.
             _methodDefinitions = new IMethodDefinition[]
             {
                 new NativeMethodDefinition("Object",ctor, false),
                 new NativeMethodDefinition("Equals", equals, true),
                 new NativeMethodDefinition("ToString", toString, true),
-                new NativeMethodDefinition("HashCode", GetHashCode, true),
+                new NativeMethodDefinition("GetHashCode", GetHashCode, true),
                 new NativeMethodDefinition("GetType",getType, false)
             };
         }
