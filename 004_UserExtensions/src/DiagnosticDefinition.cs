@@ -46,7 +46,7 @@ namespace UserExtensions
 
             // Accept takes a variable number of object arguments, which is why it is made
             // parametric; the ctor, Start and Stop keep fixed signatures.
-            NativeInvokeInfo Accept = Create(_accept, "System.Void", "System.Object");
+            NativeInvokeInfo Accept = Create(_accept, "System.Int32", "System.Object");
             Accept.SetParametric();
 
             AddMethod("Diagnostic", ctor);

@@ -59,6 +59,17 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void Accept_ReturnsTheCountAcceptedSoFar()
+        {
+            var folder = Interpreted.WriteProject("using MEFEditor; namespace UserExtensions { class Program { public int Count { get; set; }\n" +
+                "[CompositionPoint] void Run() { var diag = new Diagnostic(); diag.Accept(new object()); Count = diag.Accept(new object(), new object()); } } }", out _);
+            File.Copy(Path.Combine(userExtensionsFolder(), "src", "Diagnostic.cs"), Path.Combine(folder, "Diagnostic.cs"));
+
+            var data = Interpreted.Run(_services, folder, "UserExtensions.Program.Run()");
+            Assert.Equal(3, ((IInstance)data.ExploredInstances.Single(i => i.IsStartingInstance).GetData("_Count")).Value);
+        }
+
+        [Fact]
         public void JoinDisplay_DiagnosticHoldsBothComponents()
         {
             var instances = (List<IInstance>)runDiagnostic("JoinDisplay").GetData("instances");
