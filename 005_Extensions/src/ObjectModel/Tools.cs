@@ -115,7 +115,7 @@ namespace Extensions.ObjectModel
 
 		public static object CreateFolderPath(ILanguageDefinition lang, string startPath, IEnvironmentInfo envInfo)
 		{
-			var dlg = new FolderBrowserDialog();
+			using var dlg = new FolderBrowserDialog();
 			string basePath = envInfo.CodeBase;
 			if (startPath == null)
 				startPath = basePath;
@@ -140,7 +140,7 @@ namespace Extensions.ObjectModel
 
 		public static object CreateFilePath(ILanguageDefinition lang, string startPath, IEnvironmentInfo envInfo)
 		{
-			var dlg = new OpenFileDialog();
+			using var dlg = new OpenFileDialog();
 			var basePath = envInfo.CodeBase;
 			string initPath;
 
