@@ -100,6 +100,21 @@ namespace SyntaxParserBodies
             for (;;) { return sum + k; }
         }
 
+        public object ContinueInSwitch()
+        {
+            int sum = 0;
+            for (int i = 0; i < 4; ++i)
+            {
+                switch (i)
+                {
+                    case 1:
+                        continue;
+                }
+                sum += i;
+            }
+            return sum;
+        }
+
         public object Literals()
         {
             var text = ""a\t"" + @""b""""c"" + 'd' + 0x10 + true;
@@ -213,6 +228,7 @@ namespace SyntaxParserBodies
         [Theory]
         [InlineData("Operators", 1)]
         [InlineData("ControlFlow", 105)]
+        [InlineData("ContinueInSwitch", 5)]
         [InlineData("Literals", "a\tb\"cd16True")]
         [InlineData("Objects", "System.String8")]
         public void Body_RunsThroughTheThreeStages(string method, object expected)

@@ -265,13 +265,15 @@ namespace Extensions.Interpreting
                 execSwitchCase(blockInfo, switchBlock.DefaultBlock);
         }
 
+        /// <summary>
+        /// A loop instruction that never repeats still marks a case as a loop context, so "break"
+        /// stops at the case; "continue" recognises the case by it and goes on outward.
+        /// </summary>
+        private static readonly ConditionalInstruction SwitchCaseInstruction = () => null;
+
         private void execSwitchCase(BlockInfo info, CaseBlock caseBl)
         {
-            // A loop instruction that never repeats still marks the case as a loop context, so
-            // "break" stops at this case.
-            Func<ICodeInstruction> next = () => null;
-            var loopInstruction = new ConditionalInstruction(next);
-            pushBlock(info, caseBl.FirstInstruction, loopInstruction);
+            pushBlock(info, caseBl.FirstInstruction, SwitchCaseInstruction);
         }
 
         private bool resolveSwitchMatch(IInstance switchedValue, ICodeValueProvider caseValue, IMethodInfo comparer )
@@ -318,11 +320,16 @@ namespace Extensions.Interpreting
         }
         /// <summary>
         /// Jumping to null ends the loop body; the loop's condition then decides whether to run
-        /// again.
+        /// again. Switch cases are left on the way, since continue acts on the enclosing loop.
         /// </summary>
         private void blockContinue()
         {
             popUntilLoop();
+            while (_blocks.CanPop && _blocks.CurrentContext.LoopInstruction == SwitchCaseInstruction)
+            {
+                _blocks.Pop();
+                popUntilLoop();
+            }
             jump(null); // will go to go to next instruction
         }
 
