@@ -134,6 +134,14 @@ namespace SyntaxParserBodies
             return typeof(string).FullName + array[1].ToString();
         }
 
+        public object QualifiedArrays()
+        {
+            var sized = new System.String[2];
+            System.String[] items = new System.String[] { ""a"", ""b"" };
+            sized[1] = items[0] + items[1];
+            return sized[1];
+        }
+
         public object SyntaxError()
         {
             int a = 1;
@@ -231,6 +239,7 @@ namespace SyntaxParserBodies
         [InlineData("ContinueInSwitch", 5)]
         [InlineData("Literals", "a\tb\"cd16True")]
         [InlineData("Objects", "System.String8")]
+        [InlineData("QualifiedArrays", "ab")]
         public void Body_RunsThroughTheThreeStages(string method, object expected)
         {
             Assert.Equal(expected, run(element(method)));

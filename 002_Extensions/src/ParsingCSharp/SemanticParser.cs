@@ -1347,25 +1347,22 @@ namespace Extensions.ParsingCSharp
             nameCrawler.Append(node.Value);
 
             INodeAST pointerNode = node;
-            INodeAST previousNode = node;
             while (node.Child != null)
             {
-                previousNode = node;
                 node = node.Child;
                 nameCrawler.Append('.');
                 nameCrawler.Append(node.Value);
             }
 
             IType type;
-            // Only the node just before the last one is checked for an indexer, so an array type
-            // is recognised when its brackets sit on that node.
-            if (previousNode.Indexer == null)
+            // An array type has its brackets as the indexer of the last node of its name.
+            if (node.Indexer == null)
                 type = _context.FindType(nameCrawler.ToString());
             else
             {
                 IType itemType = getArrayItemType(nameCrawler.ToString(), node);
 
-                string name = string.Format("System.Array<{0},{1}>", itemType.FullName, previousNode.Indexer.Arguments.Length);
+                string name = string.Format("System.Array<{0},{1}>", itemType.FullName, node.Indexer.Arguments.Length);
                 type = _context.FindType(name);
             }
 
@@ -1426,13 +1423,13 @@ namespace Extensions.ParsingCSharp
 
             // An array constructor resolves to the type System.Array<item,rank>. For example, "new
             // int[2,3]" gives rank 2.
-            if (constrNode.Indexer != null) // is array of something, get array of (something)<args count>
+            if (callNode.Indexer != null) // is array of something, get array of (something)<args count>
             {
                 container = getIndexerArguments(callNode);
 
                 int argsCount = container.Arguments.Length;
                 // When initializer is used, but no indexer, it is like: new int[] {1,2,3,}
-                if (constrNode.Subsequence != null) // is array with initializer (len=1 there is a blocknode)
+                if (callNode.Subsequence != null) // is array with initializer (len=1 there is a blocknode)
                     argsCount = 1;
 
                 IType arrayItemType = getArrayItemType(typeAlias, constrNode);
@@ -1445,7 +1442,7 @@ namespace Extensions.ParsingCSharp
             // An initializer replaces the indexer or call arguments with its own element list,
             // using op_Initializer as the method name. The constructor flag on the earlier pattern
             // does not carry over to the new container.
-            if (constrNode.Subsequence != null) // is initializer
+            if (callNode.Subsequence != null) // is initializer
                 container = getInitializerArguments(callNode);
 
             IType type = _context.FindType(typeAlias);
