@@ -130,6 +130,12 @@ namespace Sample
         }
 
         [Fact]
+        public void StringLiteral_EscapesLineBreaks()
+        {
+            Assert.Equal("\"a\\r\\nb\\\"\"", _data.EntryMethod.Start.Language.StringLiteral("a\r\nb\""));
+        }
+
+        [Fact]
         public void Read_SeesTheBufferedWrites()
         {
             var start = _data.EntryMethod.Start;

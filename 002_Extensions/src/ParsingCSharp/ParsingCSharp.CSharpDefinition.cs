@@ -184,9 +184,9 @@ namespace Extensions.ParsingCSharp
         /// <returns>The string literal.</returns>
         static string createString(string str)
         {
-            // Backslashes must be doubled before quotes are escaped, otherwise the backslashes
-            // added by quote escaping would be doubled again.
-            str = str.Replace(@"\", @"\\");
+            // Backslashes must be doubled before quotes and line breaks are escaped, otherwise the
+            // backslashes added by that escaping would be doubled again.
+            str = str.Replace(@"\", @"\\").Replace("\r", @"\r").Replace("\n", @"\n");
             return "\"" + str.Replace("\"", "\\\"") + "\"";
         }
 
