@@ -78,14 +78,22 @@ namespace Extensions.ParsingCSharp
 
         /// <summary>
         /// A block is pushed around the whole body so that top-level declarations are gathered into
-        /// the CodeMethod's variable list.
+        /// the CodeMethod's variable list. A parse that fails leaves none of its blocks behind.
         /// </summary>
         private IInvokeInfo parseInstructions(ISynaxTree tree)
         {
+            int depth = _blocks.Count;
             pushBlock(tree.Node);
-            CodeInstruction instruction = getFirstInstruction(tree.Node);
-            BlockInfo block = popBlock();
-            return new SemanticInvokeInfo(new CodeMethod(block.DeclaredVariables, instruction));
+            try
+            {
+                CodeInstruction instruction = getFirstInstruction(tree.Node);
+                BlockInfo block = popBlock();
+                return new SemanticInvokeInfo(new CodeMethod(block.DeclaredVariables, instruction));
+            }
+            finally
+            {
+                _blocks.RemoveRange(depth, _blocks.Count - depth);
+            }
         }
 
 
