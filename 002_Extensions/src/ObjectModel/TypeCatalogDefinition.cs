@@ -49,10 +49,8 @@ namespace Extensions.ObjectModel
                 // either way.
                 if (callEdits != null) 
                 {
-                    // The remover index advances once per argument handled here, so argument N
-                    // pairs with remover N.
+                    // Argument N pairs with remover N.
                     IRemoveProvider remProvider = callEdits.ArgumentRemover(removeProviderIndex);
-                    removeProviderIndex++;
 
                     remProvider.IsOptional = true;
                     info.This.Editations.AddChild(comp, null);
@@ -63,6 +61,7 @@ namespace Extensions.ObjectModel
                 }
 
                 parts.Add(comp);
+                removeProviderIndex++;
             }
 
             info.SetData("_Parts", parts);
