@@ -106,7 +106,17 @@ namespace Extensions.ObjectModel
                 // We deem this is deterministic function
                 // because components themselves may change,
                 // but their number will stay the same
-                string[] files = getFiles(fullPath, pattern);
+                string[] files;
+                try
+                {
+                    files = getFiles(fullPath, pattern);
+                }
+                catch (Exception ex)
+                {
+                    // A malformed pattern or an unreadable folder is an error of the catalog.
+                    info.SetData("_Error", ex.Message);
+                    return;
+                }
                 foreach (var file in files)
                 {
                     // Files that do not load as an assembly are skipped.
