@@ -48,6 +48,8 @@ namespace Sample
             var composed = new CompositionContainer();
             composed.ComposeParts(b);
             batch.AddPart(a);
+            var joined = new CompositionContainer();
+            joined.ComposeParts(1 + 2);
             var last = new PartB();
         }
     }
@@ -115,6 +117,13 @@ namespace Sample
         {
             Assert.Equal(Source.Replace("composed.ComposeParts(b);", "composed.ComposeParts(b,a);"),
                 apply(t => variable("composed").Editations.Accept(variable("a"), t)));
+        }
+
+        [Fact]
+        public void Accept_AppendsBehindALastArgumentThatIsACall()
+        {
+            Assert.Equal(Source.Replace("joined.ComposeParts(1 + 2);", "joined.ComposeParts(1 + 2,a);"),
+                apply(t => variable("joined").Editations.Accept(variable("a"), t)));
         }
 
         /// <summary>

@@ -37,12 +37,23 @@ namespace Extensions.Globals.CodeInstructions
 			// A call on a static type reference is itself static.
 			call.IsStatic = obj.IsStatic;
 			call.ReturnedType = returnType;
-			// The call takes its positions from the called object, not from the call node.
-			call.End = obj.End;
-			call.Start = obj.Start;
+			// The call spans its called object, its own node and its arguments: from the receiver
+			// to the closing parenthesis (or to the value that a setter call assigns).
+			call.End = later(later(obj.End, node.NodeEnding()), call.NextArgument);
+			call.Start = earlier(obj.Start, node.NodeStart());
 			if (call.End == null || call.Start==null) throw new NullReferenceException("called object position");
 			call.Remove = node.Remove;
 			return call;
+		}
+
+		private static IPosition earlier(IPosition position1, IPosition position2)
+		{
+			return position2.Offset < position1.Offset ? position2 : position1;
+		}
+
+		private static IPosition later(IPosition position1, IPosition position2)
+		{
+			return position2.Offset > position1.Offset ? position2 : position1;
 		}
 		#endregion
 
