@@ -131,7 +131,7 @@ namespace SyntaxParserBodies
             list.Add((int)6);
             int[] array = new int[2];
             array[1] = list[1] + list.Count;
-            return typeof(string).FullName + array[1].ToString();
+            return string.Concat(typeof(string).FullName).ToString() + array[1].ToString();
         }
 
         public object QualifiedArrays()

@@ -34,8 +34,8 @@ namespace Extensions.Globals.CodeInstructions
 			else call.NextArgument = arguments[arguments.Length - 1].End;
 			call.CalledObject = obj;
 			call.MethodInfo = methodInfo;
-			// A call on a static type reference is itself static.
-			call.IsStatic = obj.IsStatic;
+			// A call gives a value, so it is never static, not even on a static type reference.
+			call.IsStatic = false;
 			call.ReturnedType = returnType;
 			// The call spans its called object, its own node and its arguments: from the receiver
 			// to the closing parenthesis (or to the value that a setter call assigns).
