@@ -13,10 +13,14 @@ using MEFEditor.Main.TypeSystem.Primitives;
 using Xunit;
 using CallInfo = MEFEditor.Main.ObjectModel.CallInfo;
 using MethodSearchingPattern = Extensions.Globals.Primitives.MethodSearchingPattern;
+using CodeNode = Extensions.Globals.Primitives.CodeNode;
+using NodeTools = Extensions.Globals.CodeInstructions.NodeTools;
+using NodeTypes = Extensions.Globals.Primitives.NodeTypes;
 using RemoveProvider = Extensions.Globals.Primitives.RemoveProvider;
 using TestingContext = Extensions.Globals.Primitives.TestingContext;
 using TestingExInfo = Extensions.Globals.Primitives.TestingExInfo;
 using TestingInvokeInfo = Extensions.Globals.Primitives.TestingInvokeInfo;
+using Token = Extensions.Globals.Primitives.Token;
 
 namespace MEFEditor.Tests
 {
@@ -261,6 +265,21 @@ namespace MEFEditor.Tests
             Assert.Same(whole.RemoveTransformation, again.RemoveTransformation);
             Assert.Empty(again.RemovedProviders);
             Assert.Equal("{\n    var c = a;\n}\n", code.Text);
+        }
+
+        /// <summary>
+        /// A line whose tokens have no token before or after them, as at the very start and end of
+        /// a source.
+        /// </summary>
+        [Fact]
+        public void NodeStartAndWholeLineRemove_WithoutNeighbouringTokens()
+        {
+            var code = new Buffer("a;");
+            var first = new Token(null, "a", 0, null, code);
+            var line = new CodeNode(NodeTypes.hierarchy, "a", first) { EndingToken = new Token(null, ";", 1, first, code) };
+
+            Assert.Equal(0, NodeTools.NodeStart(line).Offset);
+            Assert.Equal(2, RemoveProvider.GetRemove(null, line, true).RemEnd.Offset);
         }
 
         [Fact]

@@ -25,14 +25,11 @@ namespace Extensions.Globals.CodeInstructions
         {
             
             // Returns the position right after the preceding token, which includes any whitespace
-            // before the node.
+            // before the node; for the first token, its own start.
             var ritok = node.StartingToken.Previous;         
             
             if (ritok == null)
-            {
-                var start = node.StartingToken.Position;
-                return start.Shift(node.StartingToken.Value.Length);
-            }
+                return node.StartingToken.Position;
 
             return ritok.Position.Shift(ritok.Value.Length);
         }

@@ -75,10 +75,9 @@ namespace Extensions.Globals.Primitives
 				// Rightmost symbols are for ';' and right CR for vb.net
 				IToken endToken = removedNode.EndingToken;
 				// With wholeLine, removal ends at the start of the token that follows the node's
-				// last token.
+				// last token; without one, it stays just past the last token.
 				if( endToken.Next != null )
-					endToken = endToken.Next;
-				r._remEnd =  endToken.Position ;
+					r._remEnd =  endToken.Next.Position ;
 			}
 			r.checkBoundaries();
 			return r;
