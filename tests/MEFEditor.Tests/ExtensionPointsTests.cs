@@ -13,6 +13,7 @@ using MEFEditor.Main.TypeSystem.Primitives;
 using Xunit;
 using CallInfo = MEFEditor.Main.ObjectModel.CallInfo;
 using MethodSearchingPattern = Extensions.Globals.Primitives.MethodSearchingPattern;
+using ArgumentWriter = Extensions.Interpreting.Editations.ArgumentWriter;
 using CodeNode = Extensions.Globals.Primitives.CodeNode;
 using NodeTools = Extensions.Globals.CodeInstructions.NodeTools;
 using NodeTypes = Extensions.Globals.Primitives.NodeTypes;
@@ -280,6 +281,15 @@ namespace MEFEditor.Tests
 
             Assert.Equal(0, NodeTools.NodeStart(line).Offset);
             Assert.Equal(2, RemoveProvider.GetRemove(null, line, true).RemEnd.Offset);
+        }
+
+        [Fact]
+        public void ArgumentWriter_WritesWhereEarlierEditsMovedTheArgument()
+        {
+            var code = new Buffer("owner.Add(a, b);\n");
+            var moved = StandardTransformations.Write(code.At(0), new Identity(), "x();\n");
+            new ArgumentWriter(code.At(10), code.At(11)).Write("c", moved);
+            Assert.Equal("x();\nowner.Add(c, b);\n", code.Text);
         }
 
         [Fact]

@@ -32,7 +32,9 @@ namespace Extensions.Interpreting.Editations
 				data = _from.Language.AddArgument( data, _argKind );
 			else
 				origTransform = StandardTransformations.Remove( origTransform.Map( _from ), origTransform.Map( _to ), origTransform );
-			return StandardTransformations.Write( _from, origTransform, data );
+			// Earlier edits may have shifted the call text, so the write goes to the mapped position
+			// as the removal does.
+			return StandardTransformations.Write( origTransform.Map( _from ), origTransform, data );
 		}
 	}
 }
