@@ -67,6 +67,15 @@ namespace Extensions.Interpreting
                 object value = namedArg.Argument.Value;
                 //name of type of named arg
                 string typeName = namedArg.Argument.Type.FullName;
+                // Object-typed and System.Type values are read as constructor arguments are.
+                if (value is CustomAttributeArgument)
+                {
+                    CustomAttributeArgument caa = (CustomAttributeArgument) value;
+                    typeName = caa.Type.FullName;
+                    value = caa.Value;
+                }
+                if (typeName == "System.Type")
+                    value = ( value as MemberReference ).FullName;
                 //create instance of type of named arg and sets its value
                 IInstance inst = info.InstanceCreator.CreateInstance( typeName, value );
                 
