@@ -16,6 +16,7 @@ namespace Extensions.ObjectModel
 		/// </summary>
 		public IInstance Value { get { if (_value != null) return _value; else return _value = _loader(); } }
 		IInstance _value = null;
+		public bool IsValueCreated { get { return _value != null; } }
 
 		public ValueWithMetadata(InstanceLoader loader)
 		{
@@ -44,8 +45,9 @@ namespace Extensions.ObjectModel
 		#region instructions
 		internal IInstance _isValueCreated(IExecInfo info)
 		{
-			// True whenever storage is set, which is not whether the value has been loaded yet.
-			return ((IParsingServices)info).InstanceCreator.CreateInstance("bool", info.GetData(StorageProperty) != null);
+			// True once Value has been read and its loader gave a value.
+			ValueWithMetadata storage = GetStorage(info);
+			return ((IParsingServices)info).InstanceCreator.CreateInstance("bool", storage != null && storage.IsValueCreated);
 		}
 		internal IInstance _getValue(IExecInfo info)
 		{
