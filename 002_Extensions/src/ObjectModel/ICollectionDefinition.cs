@@ -30,7 +30,7 @@ namespace Extensions.ObjectModel
             // Each native routine takes its argument types after the return type, so Add and
             // Remove expect one T argument.
             var addMethod = Create(new NativeInstructions(_add), "System.Void", "T");
-            var removeMethod = Create(new NativeInstructions(_remove), "System.Void", "T");
+            var removeMethod = Create(new NativeInstructions(_remove), "System.Boolean", "T");
             var getCount = Create(new NativeInstructions(_getCount), "System.Int32");
 
             // item getter and setter
@@ -97,14 +97,14 @@ namespace Extensions.ObjectModel
         /// Removes an item from the collection.
         /// </summary>
         /// <param name="info">An execution info holding the native context of this routine.</param>
-        /// <returns>A void instance.</returns>
+        /// <returns>A bool instance, true when the item was found and removed.</returns>
         internal IInstance _remove(IExecInfo info)
         {
             var data = getData(info);
             // Only the first matching instance is removed, and removing an absent item does
             // nothing.
-            data.Remove(info.CallInfo.Arguments[0].Instance);
-            return info.InstanceCreator.Void;
+            bool removed = data.Remove(info.CallInfo.Arguments[0].Instance);
+            return info.InstanceCreator.CreateInstance("bool", removed);
         }
 
         /// <summary>
