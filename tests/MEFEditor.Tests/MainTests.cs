@@ -1,11 +1,14 @@
 using System;
+using System.Collections;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 
+using EnvDTE;
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.DependencyHandling;
+using MEFEditor.Main.Tools;
 using MEFEditor.Main.TypeSystem;
 using Xunit;
 
@@ -65,6 +68,61 @@ namespace MEFEditor.Tests
 
             Assert.True(fired);
             Assert.False(dependency.IsValid);
+        }
+
+        /// <summary>
+        /// A class of the code model with attributes of the given types; a null type stands for an
+        /// attribute whose name Visual Studio can't resolve, whose FullName throws.
+        /// </summary>
+        private class ClassElement : CodeElement, CodeClass
+        {
+            private readonly string[] _attributes;
+
+            public ClassElement(params string[] attributes)
+            {
+                _attributes = attributes;
+            }
+
+            public string Name => "Part";
+            public string FullName => "Parts.Part";
+            public ProjectItem ProjectItem => null;
+            public vsCMElement Kind => vsCMElement.vsCMElementClass;
+            public CodeElements Children => new Elements();
+            public string Language => null;
+            public TextPoint StartPoint => null;
+            public TextPoint EndPoint => null;
+            public TextPoint GetStartPoint(vsCMPart part) => null;
+            public TextPoint GetEndPoint(vsCMPart part) => null;
+            public CodeElements Bases => new Elements();
+            public CodeElements Attributes => new Elements(_attributes.Select(type => new AttributeElement { Type = type }).ToArray());
+            public CodeElements ImplementedInterfaces => new Elements();
+        }
+
+        private class Elements : CodeElements
+        {
+            private readonly object[] _items;
+
+            public Elements(params object[] items)
+            {
+                _items = items;
+            }
+
+            public IEnumerator GetEnumerator() => _items.GetEnumerator();
+            public int Count => _items.Length;
+        }
+
+        private class AttributeElement : CodeAttribute
+        {
+            public string Type;
+            public string FullName => Type ?? throw new COMException("unresolved", unchecked((int)0x80004005));
+            public object Parent => null;
+        }
+
+        [Fact]
+        public void IsComponent_ReadsTheAttributesBehindAnUnreadableOne()
+        {
+            Assert.True(new ClassElement(null, typeof(ExportAttribute).FullName).IsComponent());
+            Assert.False(new ClassElement(null, typeof(SerializableAttribute).FullName).IsComponent());
         }
 
         [Fact]

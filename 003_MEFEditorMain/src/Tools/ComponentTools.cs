@@ -68,9 +68,9 @@ namespace MEFEditor.Main.Tools
                 if(attribFN == null)
                 {
                     Log.Warning("Cannot read attribute type in {0}", el.FullName);
-                    // An attribute whose name cannot be read stops the scan, so attributes after
-                    // it are not checked.
-                    break;
+                    // An attribute whose name cannot be read is skipped; the attributes after it
+                    // are still checked.
+                    continue;
                 }
                 if (ComponentAttributes.Contains(attrib.FullName))
                     return true;
