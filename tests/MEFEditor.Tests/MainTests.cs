@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 
 using EnvDTE;
 using MEFEditor.ExtensionPoints;
+using MEFEditor.Main.ComponentModel;
 using MEFEditor.Main.DependencyHandling;
 using MEFEditor.Main.Tools;
 using MEFEditor.Main.TypeSystem;
@@ -116,6 +117,30 @@ namespace MEFEditor.Tests
             public string Type;
             public string FullName => Type ?? throw new COMException("unresolved", unchecked((int)0x80004005));
             public object Parent => null;
+        }
+
+        /// <summary>
+        /// While a solution loads, the flush of the component changes pumps UI events between
+        /// changes; an event that queues another change must not stop the flush.
+        /// </summary>
+        [Fact]
+        public void LoadingASolution_EventsPumpedDuringTheFlushQueueChanges()
+        {
+            var folder = Interpreted.WriteProject("[System.ComponentModel.Composition.Export]\npublic class Part { }\n", out _);
+            bool queued = false;
+            using (var control = new System.Windows.Forms.Control())
+            {
+                control.CreateControl();
+                control.BeginInvoke(new Action(() =>
+                {
+                    ComponentManager.OnChange(new ClassElement());
+                    queued = true;
+                }));
+                _services.Dte.OpenFolder(folder);
+            }
+
+            Assert.True(queued);
+            Assert.Contains(ComponentManager.Components, component => component.FullName == "Part");
         }
 
         [Fact]
