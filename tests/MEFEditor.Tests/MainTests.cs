@@ -9,6 +9,8 @@ using EnvDTE;
 using MEFEditor.ExtensionPoints;
 using MEFEditor.Main.ComponentModel;
 using MEFEditor.Main.DependencyHandling;
+using MEFEditor.Main.ObjectModel;
+using MEFEditor.Main.ObjectModel.Executing;
 using MEFEditor.Main.Tools;
 using MEFEditor.Main.TypeSystem;
 using Xunit;
@@ -69,6 +71,16 @@ namespace MEFEditor.Tests
 
             Assert.True(fired);
             Assert.False(dependency.IsValid);
+        }
+
+        [Fact]
+        public void Context_WithoutContextTypeOrInvokeInfo_FindsTypes()
+        {
+            var data = new CrossCallData();
+            var objectType = AssemblyLoader.Runtime.FindType("System.Object");
+
+            Assert.Same(objectType, new Context(null, null, data).FindType("System.Object"));
+            Assert.Same(objectType, new Context(objectType, null, data).FindType("Object"));
         }
 
         /// <summary>

@@ -63,6 +63,8 @@ namespace MEFEditor.Main.ObjectModel
 
         void addNamespaces(IInvokeInfo info)
         {
+            // A context without invoke info, such as a proxy's, has no source to import from.
+            if (info == null) return;
             EnvDTE.CodeElement sourceCode = info.Instructions as EnvDTE.CodeElement;
             if (sourceCode == null) return;
             IEnumerable<string> namespaces = VSEventManager.GetNamespaces(sourceCode);
@@ -85,9 +87,9 @@ namespace MEFEditor.Main.ObjectModel
             IType result;
             string ns;
 
-            // SortedSet iterates in ordinal order, not by nesting depth, so when one name exists
-            // under several prefixes the first prefix in sort order wins.
-            foreach (string outerName in _namespaces)
+            // Reverse ordinal order puts each enclosing name before its own prefixes, so the
+            // innermost scope that holds the name wins, e.g. "A.B.C.X" before "A.X".
+            foreach (string outerName in _namespaces.Reverse())
             {
                 ns = outerName;
                 if (getType(ns + "." + sourceName, out result))
@@ -140,7 +142,10 @@ namespace MEFEditor.Main.ObjectModel
         /// <returns>true if type has been found</returns>
         bool getType(string fullName, out IType type)
         {
-            type = _contextType.Assembly.FindType(fullName);
+            // Without a context type the name is looked up in the runtime, as CrossCallData does
+            // without a context.
+            IAssembly assembly = _contextType == null ? AssemblyLoader.Runtime : _contextType.Assembly;
+            type = assembly.FindType(fullName);
             if (type == null)
             {
                 // Failed lookups are recorded too, so a type added later under that name can
