@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
@@ -71,6 +72,46 @@ namespace MEFEditor.Tests
 
             Assert.True(fired);
             Assert.False(dependency.IsValid);
+        }
+
+        /// <summary>
+        /// A definition with an alias and a dependency, as an extension may give one.
+        /// </summary>
+        private class AliasedDefinition : RuntimeTypeDefinition, ITypeDefinition
+        {
+            private readonly IDependency _dependency;
+
+            public AliasedDefinition(IDependency dependency)
+            {
+                _rawName = "Test.Aliased";
+                _alias = "aliased";
+                _dependency = dependency;
+            }
+
+            IDependency[] ITypeDefinition.Dependencies => new[] { _dependency };
+
+            public override bool PreloadRoutines(ITypeLoadingConnector connector, IAssembly runtime) => true;
+        }
+
+        [Fact]
+        public void Definition_ChangedDependency_ReloadsItUnderSignatureAndAlias()
+        {
+            var loaded = new List<ITypeDefinition>();
+            var definitions = new DefinitionsManager(null);
+            definitions.DefinitionRequest += signature =>
+            {
+                loaded.Add(new AliasedDefinition(DependencyManager.CreateDependency(null, "test", DependencyType.AllChanges, "Target.Aliased")));
+                return loaded.Last();
+            };
+            Assert.Same(definitions.GetDefinition("Test.Aliased"), definitions.GetDefinition("aliased"));
+
+            DependencyManager.OnChange("Target.Aliased");
+            var reloaded = definitions.GetDefinition("Test.Aliased");
+
+            Assert.Same(loaded[1], reloaded);
+            Assert.Same(reloaded, definitions.GetDefinition("aliased"));
+            Assert.Same(reloaded, definitions.GetDefinition("Test.Aliased"));
+            Assert.Equal(2, loaded.Count);
         }
 
         [Fact]

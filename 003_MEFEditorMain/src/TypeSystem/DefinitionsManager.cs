@@ -103,16 +103,19 @@ namespace MEFEditor.Main.TypeSystem
         }
 
         /// <summary>
-        /// Only the signature entry is removed; an alias entry keeps pointing to the old
-        /// definition.
+        /// The alias entry of the definition goes with its signature, so that the alias doesn't
+        /// keep the old definition and a reloaded one can be added again.
         /// </summary>
         internal void RemoveSignature(string signature)
         {
-            if (!_defs.ContainsKey(signature))
+            ITypeDefinition definition;
+            if (!_defs.TryGetValue(signature, out definition))
                 return;
 
             _rawnames.Remove(signature);
             _defs.Remove(signature);
+            if (definition.Alias != null)
+                _defs.Remove(definition.Alias);
 
             // Listeners are notified only when something was actually removed.
             if (SignatureInvalidation != null)
