@@ -293,6 +293,36 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void RemoveEditation_RunsTheAfterRemoveOfEachRemovedProviderOnce()
+        {
+            var line = new Run(Code).Lines[0];
+            foreach (var childFirst in new[] { true, false })
+            {
+                var code = new Buffer("{\n    owner.Add(a, b);\n    var c = a;\n}\n");
+                var services = new TestingExInfo(new IType[0]);
+                ((TestingContext)services.Context).Language = code;
+                var parsed = new SyntaxParserWorker().Parse(services, new TestingInvokeInfo { Instructions = code.Text });
+                var statementNode = ((SyntaxTree)parsed.Instructions).Node.Subsequence.Lines[0];
+                var arguments = statementNode.Child.Arguments;
+                var call = RemoveProvider.GetRemove(RemoveProvider.GetRemove(null, statementNode, true), statementNode.Child, false);
+                var first = RemoveProvider.GetRightRemove(call, arguments[0], arguments[1]);
+                var second = RemoveProvider.GetLeftRemove(call, arguments[0], arguments[1]);
+                second.IsOptional = true;
+                int runs = 0;
+                second.AfterRemove = (transformation, removed) => { runs++; return transformation; };
+
+                // Removing the first argument takes the whole statement, the second argument with it.
+                var editation = new Main.Editations.InstanceRemoveEditation(line.ContainingMethod);
+                foreach (var provider in childFirst ? new[] { second, first } : new[] { first, second })
+                    editation.AddRemovingProvider(provider, line);
+                editation.MakeTransformation(new Identity());
+
+                Assert.Equal("{\n    var c = a;\n}\n", code.Text);
+                Assert.Equal(1, runs);
+            }
+        }
+
+        [Fact]
         public void IsLEQAndGetLineInScope_FollowTheEditedOrder()
         {
             var run = new Run(Code);

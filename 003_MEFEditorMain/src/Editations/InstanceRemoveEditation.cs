@@ -55,8 +55,8 @@ namespace MEFEditor.Main.Editations
             {
                 // computes remove protocol
                 IRemovingProtocol protocol = StandardEditations.Remove(remProvider, toRet);
-                // gathers remove processors
-                afterRemoves.AddRange(getAfterRemove(protocol));
+                // gathers remove processors of the providers that no earlier removal took
+                afterRemoves.AddRange(getAfterRemove(protocol, providersDone));
                 // The after-remove steps run only after all removals, and see every removed
                 // provider.
                 providersDone.AddRange(protocol.RemovedProviders);
@@ -72,16 +72,19 @@ namespace MEFEditor.Main.Editations
         }
 
         /// <summary>
-        /// Gathers all non-null after removes from given protocol 
+        /// Gathers all non-null after removes from given protocol, but of the providers already
+        /// done: a removal reports the providers it takes along again, though an earlier removal
+        /// took them.
         /// </summary>
         /// <param name="protocol"></param>
+        /// <param name="providersDone">providers removed by the earlier removals</param>
         /// <returns></returns>
-        private IEnumerable<AfterRemove> getAfterRemove(IRemovingProtocol protocol)
+        private IEnumerable<AfterRemove> getAfterRemove(IRemovingProtocol protocol, List<IRemoveProvider> providersDone)
         {
             List<AfterRemove> processors = new List<AfterRemove>();
             foreach (var provider in protocol.RemovedProviders)
             {
-                if (provider.AfterRemove == null)
+                if (provider.AfterRemove == null || providersDone.Contains(provider))
                     continue;
 
                 processors.Add(provider.AfterRemove);
