@@ -220,6 +220,20 @@ namespace App
         }
 
         [Fact]
+        public void StartupProject_IsTheSolutionsStartupProjectThoughNotTheFirst()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "MEFEditor.Tests.StandIn", Guid.NewGuid().ToString("N"));
+            foreach (var project in new[] { "A", "B" })
+                Directory.CreateDirectory(Path.Combine(folder, project));
+            File.WriteAllText(Path.Combine(folder, "A", "A.csproj"), Interpreted.Project(""));
+            File.WriteAllText(Path.Combine(folder, "B", "B.csproj"), Interpreted.Project("").Replace("</PropertyGroup>", "<OutputType>Exe</OutputType></PropertyGroup>"));
+            _services.Dte.OpenFolder(folder);
+
+            Assert.Equal("A", _services.Dte.Solution.Projects.Item(1).Name);
+            Assert.Equal("B", Main.SourceCodeEnvironment.StartupProject.Name);
+        }
+
+        [Fact]
         public void EditingTheSource_InvalidatesTheResultsAndTheRunSeesTheEdit()
         {
             var file = Path.Combine(openSolution(), "App", "Program.cs");
