@@ -72,9 +72,9 @@ namespace MEFEditor.Main.Editations
         }
 
         /// <summary>
-        /// Gathers all non-null after removes from given protocol, but of the providers already
-        /// done: a removal reports the providers it takes along again, though an earlier removal
-        /// took them.
+        /// Gathers all non-null after removes from given protocol, but none of the providers
+        /// already done: a removal reports again the providers it takes along, though an earlier
+        /// removal took them.
         /// </summary>
         /// <param name="protocol"></param>
         /// <param name="providersDone">providers removed by the earlier removals</param>
