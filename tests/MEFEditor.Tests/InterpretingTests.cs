@@ -123,6 +123,24 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void Analyzing_ClosesAMethodEndedWithoutALine()
+        {
+            var ccData = new CrossCallData();
+            var objectType = AssemblyLoader.Runtime.FindType("System.Object");
+            var instance = (Instance)ccData.InstanceCreator.CreateInstance(objectType);
+            var toString = instance.Type.GetMethod(objectType.GetOverloads("ToString").Single());
+            var execInfo = new ExecInfo(ccData, instance, new CallInfo());
+            execInfo.SetContext(new Context(objectType, toString.InvokeInfo, ccData));
+            var analyzing = new Analyzing(toString, execInfo, ccData.InterpretingInfo);
+            var position = new DefaultPosition(null, 0, "");
+
+            analyzing.SetLine(position, position);
+            analyzing.SetJump();
+            analyzing.CloseMethod();
+            Assert.Null(analyzing.InterpretedMethod.GetScopes(instance).Single().GetEnd(new Interpreted.Unchanged()));
+        }
+
+        [Fact]
         public void NativeInterpreter_RefusesInlineCode()
         {
             var inline = new NativeInvokeInfo(info => info.This, "System.Object");

@@ -93,8 +93,10 @@ namespace MEFEditor.Main.Interpreting
             if(!_createdScopes.TryGetValue(variable,out data))
                     throw new NotSupportedException("Scope has to start before it can be ended in " + variable);
             // The scope moves from open to finished, so a later BeginScope on the same variable is
-            // allowed.
-            data.ScopeEnd = scopeEnd;
+            // allowed. Without an end line (a method ended without one) the scope keeps no end and
+            // lasts to the method's end.
+            if (scopeEnd != null)
+                data.ScopeEnd = scopeEnd;
             _createdScopes.Remove(variable);
             IInstance instance = data.Instance;
             if (!_scopes.ContainsKey(instance))
@@ -112,7 +114,7 @@ namespace MEFEditor.Main.Interpreting
             var removeScopes = _createdScopes.Values.ToArray();
             foreach (InstanceScope scope in removeScopes)
             {
-                // Scopes still open when the method ends are closed at the method end line.
+                // Scopes still open when the method ends are closed at the method end line, if any.
                 EndScope(scope.VariableName, methodEnd);
             }
             // With no end line, CloseIndex equals OpenIndex, so the method spans no later indexes.
