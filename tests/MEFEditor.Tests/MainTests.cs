@@ -14,6 +14,7 @@ using MEFEditor.Main.ObjectModel;
 using MEFEditor.Main.ObjectModel.Executing;
 using MEFEditor.Main.Tools;
 using MEFEditor.Main.TypeSystem;
+using MEFEditor.Main.TypeSystem.MSIL;
 using Xunit;
 
 namespace MEFEditor.Tests
@@ -220,6 +221,25 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void LoadAssembly_ReadsAccessParameterKindsAndNestedGenericNames()
+        {
+            var path = typeof(MethodsSample).Assembly.Location;
+            var sample = AssemblyLoader.LoadAssembly(path, true, false).FindType(typeof(MethodsSample).FullName);
+            var names = new[] { "Public", "Protected", "ProtectedInternal", "Internal", "Private" };
+
+            Assert.Equal(new[] { Access.Public, Access.Protected, Access.Protected, Access.Internal, Access.Private },
+                names.Select(name => sample.GetOverloads(name).Single().Access).ToArray());
+            var parameters = sample.GetOverloads("Parameters").Single().ParametersInfo.Parameters;
+            Assert.Equal(new[] { true, false, false }, parameters.Select(parameter => parameter.IsOutput));
+            Assert.Equal(new[] { false, true, false }, parameters.Select(parameter => parameter.IsRef));
+
+            // Cecil names a class nested in a generic one "Outer`1/Nested", with the outer parameters repeated.
+            var module = Mono.Cecil.ModuleDefinition.ReadModule(path);
+            Assert.Equal("MEFEditor.Tests.GenericSample/Nested<T>", MSILTypeDefinition.GetRawname(module.GetType("MEFEditor.Tests.GenericSample`1/Nested")));
+            Assert.Equal("MEFEditor.Tests.GenericSample/Nested<T,U>", MSILTypeDefinition.GetRawname(module.GetType("MEFEditor.Tests.GenericSample`1/Nested`1")));
+        }
+
+        [Fact]
         public void LoadAssembly_OfAFileThatIsNoAssembly_GivesNull()
         {
             var path = Path.GetTempFileName();
@@ -262,6 +282,28 @@ namespace MEFEditor.Tests
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Methods of each access and parameter kind, read back by the assembly test.
+    /// </summary>
+    public class MethodsSample
+    {
+        public void Public() { }
+        protected void Protected() { }
+        protected internal void ProtectedInternal() { }
+        internal void Internal() { }
+        private void Private() { }
+        public void Parameters(out int output, ref int reference, [In] int input) { output = input; }
+    }
+
+    /// <summary>
+    /// A generic class whose nested classes the assembly test names.
+    /// </summary>
+    public class GenericSample<T>
+    {
+        public class Nested { }
+        public class Nested<U> { }
     }
 
     /// <summary>

@@ -19,6 +19,7 @@ namespace MEFEditor.Main.TypeSystem.Internals
         {
             var definition = resolvedDefinition.WrappedMethod;
             Signature = definition.RawName;            
+            Access = definition.Access;
             ParametersInfo = new InternalParametersInfo( resolvedDefinition );
             ReturnType = resolvedDefinition.ReturnType;
             // Only an empty return type is rejected. Constructors pass this check because

@@ -39,8 +39,7 @@ namespace MEFEditor.Main.TypeSystem.MSIL
         /// <summary>
         /// Adds a definition for every top-level type and loads the referenced assemblies that lie
         /// beside the file. Nested types are left out: their Cecil names ("Outer/Inner") are not
-        /// the names the editor looks up, and those of generic types would take the signature of
-        /// the type that holds them.
+        /// the names the editor looks up.
         /// </summary>
         /// <param name="componentTest">If true, the types are checked for component attributes.</param>
         /// <param name="dirty">If true, method bodies are not interpreted.</param>

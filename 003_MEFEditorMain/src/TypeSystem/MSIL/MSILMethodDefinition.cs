@@ -36,14 +36,17 @@ namespace MEFEditor.Main.TypeSystem.MSIL
 
 
             // The checks run in order, so a later true flag overwrites an earlier one; a method
-            // matching none keeps the default Access value.
+            // matching none (private protected) keeps the default Access value.
             if (methodDef.IsPublic)
                 Access = Access.Public;
 
             if (methodDef.IsPrivate)
                 Access = Access.Private;
 
-            if (methodDef.IsFamilyOrAssembly)
+            if (methodDef.IsAssembly)
+                Access = Access.Internal;
+
+            if (methodDef.IsFamily || methodDef.IsFamilyOrAssembly)
                 Access = Access.Protected;
 
         }

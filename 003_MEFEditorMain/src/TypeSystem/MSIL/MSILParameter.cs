@@ -98,7 +98,6 @@ namespace MEFEditor.Main.TypeSystem.MSIL
             this.Name = paramDef.Name;
             this.Type = MSILTypeDefinition.GetRawname(paramDef.ParameterType);
 
-            // This value is overwritten by the IsIn assignment at the end of the constructor.
             IsOutput = paramDef.IsOut;
             IsParam = paramDef.ParameterType.IsArray;
 
@@ -115,8 +114,8 @@ namespace MEFEditor.Main.TypeSystem.MSIL
             if (paramDef.IsOptional)
                 this.DefaultValueInstructions = new MSILInvokeInfo(paramDef);
 
-            // IsOutput ends up holding the IsIn flag; IsRef is never set here and stays false.
-            IsOutput = paramDef.IsIn;
+            // A ref parameter is passed by reference without the out flag.
+            IsRef = paramDef.ParameterType.IsByReference && !paramDef.IsOut;
         }
     }
 }

@@ -188,11 +188,11 @@ namespace MEFEditor.Main.TypeSystem.MSIL
             if (!reference.HasGenericParameters)
                 return GenericEscape.Replace(ret, "");
             StringBuilder rb = new StringBuilder();
-            // For a generic definition the text from the last backtick onward is replaced with the
-            // parameter list. For example "Dictionary`2" with parameters TKey and TValue gives
-            // "Dictionary<TKey,TValue>".
-            int genIndex = ret.LastIndexOf('`');
-            rb.Append(ret, 0, genIndex);
+            // For a generic definition the arity suffixes are removed and the parameter list is
+            // appended. For example "Dictionary`2" with parameters TKey and TValue gives
+            // "Dictionary<TKey,TValue>", and "Outer`1/Inner`1", which repeats the parameter T of
+            // Outer before its own U, gives "Outer/Inner<T,U>" as references to it are named.
+            rb.Append(GenericEscape.Replace(ret, ""));
             rb.Append('<');
             foreach (var gp in reference.GenericParameters)
             {
