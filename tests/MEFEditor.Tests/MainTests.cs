@@ -240,6 +240,17 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void RuntimeType_AccessorsOfAStaticFieldAreStatic()
+        {
+            AssemblyLoader.Runtime.AddDefinition(new FieldsSample());
+            var type = AssemblyLoader.Runtime.FindType("FieldsSample");
+
+            Assert.True(type.GetOverloads("get_Shared").Single().IsStatic);
+            Assert.True(type.GetOverloads("set_Shared").Single().IsStatic);
+            Assert.False(type.GetOverloads("get_Own").Single().IsStatic);
+        }
+
+        [Fact]
         public void LoadAssembly_OfAFileThatIsNoAssembly_GivesNull()
         {
             var path = Path.GetTempFileName();
@@ -304,6 +315,35 @@ namespace MEFEditor.Tests
     {
         public class Nested { }
         public class Nested<U> { }
+    }
+
+    /// <summary>
+    /// A type definition written as extensions write theirs, with a static and an instance field
+    /// that provide no imports or exports.
+    /// </summary>
+    public class FieldsSample : RuntimeTypeDefinition, ITypeDefinition
+    {
+        private class Field : IMemberDefinition
+        {
+            public string Name { get; set; }
+            public string Type { get { return "System.Object"; } }
+            public bool IsShared { get; set; }
+        }
+
+        public FieldsSample()
+        {
+            _rawName = "FieldsSample";
+        }
+
+        public new IMemberDefinition[] Members
+        {
+            get { return new IMemberDefinition[] { new Field { Name = "Shared", IsShared = true }, new Field { Name = "Own" } }; }
+        }
+
+        public override bool PreloadRoutines(ITypeLoadingConnector connector, IAssembly runtime)
+        {
+            return true;
+        }
     }
 
     /// <summary>

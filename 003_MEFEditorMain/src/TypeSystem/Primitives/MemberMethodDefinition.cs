@@ -9,13 +9,13 @@ namespace MEFEditor.Main.TypeSystem.Primitives
         public MemberMethodDefinition(string prefix, IMemberDefinition member, NativeInvokeInfo invokeInfo)
             : base(prefix + member.Name, invokeInfo, keepOwnerReference: false)
         {
+            base.IsStatic = member.IsShared;
+
             var expProv = member as IImportExportProvider;
             // Members that provide no imports or exports leave both storages null.
             if (expProv == null) return;
             ImpExpStorages = expProv.ImpExpStorages;
             MetaStorage = expProv.MetaStorage;
-
-            base.IsStatic = member.IsShared;
         }
 
         public ImpExpStorage[] ImpExpStorages { get; private set; }
