@@ -123,6 +123,15 @@ namespace MEFEditor.Tests
         }
 
         [Fact]
+        public void Cast_OfADirtyInstanceCallsDirty()
+        {
+            var dirty = (Instance)construct("System.Object");
+            dirty.SetDirty();
+
+            Assert.True(call(dirty.Cast(dirty.Type), "ToString").IsDirty);
+        }
+
+        [Fact]
         public void Analyzing_ClosesAMethodEndedWithoutALine()
         {
             var ccData = new CrossCallData();

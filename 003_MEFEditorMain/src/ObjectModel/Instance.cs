@@ -58,6 +58,7 @@ namespace MEFEditor.Main.ObjectModel
         public Instance(InternalType type, CrossCallData ccData, bool isShared = false)
         {
             CCData = ccData;
+            IsShared = isShared;
             _currentType = OriginType = type;
             _editations = new InstanceEditations(this);
             IsComponent = (type.ComponentInfo != null);
@@ -198,7 +199,7 @@ namespace MEFEditor.Main.ObjectModel
 
         /// <summary>
         /// The cast view shares data and editations with this instance, so writes through either
-        /// are seen by both; only the current type differs.
+        /// are seen by both; only the current type differs. A dirty instance gives a dirty view.
         /// </summary>
         public IInstance Cast(IType type)
         {
@@ -207,6 +208,7 @@ namespace MEFEditor.Main.ObjectModel
             instance._data       = this._data;
             instance._currentType = type;
             instance.IsConstructed = this.IsConstructed;
+            instance.IsDirty = this.IsDirty;
             return instance;
         }
 
