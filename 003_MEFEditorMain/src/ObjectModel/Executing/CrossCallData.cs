@@ -32,7 +32,7 @@ namespace MEFEditor.Main.ObjectModel.Executing
             ExecutionData = new ExecutionData();
             // ExecutionData is assigned first because the InstanceCreator constructor reads it and
             // throws when it is null.
-            InstanceCreator = new InstanceCreator(100, this);
+            InstanceCreator = new InstanceCreator(500, this);
             // IsRunning is set before Initialization creates the Null and Void instances.
             IsRunning = true;
             InstanceCreator.Initialization();

@@ -59,9 +59,9 @@ namespace MEFEditor.Main.ObjectModel.Executing
             else if (DrawingDefinitionsProvider.GetNoObjectDefinition(instance.Type) != null) _executionData.ExploreInstance(instance);
 
             _executionData.InstanceCount++;
-            // The limit is relative to the last ShiftLimit. With a baseline of 1000, reaching 1501
-            // instances throws.
-            if (_executionData.InstanceCount - _shiftInstancesCount > 500)
+            // The limit is relative to the last ShiftLimit. With a baseline of 1000 and a limit of
+            // 500, reaching 1501 instances throws.
+            if (_executionData.InstanceCount - _shiftInstancesCount > _instanceLimit)
                 throw new InstanceLimitReachedException();
         }
 
@@ -76,10 +76,12 @@ namespace MEFEditor.Main.ObjectModel.Executing
         private CrossCallData _ccData;
         protected ExecutionData _executionData;
         private int _shiftInstancesCount = 0;
+        private readonly int _instanceLimit;
 
         public InstanceCreator(int instanceLimit, CrossCallData ccData)
         {
             this._ccData = ccData;
+            _instanceLimit = instanceLimit;
             _executionData = _ccData.ExecutionData;
             // ExecutionData must exist before the creator is built, because instance registration
             // updates its counts.
