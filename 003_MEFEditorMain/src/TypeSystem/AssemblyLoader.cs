@@ -44,9 +44,14 @@ namespace MEFEditor.Main.TypeSystem
             catch (BadImageFormatException)
             {
                 // A file that is not a valid assembly is evicted and reported as null. Other
-                // exceptions propagate, and the partly built entry stays in the cache.
+                // exceptions evict the partly built entry too, and propagate.
                 unCacheAssembly(assemblyPath);
                 return null;
+            }
+            catch
+            {
+                unCacheAssembly(assemblyPath);
+                throw;
             }
 
             return retVal;
