@@ -190,6 +190,10 @@ namespace MEFEditor.Main.TypeSystem
         void removeInternalType(InternalType type)
         {
             _types.Remove(type.FullName);
+            // Absent when removeSignature already dropped the signature's whole list.
+            var sigTypes = _sigToTypes.Get(GenericInfo.GetSignature(type.FullName));
+            if (sigTypes != null)
+                sigTypes.Remove(type);
             if (type.Alias != null)
                 _types.Remove(type.Alias);
             if (TypeRemoved != null)
