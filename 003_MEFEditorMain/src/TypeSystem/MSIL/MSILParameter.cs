@@ -103,9 +103,9 @@ namespace MEFEditor.Main.TypeSystem.MSIL
 
             if (IsParam)
             {
-                // Removes every "[]" before wrapping, so "System.Int32[]" becomes
-                // "System.Array<System.Int32>"; a jagged "int[][]" loses both brackets.
-                this.Type = Type.Replace("[]", "");
+                // Wraps the element type, so "System.Int32[]" becomes "System.Array<System.Int32>"
+                // and a jagged "int[][]" becomes "System.Array<System.Int32[]>".
+                this.Type = MSILTypeDefinition.GetRawname(((ArrayType)paramDef.ParameterType).ElementType);
                 this.Type = string.Format("System.Array<{0}>", Type);
             }
 
