@@ -64,7 +64,16 @@ namespace MEFEditor.Main.TypeSystem
                 return cachedAssembly;
             UsrAssembly retVal = new UsrAssembly(project);
             cacheAssembly(project, retVal);
-            retVal.BuildAssembly();
+            try
+            {
+                retVal.BuildAssembly();
+            }
+            catch
+            {
+                // As for a file, a failed build leaves no partly built assembly in the cache.
+                unCacheAssembly(project);
+                throw;
+            }
             return retVal;
         }
         /// <summary>
