@@ -237,22 +237,33 @@ namespace MEFEditor.Tests
             run.AssertAt("var late", late.GetStart(shifted));
         }
 
-        [Fact]
-        public void Remove_GoesUpToARemovableProviderAndTakesItsChildren()
+        /// <summary>
+        /// Parses the code and gives the providers that the semantic parser makes for its first line,
+        /// a call statement of two arguments: the statement's, the call's and each argument's, the
+        /// second one optional.
+        /// </summary>
+        private static RemoveProvider[] callStatementProviders(Buffer code)
         {
-            var code = new Buffer("{\n    owner.Add(a, b);\n    var c = a;\n}\n");
             var services = new TestingExInfo(new IType[0]);
             ((TestingContext)services.Context).Language = code;
             var parsed = new SyntaxParserWorker().Parse(services, new TestingInvokeInfo { Instructions = code.Text });
             var line = ((SyntaxTree)parsed.Instructions).Node.Subsequence.Lines[0];
             var arguments = line.Child.Arguments;
 
-            // The providers as the semantic parser makes them for a call statement and its arguments.
             var statement = RemoveProvider.GetRemove(null, line, true);
             var call = RemoveProvider.GetRemove(statement, line.Child, false);
             var first = RemoveProvider.GetRightRemove(call, arguments[0], arguments[1]);
             var second = RemoveProvider.GetLeftRemove(call, arguments[0], arguments[1]);
             second.IsOptional = true;
+            return new[] { statement, call, first, second };
+        }
+
+        [Fact]
+        public void Remove_GoesUpToARemovableProviderAndTakesItsChildren()
+        {
+            var code = new Buffer("{\n    owner.Add(a, b);\n    var c = a;\n}\n");
+            var providers = callStatementProviders(code);
+            RemoveProvider statement = providers[0], call = providers[1], first = providers[2], second = providers[3];
 
             var alone = StandardEditations.Remove(second, new Identity());
             Assert.Equal("{\n    owner.Add(a);\n    var c = a;\n}\n", code.Text);
@@ -299,15 +310,8 @@ namespace MEFEditor.Tests
             foreach (var childFirst in new[] { true, false })
             {
                 var code = new Buffer("{\n    owner.Add(a, b);\n    var c = a;\n}\n");
-                var services = new TestingExInfo(new IType[0]);
-                ((TestingContext)services.Context).Language = code;
-                var parsed = new SyntaxParserWorker().Parse(services, new TestingInvokeInfo { Instructions = code.Text });
-                var statementNode = ((SyntaxTree)parsed.Instructions).Node.Subsequence.Lines[0];
-                var arguments = statementNode.Child.Arguments;
-                var call = RemoveProvider.GetRemove(RemoveProvider.GetRemove(null, statementNode, true), statementNode.Child, false);
-                var first = RemoveProvider.GetRightRemove(call, arguments[0], arguments[1]);
-                var second = RemoveProvider.GetLeftRemove(call, arguments[0], arguments[1]);
-                second.IsOptional = true;
+                var providers = callStatementProviders(code);
+                RemoveProvider first = providers[2], second = providers[3];
                 int runs = 0;
                 second.AfterRemove = (transformation, removed) => { runs++; return transformation; };
 
